@@ -1,0 +1,10 @@
+namespace jalletro
+{
+    public partial class Sebienreport : BLL.BllDisposable
+    {
+        public Sebienreport()
+        {
+
+        }
+    }
+}
