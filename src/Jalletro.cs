@@ -10,7 +10,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace jalletro
 {
-    public class Sebienreport : BllDisposable
+    public partial class Sebienreport : BllDisposable
     {
         public DataTable CommodityClientFunds(DateTime tdTransactiondate, ldclasslibrary loLdcommon, int tnIncludemarginaccount, int tnReconciledbalanceonly, int tnIncludebenmarginaccount, DateTime tdMarketdate, string tcOperation, int tnRecomade, int tnCheckSegmentactivation, string tcReportingexchangecode, int tnIncludecashcollateral, int tnExcludecustodian, int tnIncludebentopoolstk, DateTime tdBentopoolstartdate, DateTime tdBentopoolenddate, int tnOnlyUccRegistered)
         {

@@ -1,12 +1,10 @@
 using System;
-using InitConnect;
 using System.Data;
-using System.Data.OleDb;
 using Oracle.ManagedDataAccess.Client;
 
 namespace jalletro
 {
-    public class Sebienreport : BLL.BllDisposable
+    public partial class Sebienreport : BLL.BllDisposable
     {
 
         #region SebiBankPledge_unpledge

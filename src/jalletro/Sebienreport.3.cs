@@ -4,14 +4,13 @@ using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Globalization;
-using System.Data.OleDb;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
 using BLL;
 
 namespace jalletro
 {
-	public class Sebienreport : BLL.BllDisposable
+	public partial class Sebienreport : BLL.BllDisposable
 	{
         public System.Data.DataTable SebiBankPledge_unpledge_export(DateTime tdTransactiondate, Ldcommon.ldclasslibrary loLdcommon, 
             string tcFilepath, string tcFilename, out string tcExportfile, LdAddon.ldclasslibrary loLdAddon, out string tcCdslexportfile)

@@ -2,12 +2,11 @@ using System;
 using System.Data;
 using System.IO;
 using BLL;
-using initconnect;
 using Oracle.ManagedDataAccess.Client;
 
 namespace jalletro
 {
-    public class Sebienreport : BllDisposable
+    public partial class Sebienreport : BllDisposable
     {
         public DataTable SebiClientPledgeexport(DateTime tdTransactiondate, Ldcommon.ldclasslibrary loLdcommon, string tcFilepath, string tcFilename,
                                                 string tcExchangecode, string tcOperation, out string tcExportfile,

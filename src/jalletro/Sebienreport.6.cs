@@ -9,7 +9,7 @@ using LdAddon;
 
 namespace jalletro
 {
-    public class Sebienreport : BLL.BllDisposable
+    public partial class Sebienreport : BLL.BllDisposable
     {
         /// <summary>
         /// Get Pledge DP For Digital CLI File

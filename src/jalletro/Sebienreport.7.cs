@@ -1,14 +1,13 @@
 using System;
 using BLL;
 using System.Data;
-using initconnect;
 using Oracle.ManagedDataAccess.Client;
 using System.Text.RegularExpressions;
 using System.Reflection;
 
 namespace jalletro
 {
-    public class Sebienreport : BllDisposable
+    public partial class Sebienreport : BllDisposable
     {
         public DataTable Downstream(Ldcommon.ldclasslibrary loLdcommon, DateTime tdTransactiondate, DateTime tdFinancedate, DateTime tdPreviousallocdate,
         int tnIncludemarginaccount)

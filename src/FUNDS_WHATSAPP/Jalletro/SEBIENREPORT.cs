@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Net.Mail;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -11,7 +10,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace jalletro
 {
-    public class Sebienreport : BLL.BllDisposable
+    public partial class Sebienreport : BLL.BllDisposable
     {
         public string ExportCommodityclientfunds(Ldcommon.ldclasslibrary loLdcommon, string tcFilepath, string tcXmlfilename, DateTime tdTransactiondate, out DataTable tblFilename, string tcExchangecode)
         {

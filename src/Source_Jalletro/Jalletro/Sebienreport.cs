@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace jalletro
 {
-    public class Sebienreport : BLL.BllDisposable
+    public partial class Sebienreport : BLL.BllDisposable
     {
         public DataTable CashequivalentSummary(ldclasslibrary loLdcommon, DateTime tdTransactiondate, DateTime tdMarketdate,int tnIncludemarginaccount,int tnIncludecustodian,int tnExcludepro,int tnAngleselection,int tnIncludefdrandepi,string tcCommodityfirmnumber,int tnGrossDebtorsCreditors, int tnEPN80,int tnExcludedvptrades)
         {

@@ -4,7 +4,7 @@ using BLL;
 
 namespace jalletro
 {
-    public class Sebienreport : BLL.BllDisposable
+    public partial class Sebienreport : BLL.BllDisposable
     {
        
 
@@ -44,7 +44,7 @@ namespace jalletro
                         {
                             int I = 1;
 
-                            lcBranchcode = "AND ac_codetx.branchid IN (";
+                            lcBranchcode = "AND t2.branchid IN (";
                             for (I = 0; I < loLdcommon.gaSubbranchho.Length; I++)
                             {
                                 lcBranchcode = lcBranchcode + "'" + (loLdcommon.gaSubbranchho[I] ?? string.Empty).Replace("'", "''") + "'";
@@ -93,7 +93,7 @@ namespace jalletro
 
                         }
                         else
-                        { lcBranchcode = "AND ac_codetx.branchid= '" + (loLdcommon.gcBranchcode ?? string.Empty).Replace("'", "''") + "'"; }
+                        { lcBranchcode = "AND t2.branchid= '" + (loLdcommon.gcBranchcode ?? string.Empty).Replace("'", "''") + "'"; }
                     }
 
                 }

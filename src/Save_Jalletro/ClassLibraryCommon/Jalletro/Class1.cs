@@ -12,7 +12,7 @@ using System;
 namespace jalletro
 {
 
-    public class Sebienreport : BLL.BllDisposable
+    public partial class Sebienreport : BLL.BllDisposable
     {
         public DataTable ClientPledgereport(System.DateTime tdTransactiondate, Ldcommon.ldclasslibrary loLdcommon, int tnIncludemarginaccount, int tnReconciledbalanceonly, int tnIncludebenmarginaccount, System.DateTime tdMarketdate, string tcClientfilter, string tcStartclientcode, string tcEndclientcode, string tcStartclientname, string tcEndclientname, System.DateTime tdSpandate, int tnRecomade, int tnEntireClientDetails, string tcFilepath, out string tcExportfile, int tnSegmentactivation, string tcOperation, System.DateTime tdHoldingdate, int tnIncludebentopoolstk, System.DateTime tdBentopoolstartdate, System.DateTime tdBentopoolenddate, int tnFutureflag, System.DateTime tdFuturedate, int tnIgnoreeconfirm, int tnAngleselection, int tnExcludesebiexceptional, int tnDaytodaypledge, out string tcBlankexportfile)
         {

@@ -6,11 +6,10 @@ using System.Threading;
 using Ldcommon;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
-using InitConnect;
 
 namespace jalletro
 {
-    public class Sebienreport : BllDisposable
+    public partial class Sebienreport : BllDisposable
     {
         public string ExportCashequivalent(ldclasslibrary loLdcommon, string tcFilepath, string tcXmlfilename, DateTime tdTransactiondate, out DataTable tblFilename, string tcXmlsummaryfilename, int tnOnlycommodityclients, string tcExchangeOperation, int tnGrossDebtorsCreditors)
         {

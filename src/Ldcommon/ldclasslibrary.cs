@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using Oracle.ManagedDataAccess.Client;
+
+namespace Ldcommon
+{
+    /// <summary>The login's globals and the open connection that the host hands to every report, with the common helpers.</summary>
+    public class ldclasslibrary
+    {
+        public OracleConnection gcConn;
+        public OracleDataAdapter moDataadapter;
+        public string gcErrormessage = string.Empty;
+        public string gcFirmnumber = string.Empty;
+        public string gcFinancialyear = string.Empty;
+        public int gnFinancialyear;
+        public string gcBranchid = string.Empty;
+        public string gcBranchcode = string.Empty;
+        public string gcUserid = string.Empty;
+        public string gcLoginipaddress = string.Empty;
+        public int gnSubho;
+        public int gnIndividuallogin;
+        public string[] gaSubbranchho = new string[0];
+        public string[] gaSubbranchcode = new string[0];
+        public int gnFamilyfilter;
+        public int gnSubFamilyfilter;
+        public int gnDealerfilter;
+        public int gnCurDealerfilter;
+        public int gnTeamleaderfilter;
+        public int gnIntroducerfilter;
+        public int gnRelationshipfilter;
+        private static readonly string mcErrorlogfile = Path.Combine(AppContext.BaseDirectory, "ErrorLog.txt");
+
+        /// <summary>Appends one entry to the error log file.</summary>
+        public void WriteToErrorLog(string tcSource, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcUser, string tcSql)
+        {
+            File.AppendAllText(mcErrorlogfile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " | " + tcSource + " | " + tcFirmnumber + " | " + tcUser + Environment.NewLine
+                + tcMessage + Environment.NewLine + tcStacktrace + Environment.NewLine + tcSql + Environment.NewLine + new string('-', 60) + Environment.NewLine);
+        }
+
+        // The column each client-filter mode stands for, in the queries that use it.
+        private static readonly Dictionary<int, string> moFiltercolumns = new Dictionary<int, string>
+        {
+            { 24, "q.ben_clicode" },
+            { 25, "act_mst.ClientCode" },
+            { 26, "cli_mst.BeneficiaryNo" },
+            { 39, "cli_mst.ClientNo" },
+        };
+
+        /// <summary>Turns a comma-separated list into " AND column IN ('a','b')" for the column of the mode, or "".</summary>
+        public string Inputstringsplitter(string tcInput, int tnMode)
+        {
+            var loValues = new List<string>();
+            foreach (string lcValue in (tcInput ?? string.Empty).Split(','))
+            {
+                if (lcValue.Trim() != string.Empty)
+                {
+                    loValues.Add("'" + lcValue.Trim().Replace("'", "''") + "'");
+                }
+            }
+            if (loValues.Count == 0 || !moFiltercolumns.ContainsKey(tnMode))
+            {
+                return string.Empty;
+            }
+            return " AND " + moFiltercolumns[tnMode] + " IN (" + string.Join(",", loValues) + ")";
+        }
+
+        /// <summary>Records the figures of an imported or exported file; returns the id of the record.</summary>
+        public int setUserImportFilesstat(DateTime tdProcessdate, string tcFiletype, string tcFilename, string tcSeparator, string tcQualifier, int tnHeaderrows,
+            long tnTotalrecords, long tnProcessedrecords, long tnFilesize, DateTime tdFiledate, int tnErrorrecords, double tnTotalamount)
+        {
+            var loCommand = new OracleCommand("SELECT NVL(MAX(statid),0)+1 FROM userimportfilesstat", gcConn);
+            int lnStatid = Convert.ToInt32(loCommand.ExecuteScalar());
+            loCommand.CommandText = "INSERT INTO userimportfilesstat (statid, firmnumber, userid, processdate, filetype, filename, separator, qualifier, headerrows, "
+                + "totalrecords, processedrecords, filesize, filedate, errorrecords, totalamount) VALUES (:statid, :firmnumber, :userid, :processdate, :filetype, "
+                + ":filename, :separator, :qualifier, :headerrows, :totalrecords, :processedrecords, :filesize, :filedate, :errorrecords, :totalamount)";
+            loCommand.BindByName = true;
+            loCommand.Parameters.Add("statid", lnStatid);
+            loCommand.Parameters.Add("firmnumber", gcFirmnumber);
+            loCommand.Parameters.Add("userid", gcUserid);
+            loCommand.Parameters.Add("processdate", tdProcessdate);
+            loCommand.Parameters.Add("filetype", tcFiletype);
+            loCommand.Parameters.Add("filename", tcFilename);
+            loCommand.Parameters.Add("separator", tcSeparator);
+            loCommand.Parameters.Add("qualifier", tcQualifier);
+            loCommand.Parameters.Add("headerrows", tnHeaderrows);
+            loCommand.Parameters.Add("totalrecords", tnTotalrecords);
+            loCommand.Parameters.Add("processedrecords", tnProcessedrecords);
+            loCommand.Parameters.Add("filesize", tnFilesize);
+            loCommand.Parameters.Add("filedate", tdFiledate);
+            loCommand.Parameters.Add("errorrecords", tnErrorrecords);
+            loCommand.Parameters.Add("totalamount", tnTotalamount);
+            loCommand.ExecuteNonQuery();
+            return lnStatid;
+        }
+    }
+}
