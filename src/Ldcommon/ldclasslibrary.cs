@@ -94,5 +94,27 @@ namespace Ldcommon
             loCommand.ExecuteNonQuery();
             return lnStatid;
         }
+
+        /// <summary>Reads the setup row of the firm for a setup mode and type (TOP_DIRNAME etc.); gcErrormessage starts "OK" on success.</summary>
+        public DataTable getsetupparameters(int tnSetupmode, int tnSetuptype)
+        {
+            try
+            {
+                var loSetup = new DataTable();
+                var loAdapter = new OracleDataAdapter("SELECT * FROM setupparameters WHERE firmnumber = :firmnumber AND setupmode = :setupmode AND setuptype = :setuptype", gcConn);
+                loAdapter.SelectCommand.BindByName = true;
+                loAdapter.SelectCommand.Parameters.Add("firmnumber", gcFirmnumber);
+                loAdapter.SelectCommand.Parameters.Add("setupmode", tnSetupmode);
+                loAdapter.SelectCommand.Parameters.Add("setuptype", tnSetuptype);
+                loAdapter.Fill(loSetup);
+                gcErrormessage = loSetup.Rows.Count == 0 ? "Setup parameters not available for firm " + gcFirmnumber + " (" + tnSetupmode + "," + tnSetuptype + ")" : "OK";
+                return loSetup;
+            }
+            catch (Exception ex)
+            {
+                gcErrormessage = "Error in getsetupparameters : " + ex.Message;
+                return null;
+            }
+        }
     }
 }

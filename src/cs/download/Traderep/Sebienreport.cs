@@ -11,6 +11,7 @@ namespace jalletro
 {
     public partial class Sebienreport : BllDisposable
     {
+        private DataTable moTradedeal, moSummary; private ldclasslibrary moLdcommon; private int mnGrossDebtorsCreditors;
         public string ExportCashequivalent(ldclasslibrary loLdcommon, string tcFilepath, string tcXmlfilename, DateTime tdTransactiondate, out DataTable tblFilename, string tcXmlsummaryfilename, int tnOnlycommodityclients, string tcExchangeOperation, int tnGrossDebtorsCreditors)
         {
             StreamWriter cashequivalentclients = null;
@@ -81,6 +82,7 @@ namespace jalletro
                 string lcSqlstring = "SELECT SEBI_FILEHEADER,INTL_FILEIDENTIFICATION FROM TABLE(FN_TRADEREPORTINGHEADER)";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
                 int lnResult = loLdcommon.moDataadapter.Fill(tblFilename);
+                tblFilename.Columns.Add("FILE_NAME", typeof(string));
 
                 DataTable tblSetupdata = loLdcommon.getsetupparameters(1, 5);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
@@ -124,6 +126,7 @@ namespace jalletro
 
                     return null;
                 }
+                moTradedeal = tblTradedeal; moSummary = tblSummary; moLdcommon = loLdcommon; mnGrossDebtorsCreditors = tnGrossDebtorsCreditors;
                 Thread TMFFcashequivalentclentsthreadvariable = null;
                 Thread TMFFfotpositionscashequivalentof = null;
                 Thread TMTMcontrolcashequivalentclients = null;
@@ -137,7 +140,7 @@ namespace jalletro
                     {
                         case "TMFFSTTCLIENTDEB":
                             string lcClientfilename = string.Empty;
-                            lcClientfilename = lcFilepath + @"\" + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim()
+                            lcClientfilename = lcFilepath + Path.DirectorySeparatorChar + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim() + "_" + Convert.ToString(tblDataformat.Rows[i]["FORMAT"]).Trim()
                                 + "_" + tdTransactiondate.ToString("yyMMdd") + ".txt";
 
                             DataRow row3 = tblFilename.NewRow();
@@ -166,7 +169,7 @@ namespace jalletro
                             break;
                         case "TMFFSTTFFPOSITIONDEB":
                             string lcPositionfilename = string.Empty;
-                            lcPositionfilename = lcFilepath + @"\" + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim()
+                            lcPositionfilename = lcFilepath + Path.DirectorySeparatorChar + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim() + "_" + Convert.ToString(tblDataformat.Rows[i]["FORMAT"]).Trim()
                                 + "_" + tdTransactiondate.ToString("yyMMdd") + ".txt";
 
                             DataRow row4 = tblFilename.NewRow();
@@ -197,7 +200,7 @@ namespace jalletro
                         case "TMTMSTAFFTCLIENT":
 
                             string lcControlfilename = string.Empty;
-                            lcControlfilename = lcFilepath + @"\" + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim()
+                            lcControlfilename = lcFilepath + Path.DirectorySeparatorChar + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim() + "_" + Convert.ToString(tblDataformat.Rows[i]["FORMAT"]).Trim()
                                 + "_" + tdTransactiondate.ToString("yyMMdd") + ".txt";
 
                             DataRow row1 = tblFilename.NewRow();
@@ -228,7 +231,7 @@ namespace jalletro
                         case "TMTMSTAFFTPROCESSDEB":
 
                             string lcProcessfilename = string.Empty;
-                            lcProcessfilename = lcFilepath + @"\" + Convert.ToString(tblDataformat.Rows[0]["DATAFILENAME"]).Trim()
+                            lcProcessfilename = lcFilepath + Path.DirectorySeparatorChar + Convert.ToString(tblDataformat.Rows[i]["DATAFILENAME"]).Trim()
                                 + "_" + tdTransactiondate.ToString("yyMMdd") + ".txt";
 
                             DataRow row2 = tblFilename.NewRow();
@@ -258,7 +261,7 @@ namespace jalletro
                             break;
                         case "TMTMTMCPMATCHTRADE":
                             string lcMatchtradefilename = string.Empty;
-                            lcMatchtradefilename = lcFilepath + @"\BNF_" + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim()
+                            lcMatchtradefilename = lcFilepath + Path.DirectorySeparatorChar + "BNF_" + Convert.ToString(tblSetupdata.Rows[0]["TOP_DIRNAME"]).Trim()
                                 + "_" + tdTransactiondate.ToString("yyMMdd") + ".txt";
 
                             DataRow row5 = tblFilename.NewRow();
@@ -288,7 +291,7 @@ namespace jalletro
                             break;
                         case "TMDMTMCPSTTFSTMATCH":
                             string lcMatchdeliveryfilename = string.Empty;
-                            lcMatchdeliveryfilename = lcFilepath + @"\DSF_" + tdTransactiondate.ToString("yyMMdd") + ".txt";
+                            lcMatchdeliveryfilename = lcFilepath + Path.DirectorySeparatorChar + "DSF_" + tdTransactiondate.ToString("yyMMdd") + ".txt";
 
                             DataRow row6 = tblFilename.NewRow();
                             row6["FILE_NAME"] = lcMatchdeliveryfilename;
@@ -416,7 +419,7 @@ namespace jalletro
                 tblDataformat?.Dispose();
                 tblDataformat = null;
 
-                return "OK";
+                return loLdcommon.gcErrormessage.StartsWith("OK") ? "OK" : null;
             }
             catch (Exception ex)
             {
@@ -463,6 +466,42 @@ namespace jalletro
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
+            }
+        }
+
+        // The workers of ExportCashequivalent: the trade files take the trade records, the position, control and delivery files the summary
+        // records, one line a record in the header's layout (the wider one when tnGrossDebtorsCreditors is not 0).
+        private void tmffclients(StreamWriter toWriter) { writecashequivalentrecords(toWriter, moTradedeal, "tmffclients"); }
+        private void tmffpositions(StreamWriter toWriter) { writecashequivalentrecords(toWriter, moSummary, "tmffpositions"); }
+        private void control(StreamWriter toWriter) { writecashequivalentrecords(toWriter, moSummary, "control"); }
+        private void process(StreamWriter toWriter) { writecashequivalentrecords(toWriter, moTradedeal, "process"); }
+        private void matchtradedata(StreamWriter toWriter) { writecashequivalentrecords(toWriter, moTradedeal, "matchtradedata"); }
+        private void matchDeliverydata(StreamWriter toWriter) { writecashequivalentrecords(toWriter, moSummary, "matchDeliverydata"); }
+
+        private void writecashequivalentrecords(StreamWriter toWriter, DataTable toRecords, string tcWorker)
+        {
+            try
+            {
+                string lcFields = "ORDER_NUMBER|EXECUTION_BROKER|EXECUTION_BRANCH|TRANSACTION_DATE|EXECUTION_TIME_IN_EXCHANGE|EXPIRY_DATE|BUY_SELL_INDICATOR"
+                    + "|CLOSE_OUT|EXERCISE|ASSIGNMET_OPEN_POSITION|SCHEME|INSTRUMENT_NAME|CONTRACT_EXPIRY_DATE|TRADE_NUMBER|CONTRACT_MULTIPLIER|CONTRACT_VALUE"
+                    + "|PRICE|PREMIUM_VALUE|ORDER_PREMIUM_VALUE|PRINCIPAL_CLIENT_CODE|CLIENT_CODE"
+                    + (mnGrossDebtorsCreditors == 0 ? "" : "|PORTFOLIO|ACCOUNTPINNO|ACCOUNTINTERMEDIARYID|ACCOUNTINTERMEDIARYCPID|REFERENCETIME|EXCHANGEORDERID|EXEUCTIONBROKERTRADERID|BROKERORDERTIME")
+                    + "|RESERVED_FILLER_1|RESERVED_FILLER_2|RESERVED_FILLER_3|RESERVED_FILLER_4|RESERVED_FILLER_5|RESERVED_FILLER_6|RESERVED_FILLER_7|RESERVED_FILLER_8|RESERVED_FILLER_9|RESERVED_FILLER_10";
+                string[] laFields = lcFields.Split('|');
+                foreach (DataRow loRow in toRecords.Rows)
+                {
+                    string[] laValues = new string[laFields.Length];
+                    for (int i = 0; i < laFields.Length; i++)
+                    {
+                        object loValue = toRecords.Columns.Contains(laFields[i]) ? loRow[laFields[i]] : null;
+                        laValues[i] = loValue is DateTime ldValue ? ldValue.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) : Convert.ToString(loValue).Trim();
+                    }
+                    toWriter.WriteLine(string.Join("|", laValues));
+                }
+            }
+            catch (Exception ex)
+            {
+                moLdcommon.gcErrormessage = "Function Error : " + ex.Message + Environment.NewLine + "Source Method : " + tcWorker;
             }
         }
     }
