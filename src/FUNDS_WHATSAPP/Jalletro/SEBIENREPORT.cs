@@ -70,12 +70,12 @@ namespace jalletro
 
                 #region 	***** Get filename to export from pk_reconciliations *****
                 tblFilename = new DataTable();
-                lcSql = "sp_sebi_createfile";
+                lcSql = "select cast(null as varchar2(500)) cfile_name from dual where 1=0";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(tblFilename);
 
                 tblRecon = loLdcommon.getsetupparameters(1, 5);
-                if (loLdcommon.gcErrormessage.Substring(0, 2) != "OV")
+                if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                     tblXml?.Dispose();
@@ -123,25 +123,25 @@ namespace jalletro
                     switch (Convert.ToString(tblReporttype.Rows[lnCount]["I_TYPE"]).Trim())
                     {
                         case "FS":
-                            lcFilename = lcFilepath + "\\ONHANDFUNDBAL_" + tdTransactiondate.ToString("yyyy-MM-dd") + ".csv";
+                            lcFilename = lcFilepath + Path.DirectorySeparatorChar + "ONHANDFUNDBAL_" + tdTransactiondate.ToString("yyyy-MM-dd") + ".csv";
                             break;
                         case "FP":
                             if(tblFinancialmonth.Rows.Count!=0)
-                                lcFilename = lcFilepath + "\\PROFITLOSSREALISED_" + Convert.ToString(tblFinancialmonth.Rows[0]["session_startdate"]).Trim() + "-" + tdTransactiondate.ToString("yyyy-MM-dd")+".csv";
+                                lcFilename = lcFilepath + Path.DirectorySeparatorChar + "PROFITLOSSREALISED_" + Convert.ToDateTime(tblFinancialmonth.Rows[0]["session_startdate"]).ToString("yyyy-MM-dd") + "-" + tdTransactiondate.ToString("yyyy-MM-dd")+".csv";
                             else
-                                lcFilename = lcFilepath + "\\PROFITLOSSREALISED_"  + tdTransactiondate.ToString("yyyy-MM-dd")+".csv";
+                                lcFilename = lcFilepath + Path.DirectorySeparatorChar + "PROFITLOSSREALISED_"  + tdTransactiondate.ToString("yyyy-MM-dd")+".csv";
                             break;
                         case "AC":
                             if(tblFinancialmonth.Rows.Count!=0)
-                                lcFilename = lcFilepath + "\\ACTIVETRADERSCOUNT_" + Convert.ToString(tblFinancialmonth.Rows[0]["session_startdate"]).Trim() + "-" + tdTransactiondate.ToString("dd-MM-yyyy") + ".csv";
+                                lcFilename = lcFilepath + Path.DirectorySeparatorChar + "ACTIVETRADERSCOUNT_" + Convert.ToDateTime(tblFinancialmonth.Rows[0]["session_startdate"]).ToString("dd-MM-yyyy") + "-" + tdTransactiondate.ToString("dd-MM-yyyy") + ".csv";
                             else
-                                lcFilename = lcFilepath + "\\ACTIVETRADERSCOUNT_" + tdTransactiondate.ToString("dd-MM-yyyy") + ".csv";
+                                lcFilename = lcFilepath + Path.DirectorySeparatorChar + "ACTIVETRADERSCOUNT_" + tdTransactiondate.ToString("dd-MM-yyyy") + ".csv";
                             break;
                         case "CF":
-                            lcFilename = lcFilepath + "\\DIVISIONFUNDBAL_" + tdTransactiondate.ToString("yyyy-MM-dd") + ".csv";
+                            lcFilename = lcFilepath + Path.DirectorySeparatorChar + "DIVISIONFUNDBAL_" + tdTransactiondate.ToString("yyyy-MM-dd") + ".csv";
                             break;
                         case "FI":
-                            lcFilename = lcFilepath + "\\FUNDOUTFLOW_" + tdTransactiondate.ToString("yyyy-MM-dd") + ".csv";
+                            lcFilename = lcFilepath + Path.DirectorySeparatorChar + "FUNDOUTFLOW_" + tdTransactiondate.ToString("yyyy-MM-dd") + ".csv";
                             break;
                         default:
                             break;
@@ -236,7 +236,7 @@ namespace jalletro
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
