@@ -17,3 +17,30 @@ CREATE TABLE sd_pricetx (symbol varchar(20), financialyear integer, pricedate da
 CREATE TABLE pldetail (plcode varchar(20), activestatus integer, plstype varchar(5));
 CREATE TABLE em_rmaecl (firmnumber varchar(20), accountid varchar(20), symbolid varchar(20), sugtquantity numeric);
 CREATE TABLE glcommodity (symbolid varchar(20), symbol varchar(20), descrip varchar(100), decimalpoint integer);
+
+-- Downstream
+CREATE SCHEMA adv;
+CREATE TABLE adv.tbl_portfolio_position_history (fund_position_id integer, balance_date date, hy_accountchequeno varchar(20), financialyear integer,
+  cashaccount varchar(20), firmnumber varchar(20), branch_id varchar(10), net_shares numeric);
+CREATE TABLE adv.tbl_hy_accountcheque (hy_accountchequeno varchar(20), financialyear integer, firmnumber varchar(20), branch_id varchar(10), broker_accno varchar(20));
+CREATE TABLE adv.dpa_portfolio_header (cashaccount varchar(20), financialyear integer, firmnumber varchar(20), branch_id varchar(10));
+CREATE TABLE adv.tbl_broker_cashaccount (firmnumber varchar(20), branch_id varchar(10), portfoliono varchar(20), brokeracccode varchar(20), scripcode varchar(20));
+CREATE TABLE adv.tbl_fund_full_detail (fundid integer, fundcode varchar(20), title varchar(100), investmenttype integer, cost_of_investment numeric,
+  period_id integer, firmnumber varchar(20), start_date date, mgmt_fees_perf integer);
+CREATE TABLE btbl_period_def (period_id integer, finyear integer, start_date date, end_date date);
+CREATE TABLE adv.tbl_fund_management_performance_fees (fund_management_performance_fees_id integer, fund_id integer, period_id integer,
+  financed_cost_of_investment numeric, qualifying numeric, hurdle_rate numeric, actual_weight numeric, whole_rule integer, calendar_rule integer,
+  high_prior_yr_cost numeric, weight numeric, asset_value numeric, return_needed numeric, mgmt_fees_perf integer, min_max integer, charge_rule integer,
+  perf_fee_comp integer, customer varchar(20), inception_rule integer, sdl_tax integer, fee_rule integer, ignore_sec_switch_tax integer);
+CREATE TABLE adv.tbl_customer_margin_types (customer_margin_type_id integer, customer_id integer, 守機 varchar(20), scrip varchar(20), violation_type integer,
+  contract_effect_date date, customer_custom_days_id integer);
+CREATE TABLE adv.tbl_asset_management_fee (asset_man_fee_id integer, firmnumber varchar(20), branchid varchar(10), effectdate date, expirydate date, charging_fee_daily numeric);
+CREATE TABLE adv.tbl_daily_pricing_level (daily_pricing_level_id integer, branch_id varchar(10), stock_ex_type varchar(10), segment_id varchar(10));
+CREATE TABLE adv.tbl_branch_account (firmnumber varchar(20), broker_accno varchar(20), stock_ex_type varchar(10), segment_id varchar(10), sellonly integer);
+CREATE TABLE adv.tbl_investor_nav_quotation (position_id integer, firmnumber varchar(20), branch_id varchar(10), broker_accno varchar(20), balance_date date,
+  financialyear integer, securitycode varchar(20), net_shares numeric, clprice numeric);
+CREATE TABLE adv.tbl_investor_account_nav_limit (firmnumber varchar(20), branch_id varchar(10), broker_accno varchar(20), balance_date date, financialyear integer,
+  net_shares numeric);
+-- the close price of each security on a NAV date, one row a security
+CREATE VIEW v_stock_price_security_level AS SELECT firmnumber, branch_id, broker_accno, balance_date, financialyear, securitycode, MAX(clprice) clprice
+  FROM adv.tbl_investor_nav_quotation GROUP BY firmnumber, branch_id, broker_accno, balance_date, financialyear, securitycode;

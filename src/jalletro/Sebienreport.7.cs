@@ -52,7 +52,7 @@ namespace jalletro
                 DateTime ldpreviousallocdate = tdPreviousallocdate;
 
                 lcSQLCmd = string.Empty;
-		lcSQLCmd += @";With a as ( ";
+		lcSQLCmd += @"With a as ( ";
 		lcSQLCmd += @"SELECT fund_position_id,";
 		lcSQLCmd += @"           balance_date,";
 		lcSQLCmd += @"           c.scripcode";
@@ -102,10 +102,10 @@ namespace jalletro
 		lcSQLCmd += @"                       b.start_date,";
 		lcSQLCmd += @"                                              b.end_date,";
 		lcSQLCmd += @"                       c.financed_cost_of_investment,";
-		lcSQLCmd += @"                       c.qualifying,--x";
+		lcSQLCmd += @"                       c.qualifying,";
 		lcSQLCmd += @"                       c.hurdle_rate,           ";
 		lcSQLCmd += @"                       c.actual_weight,";
-		lcSQLCmd += @"                       c.whole_rule,--m"; 
+		lcSQLCmd += @"                       c.whole_rule,"; 
 		lcSQLCmd += @"                       c.calendar_rule,";
 		lcSQLCmd += @"                       c.high_prior_yr_cost,";
 		lcSQLCmd += @"                       c.weight,";
@@ -122,7 +122,7 @@ namespace jalletro
 		lcSQLCmd += @"                       c.FEE_RULE,";
 		lcSQLCmd += @"                       c.IGNORE_SEC_SWITCH_TAX,";
 		lcSQLCmd += @"                       d.customer_margin_type_id,";
-		lcSQLCmd += @"                       d.守機,--n";
+		lcSQLCmd += @"                       d.守機,";
 		lcSQLCmd += @"                       d.scrip,";
 		lcSQLCmd += @"                       d.violation_type,";
 		lcSQLCmd += @"                       d.contract_effect_date,";
@@ -142,7 +142,7 @@ namespace jalletro
 		lcSQLCmd += @"                                                   AND contract_effect_date <= TO_DATE(:TDTRANSACTIONDATE1,'DD/MM/YYYY'))";
 
 		lcSQLCmd += @"                WHERE a.firmnumber = :FIRMNUMBER";
-		lcSQLCmd += @"                  AND TO_CHAR(a.start_date,'yyyymm') = TO_CHAR (ADD_MONTHS(:TDTRANSACTIONDATE,-1 * DECODE(c.mgmt_fees_perf,1,nvl(charge_rule,-1),0)),'yyyymm')";
+		lcSQLCmd += @"                  AND TO_CHAR(a.start_date,'yyyymm') = TO_CHAR (ADD_MONTHS(TO_DATE(:TDTRANSACTIONDATE,'DD/MM/YYYY'),-1 * DECODE(c.mgmt_fees_perf,1,nvl(charge_rule,-1),0)),'yyyymm')";
 		lcSQLCmd += @"                  AND nvl(b.FINYEAR,9999) IN (CASE WHEN :NFINANCIALYEAR = 0 THEN B.FINYEAR ELSE :NFINANCIALYEAR END)";
 		lcSQLCmd += @"                  AND a.mgmt_fees_perf = 1";
 		lcSQLCmd += @"                       )";
@@ -168,10 +168,10 @@ namespace jalletro
 		lcSQLCmd += @"        AND D.SEGMENT_ID = E.SEGMENT_ID";
 		lcSQLCmd += @"        AND SELLONLY = :NDUMMYID6";
 		lcSQLCmd += @"        AND BROKER_ACCNO = :CBROKERACCCODE                                       ) DAILY_PRICING_LEVEL_ID, ";
-		lcSQLCmd += @"                       qualifying,--x";
+		lcSQLCmd += @"                       qualifying,";
 		lcSQLCmd += @"                       hurdle_rate,           ";
 		lcSQLCmd += @"                       actual_weight,";
-		lcSQLCmd += @"                       whole_rule,--m"; 
+		lcSQLCmd += @"                       whole_rule,"; 
 		lcSQLCmd += @"                       calendar_rule,";
 		lcSQLCmd += @"                       high_prior_yr_cost,";
 		lcSQLCmd += @"                       weight,";
@@ -188,7 +188,7 @@ namespace jalletro
 		lcSQLCmd += @"                       FEE_RULE,";
 		lcSQLCmd += @"                       IGNORE_SEC_SWITCH_TAX,";
 		lcSQLCmd += @"                       customer_margin_type_id,";
-		lcSQLCmd += @"                       守機,--n";
+		lcSQLCmd += @"                       守機,";
 		lcSQLCmd += @"                       scrip,";
 		lcSQLCmd += @"                       violation_type,";
 		lcSQLCmd += @"                       contract_effect_date,";
@@ -200,29 +200,25 @@ namespace jalletro
 		lcSQLCmd += @"SELECT a.asset_value + a.return_needed -";
 
 
-		lcSQLCmd += @"       NVL((SELECT SUM(V.CLPRICE * N.NET_SHARES) *";
-		lcSQLCmd += @"                   (SELECT COST_OF_INVESTMENT FROM CTE)";
-		lcSQLCmd += @"          FROM ADV.TB";
-		lcSQLCmd += @"		  BL_INVESTOR_NAV_QUOTATION N, v_stock_price_security_level V,";
+		lcSQLCmd += @"       NVL((SELECT SUM(V.CLPRICE * N.NET_SHARES)";
+		lcSQLCmd += @"          FROM ADV.TBL_INVESTOR_NAV_QUOTATION N, v_stock_price_security_level V,";
 		lcSQLCmd += @" (SELECT balance_date valuedate,b.minbroker_accno minbroker_accno,b.minfirmnumber minfirmnumber from (";
 		lcSQLCmd += @"		SELECT MAX(balance_date) balance_date,";
-		lcSQLCmd += @"           -1 * changetype minbroker_accno,";
+		lcSQLCmd += @"           broker_accno minbroker_accno,";
 		lcSQLCmd += @"           financialyear * -1 minfirmnumber";
 		lcSQLCmd += @"  FROM adv.tbl_investor_account_nav_limit";
 		lcSQLCmd += @" WHERE NET_SHARES <> 0";
 		lcSQLCmd += @"  AND firmnumber = :FIRMNUMBER54";
 		lcSQLCmd += @"  AND branch_id = '00001'";
 		lcSQLCmd += @"   AND balance_date >= (TO_DATE(:TDFINANCEDATE1,'DD/MM/YYYY'))";
-		lcSQLCmd += @" GROUP BY changetype,";
-		lcSQLCmd += @"           financialyear * -1--GROUP BY broker_accno,";
-		lcSQLCmd += @"--         financialyear * -1";
+		lcSQLCmd += @" GROUP BY broker_accno,";
+		lcSQLCmd += @"           financialyear * -1";
 		lcSQLCmd += @" ) b ";
 		lcSQLCmd += @" )  a";
-		lcSQLCmd += @"		 WHERE N.firmnumber = a.minfirmnumber";
+		lcSQLCmd += @"		 WHERE N.firmnumber = :FIRMNUMBER54";
 		lcSQLCmd += @"         AND N.broker_accno = a.minbroker_accno  ";
 		lcSQLCmd += @"            AND N.BALANCE_DATE = a.valuedate";
 		lcSQLCmd += @"            AND N.FINANCIALYEAR = a.minfirmnumber * -1";
-		lcSQLCmd += @"            AND t.FIRMNUMBER = N.FIRMNUMBER";
 		lcSQLCmd += @"            AND V.firmnumber = N.firmnumber";
 		lcSQLCmd += @"            AND V.branch_id = N.branch_id";
 		lcSQLCmd += @"            AND V.broker_accno = N.BROKER_ACCNO";
@@ -230,7 +226,7 @@ namespace jalletro
 		lcSQLCmd += @"            AND V.FINANCIALYEAR = N.FINANCIALYEAR";
 		lcSQLCmd += @"            AND V.SECURITYCODE = N.SECURITYCODE";
 		lcSQLCmd += @"            AND N.SECURITYCODE <> '000001'";
-		lcSQLCmd += @"            AND N.position_id = a.fund_position_id)";
+		lcSQLCmd += @"            AND N.position_id = p.fund_position_id) * a.cost_of_investment";
 		lcSQLCmd += @"      ,0)               VALUE_START_PERIOD";
 		       
 		lcSQLCmd += @",";
@@ -245,10 +241,10 @@ namespace jalletro
 		lcSQLCmd += @"       a.high_prior_yr_cost                    high_prior_yr_cost,";
 		lcSQLCmd += @"       a.CHARGING_FEE_DAILY                    CHARGING_FEE_DAILY,";
 		lcSQLCmd += @"       a.DAILY_PRICING_LEVEL_ID                DAILY_PRICING_LEVEL_ID,";
-		lcSQLCmd += @"       a.qualifying                            qualifying,--x";
+		lcSQLCmd += @"       a.qualifying                            qualifying,";
 		lcSQLCmd += @"       a.hurdle_rate                           hurdle_rate,           ";
 		lcSQLCmd += @"       a.actual_weight                         actual_weight,";
-		lcSQLCmd += @"       a.whole_rule                            whole_rule,--m"; 
+		lcSQLCmd += @"       a.whole_rule                            whole_rule,"; 
 		lcSQLCmd += @"       a.calendar_rule                         calendar_rule,";
 		lcSQLCmd += @"       a.weight                                weight,";
 		lcSQLCmd += @"       a.fund_management_performance_fees_id   fund_management_performance_fees_id,";
@@ -262,39 +258,38 @@ namespace jalletro
 		lcSQLCmd += @"       a.FEE_RULE                              FEE_RULE,";
 		lcSQLCmd += @"       a.IGNORE_SEC_SWITCH_TAX                 IGNORE_SEC_SWITCH_TAX,";
 		lcSQLCmd += @"       a.customer_margin_type_id               customer_margin_type_id,";
-		lcSQLCmd += @"       a.守機                       守機,--n";
+		lcSQLCmd += @"       a.守機                       守機,";
 		lcSQLCmd += @"       a.scrip                                 scrip,";
 		lcSQLCmd += @"       a.violation_type                        violation_type,";
 		lcSQLCmd += @"       a.contract_effect_date                  contract_effect_date,";
 		lcSQLCmd += @"       a.customer_custom_days_id               customer_custom_days_id";
 		lcSQLCmd += @"";
-		lcSQLCmd += @"  FROM CTE a, A";
+		lcSQLCmd += @"  FROM CTE a, A p";
 		lcSQLCmd += @"";
-		lcSQLCmd += @" WHERE (a.asset_value + a.return_needed) - NVL((SELECT SUM(V.CLPRICE * N.NET_SHARES) * MIN(COST_OF_INVESTMENT)";
+		lcSQLCmd += @" WHERE (a.asset_value + a.return_needed) - NVL((SELECT SUM(V.CLPRICE * N.NET_SHARES)";
 
 		
 		lcSQLCmd += @"          FROM ADV.TBL_INVESTOR_NAV_QUOTATION N, v_stock_price_security_level V,";
 		lcSQLCmd += @" (SELECT balance_date valuedate,b.minbroker_accno minbroker_accno,b.minfirmnumber minfirmnumber from (";
 		lcSQLCmd += @"		SELECT MAX(balance_date) balance_date,";
-		lcSQLCmd += @"           -1 * changetype minbroker_accno,";
+		lcSQLCmd += @"           broker_accno minbroker_accno,";
 		lcSQLCmd += @"           financialyear * -1 minfirmnumber";
 		lcSQLCmd += @"  FROM adv.tbl_investor_account_nav_limit";
 		lcSQLCmd += @" WHERE NET_SHARES <> 0";
 		lcSQLCmd += @"  AND firmnumber = :FIRMNUMBER66";
 		lcSQLCmd += @"   AND balance_date >= (TO_DATE(:TDFINANCEDATE,'DD/MM/YYYY'))";
 		lcSQLCmd += @"  AND branch_id = '00001'";
-		lcSQLCmd += @" GROUP BY changetype,";
-		lcSQLCmd += @"           financialyear * -1--GROUP BY broker_accno,";
-		lcSQLCmd += @"--         financialyear * -1";
+		lcSQLCmd += @" GROUP BY broker_accno,";
+		lcSQLCmd += @"           financialyear * -1";
 		lcSQLCmd += @" ) b ";
 		lcSQLCmd += @" )  a";
 
-		lcSQLCmd += @"         WHERE N.firmnumber = a.minfirmnumber";
+		lcSQLCmd += @"         WHERE N.firmnumber = :FIRMNUMBER66";
 		lcSQLCmd += @"         AND N.broker_accno = a.minbroker_accno ";
 		lcSQLCmd += @"        AND N.BALANCE_DATE = a.valuedate ";
 		lcSQLCmd += @"            AND N.FINANCIALYEAR = a.minfirmnumber * -1";
 		lcSQLCmd += @"            AND N.firmnumber = :FIRMNUMBER36";
-		lcSQLCmd += @"            AND N.position_id = a.fund_position_id";
+		lcSQLCmd += @"            AND N.position_id = p.fund_position_id";
 		lcSQLCmd += @"            AND V.firmnumber = N.firmnumber";
 		lcSQLCmd += @"            AND V.branch_id = N.branch_id";
 		lcSQLCmd += @"            AND V.broker_accno = N.BROKER_ACCNO";
@@ -302,7 +297,7 @@ namespace jalletro
 		lcSQLCmd += @"            AND V.FINANCIALYEAR = N.FINANCIALYEAR";
 		lcSQLCmd += @"            AND V.SECURITYCODE = N.SECURITYCODE";
 		lcSQLCmd += @"            AND N.SECURITYCODE <> '000001'";
-		lcSQLCmd += @"),";
+		lcSQLCmd += @") * a.cost_of_investment,";
 		lcSQLCmd += @"0";
 		lcSQLCmd += @")>0";
 
@@ -332,7 +327,7 @@ namespace jalletro
                 loCommand.Parameters.Add("NDUMMYDATE4", ldpreviousallocdate.ToString("dd/MM/yyyy"));
                 loCommand.Parameters.Add("NFINANCIALYEAR", loLdcommon.gnFinancialyear);
                 loCommand.Parameters.Add("NDUMMYID7", 000001);
-                loCommand.Parameters.Add("NDUMMYID6", 0);
+                loCommand.Parameters.Add("NDUMMYID6", (object)0);
                 loCommand.Parameters.Add("NBRANCH_ID32", "00001");
                 loCommand.Parameters.Add("nBRANCHID1499", "00001");
                 loCommand.Parameters.Add("CBROKERACCCODE", "03000097");

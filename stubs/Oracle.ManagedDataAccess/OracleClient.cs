@@ -200,6 +200,19 @@ namespace Oracle.ManagedDataAccess.Client
             return tcSql;
         }
 
+        // ora2pg appends "aliasN" to a scalar sub-query compared in a join condition (ON x = (SELECT ...) aliasN WHERE ...): drop it there.
+        static string DropScalarAlias(string tcSql)
+        {
+            for (Match loMatch = Regex.Match(tcSql, @"\)(\s+alias\d+)\b"); loMatch.Success; loMatch = loMatch.NextMatch())
+            {
+                int lnDepth = 0, i = loMatch.Index;
+                for (; i >= 0 && (lnDepth += tcSql[i] == ')' ? 1 : tcSql[i] == '(' ? -1 : 0) > 0; i--) { }
+                if (Regex.IsMatch(tcSql.Substring(0, Math.Max(i, 0)), @"[=<>]\s*$"))
+                    return DropScalarAlias(tcSql.Remove(loMatch.Groups[1].Index, loMatch.Groups[1].Length));
+            }
+            return tcSql;
+        }
+
         static string Ora2pg(string tcSql)
         {
             string lcDir = Path.Combine(Path.GetTempPath(), "ora2pg-" + Guid.NewGuid().ToString("N"));
@@ -217,7 +230,7 @@ namespace Oracle.ManagedDataAccess.Client
                 }
                 string lcOut = File.ReadAllText(Path.Combine(lcDir, "out.sql"));
                 lcOut = lcOut.Substring(lcOut.IndexOf("ON_ERROR_STOP ON", StringComparison.Ordinal) + 16).Trim();
-                return lcOut.TrimEnd(';');
+                return DropScalarAlias(lcOut.TrimEnd(';'));
             }
             finally
             {
