@@ -2,3 +2,6 @@
 CREATE FUNCTION to_date(timestamptz, text) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1::date';
 CREATE FUNCTION to_date(timestamp, text) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1::date';
 CREATE FUNCTION to_date(date, text) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1';
+-- CashequivalentSummary (NVL(NTC.CUSTODIAN_ID,00) = COMMODITY_MEMBER.CUSTODIANID): Oracle compares a number with a string by converting the string to a number.
+CREATE FUNCTION ora_numeric_eq_text(numeric, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2::numeric';
+CREATE OPERATOR = (LEFTARG = numeric, RIGHTARG = text, FUNCTION = ora_numeric_eq_text);
