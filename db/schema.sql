@@ -9,7 +9,8 @@ CREATE TABLE userimportfilesstat (statid integer PRIMARY KEY, firmnumber varchar
 -- JalletroLedgerbalance
 CREATE TABLE sd_flttx (firmnumber varchar(20), accountid varchar(20), symbol varchar(20), sugtquantity numeric, sdsalquantity numeric);
 CREATE TABLE ac_codetx (accountid varchar(20), cliname varchar(100), dealer_team varchar(20), faid varchar(20), plcode varchar(20), activestatus integer, branchid varchar(20),
-  family varchar(20), subfamily varchar(20), dealer varchar(20), curdealer varchar(20), teamleader varchar(20), introducer varchar(20), relationshipcode varchar(20));
+  family varchar(20), subfamily varchar(20), dealer varchar(20), curdealer varchar(20), teamleader varchar(20), introducer varchar(20), relationshipcode varchar(20),
+  firmnumber varchar(20));
 CREATE TABLE glsymbole (symbol varchar(20), symbolid varchar(20), decimalpoint integer, class varchar(10));
 CREATE TABLE fa_codetx (faid varchar(20), faname varchar(100));
 CREATE TABLE ms_bondane (symbol varchar(20), floatstatus varchar(5));
@@ -106,3 +107,9 @@ CREATE TABLE ntc (firmnumber varchar(20), commodityfirmnumber varchar(20), accou
   trade_margin_rate numeric, extended_firm_no varchar(20), extended_owner_id varchar(10), extended_acct_id varchar(10), record_sequence numeric, demat_account_number varchar(30),
   proxycard varchar(10), proxyvote varchar(10), custodian_account_id varchar(20), custodian_safekeeping_account varchar(30), pointout_entity varchar(20), fdr_depositary varchar(2),
   dg_fdr varchar(2), source_transcode varchar(10), maturity_date date, tips_inflation_factor numeric, tips_principal_amount numeric);
+-- DebtorCreditorLedgerbalance
+CREATE TABLE ac_ledgertx (firmnumber varchar(20), financialyear integer, accountid varchar(20), voucherno varchar(20), voucherdate date,
+  vouchertype varchar(5), drcr varchar(1), amount numeric, cancelflag integer, postflag integer);
+CREATE TABLE ac_billtx (firmnumber varchar(20), accountid varchar(20), billno varchar(20), billdate integer, paydate integer, drcr varchar(1),
+  billamount numeric, cancelflag integer);
+CREATE TABLE ac_clientbal (firmnumber varchar(20), accountid varchar(20), drcr varchar(1), amount numeric);
