@@ -17,3 +17,11 @@ CREATE TABLE sd_pricetx (symbol varchar(20), financialyear integer, pricedate da
 CREATE TABLE pldetail (plcode varchar(20), activestatus integer, plstype varchar(5));
 CREATE TABLE em_rmaecl (firmnumber varchar(20), accountid varchar(20), symbolid varchar(20), sugtquantity numeric);
 CREATE TABLE glcommodity (symbolid varchar(20), symbol varchar(20), descrip varchar(100), decimalpoint integer);
+
+-- SebiBankPledge_unpledge
+CREATE TABLE bankpledge_request (firmnumber varchar(20), requestno varchar(20), lineno integer, accountid varchar(20), isin varchar(12), trantype varchar(10),
+  quantity numeric, requestdate date, approvaldate date, exchangepledge integer, bankcode varchar(20), enterby varchar(30), remarks varchar(100), status varchar(1));
+CREATE TABLE bankpledge_account (firmnumber varchar(20), accountid varchar(20), depository varchar(4), dpid varchar(16), beneficiaryaccno varchar(16), recordstatus varchar(1));
+CREATE TABLE pledgebank (firmnumber varchar(20), bankcode varchar(20), bankname varchar(100), dpid varchar(16), clientid varchar(16));
+CREATE TABLE isin_master (isin varchar(12), isinname varchar(100));
+CREATE TABLE isin_closeprice (isin varchar(12), exchangecode varchar(10), pricedate date, closeprice numeric);
