@@ -25,3 +25,7 @@ CREATE TABLE bankpledge_account (firmnumber varchar(20), accountid varchar(20), 
 CREATE TABLE pledgebank (firmnumber varchar(20), bankcode varchar(20), bankname varchar(100), dpid varchar(16), clientid varchar(16));
 CREATE TABLE isin_master (isin varchar(12), isinname varchar(100));
 CREATE TABLE isin_closeprice (isin varchar(12), exchangecode varchar(10), pricedate date, closeprice numeric);
+
+-- SebiBankPledge_unpledge_export
+CREATE TABLE slipbook (litemnorm varchar(20), lsliptype varchar(20), lbookno varchar(20), lserialid integer, lserialno integer, p2_rcdcnt integer);
+CREATE TABLE xbs (svpcl_dpid varchar(16));

@@ -195,7 +195,7 @@ namespace jalletro
                 transaction.Commit();
                 long lnSeqno = 1;
                 var lcFilename = String.Empty;
-                lcFilename = lcOutputfilepath + "77054" + tdTransactiondate.ToString("yyMMdd") + "BFC00001" + lnSeqno.ToString().PadLeft(2, '0') + ".txt";
+                lcFilename = Path.Combine(lcOutputfilepath, "77054" + tdTransactiondate.ToString("yyMMdd") + "BFC00001" + lnSeqno.ToString().PadLeft(2, '0') + ".txt");
                 if (File.Exists(lcFilename) == true)
                 {
                     File.Delete(lcFilename);
@@ -324,7 +324,7 @@ namespace jalletro
                 transaction.Commit();
                 lnSeqno = 1;
                 lcFilename = String.Empty;
-                lcFilename = lcOutputfilepath + "CDSL_" + tdTransactiondate.ToString("yyMMdd") + "BFC00001" + lnSeqno.ToString().PadLeft(2, '0') + ".txt";
+                lcFilename = Path.Combine(lcOutputfilepath, "CDSL_" + tdTransactiondate.ToString("yyMMdd") + "BFC00001" + lnSeqno.ToString().PadLeft(2, '0') + ".txt");
                 if (File.Exists(lcFilename) == true)
                 {
                     File.Delete(lcFilename);
@@ -357,7 +357,7 @@ namespace jalletro
                             var lcChar = lnQty.ToString().Trim();
                             var ltDate2 = DateTime.ParseExact(Convert.ToString(ladtinputfile.Rows[row]["AN_DATE2"]), "yyyyMMdd", new CultureInfo("en-US"));
                             DataTable ladt = new DataTable();
-                            lcSqlstring = "SELECT A.SVPCL_DPID FROM XBS A LIMIT 1";
+                            lcSqlstring = "SELECT A.SVPCL_DPID FROM XBS A WHERE ROWNUM = 1";
                             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
                             int lnFilleddata = loLdcommon.moDataadapter.Fill(ladt);
                             sw.WriteLine(lnEntryno.ToString().PadLeft(2, '0') + "," + Convert.ToString(ladt.Rows[0]["SVPCL_DPID"]) + "," + Convert.ToString(ladtinputfile.Rows[row]["TRANSEQNO"]).Trim().PadRight(12, ' ') + "," + Convert.ToString(ladtinputfile.Rows[row]["P3DPID"]).Trim() + Convert.ToString(ladtinputfile.Rows[row]["P3CLIENTID"]).Trim() + "," + Convert.ToString(ladtinputfile.Rows[row]["TRANTYPE"]).Trim() + Convert.ToString(ladtinputfile.Rows[row]["P3ENTERBY"]).Trim() + "," + lcChar + "," + lnFromslipno.ToString().Trim() + ",NSE," + Convert.ToString(ladtinputfile.Rows[row]["P3REMARKS"]).Trim() + "," + tdTransactiondate.ToString("yyyyMMdd") + "," + ltDate2.ToString("yyyyMMdd"));
@@ -427,7 +427,7 @@ namespace jalletro
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
