@@ -29,3 +29,11 @@ CREATE TABLE isin_closeprice (isin varchar(12), exchangecode varchar(10), priced
 -- SebiBankPledge_unpledge_export
 CREATE TABLE slipbook (litemnorm varchar(20), lsliptype varchar(20), lbookno varchar(20), lserialid integer, lserialno integer, p2_rcdcnt integer);
 CREATE TABLE xbs (svpcl_dpid varchar(16));
+
+-- SebiClientPledgeexport
+CREATE TABLE client (clientcode varchar(20), clientname varchar(100), penno varchar(10), party_code varchar(20));
+CREATE TABLE client1 (party_code varchar(20), firm_n varchar(20));
+CREATE TABLE firms (firmnumber varchar(20), seg_fin_year varchar(10), segmentcode varchar(10), exchangecode varchar(10));
+CREATE TABLE charges_sheet_n (seg_fin_year varchar(10), firmnumber varchar(20), exchangecode varchar(10), intcode varchar(10), instpayoutid varchar(20));
+CREATE TABLE institution (instpayoutid varchar(20), instname varchar(100));
+CREATE TABLE ac_step_rev_log (steptypecode varchar(20), seg_fin_year varchar(10), last_n integer, step_n integer, create_by varchar(30), create_dt timestamp, modify_dt timestamp);

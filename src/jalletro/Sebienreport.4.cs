@@ -79,11 +79,11 @@ namespace jalletro
                 ldtTransactions.ReadXml(tcFilename);
                 DataTable ldtTransactions1 = new DataTable();
                 lcSqlstr = string.Empty;
-                lcSqlstr = "select shares.isin_code,isin_name,client.clientcode demat_accid,nvl(client.penno,'') pan,";
+                lcSqlstr = "select client.clientcode demat_accid,nvl(client.penno,'') pan,";
                 lcSqlstr = lcSqlstr + " client.clientname trading_account_name,";
                 lcSqlstr = lcSqlstr + " instname related_party_name from client left outer join ";
                 lcSqlstr = lcSqlstr + " client1 on client.party_code=client1.party_code left outer join ";
-                lcSqlstr = lcSqlstr + " (SELECT seg_fin_year,segmentcode,firmnumber,exchangecode,ifnull(";
+                lcSqlstr = lcSqlstr + " (SELECT seg_fin_year,segmentcode,firmnumber,exchangecode,nvl(";
                 lcSqlstr = lcSqlstr + "  (SELECT instpayoutid FROM charges_sheet_n where";
                 lcSqlstr = lcSqlstr + " charges_sheet_n.seg_fin_year=:FINYEAR";
                 lcSqlstr = lcSqlstr + " and charges_sheet_n.firmnumber=:FIRMNUMBER";
@@ -105,9 +105,10 @@ namespace jalletro
                 long lnI = 1;
                 string lcFilepath = string.Empty;
                 if (tcOperation.Substring(0, 1) == "Y")
-                    lcFilepath = lcDir + @"\" + tdTransactiondate.ToString("ddMMMyyyy") + @"\" + lnI.ToString().PadLeft(2, '0') + @"\S2ST.txt";
+                    lcFilepath = Path.Combine(lcDir, tdTransactiondate.ToString("ddMMMyyyy"), lnI.ToString().PadLeft(2, '0'), "S2ST.txt");
                 else
-                    lcFilepath = lcDir + @"\" + tdTransactiondate.ToString("ddMMMyyyy") + @"\" + lnI.ToString().PadLeft(2, '0') + @"\S2ST.txt";
+                    lcFilepath = Path.Combine(lcDir, tdTransactiondate.ToString("ddMMMyyyy"), lnI.ToString().PadLeft(2, '0'), "S2ST.txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(lcFilepath));
 
                 if (File.Exists(lcFilepath))
                 {
@@ -140,7 +141,7 @@ namespace jalletro
 
                 loLdcommon.gcErrormessage = "";
                 DataTable ldtTpin = loLdAddon.getslipbook(1, 1, "", "NSDL_TPIN", "", loLdcommon);
-                if (loLdcommon.gcErrormessage.Substring(0, 2) != "SEQINTR")
+                if (loLdcommon.gcErrormessage.Substring(0, 2) != "0-")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
@@ -194,7 +195,7 @@ namespace jalletro
                 OracleTransaction loTrans = null;
                 loTrans = loLdcommon.gcConn.BeginTransaction();
                 loUpdcommand1.Transaction = loTrans;
-                loUpdcommand1.CommandText = "update ac_step_rev_log set last_n=:LNO, create_by=:CREATEBY, create_dt=:CREATEDATE,";
+                loUpdcommand1.CommandText = "update ac_step_rev_log set step_n=:LNO, create_by=:CREATEBY, create_dt=:CREATEDATE,";
                 loUpdcommand1.CommandText += " modify_dt=:MODIFYDATE where steptypecode = :STEPCODE";
                 loUpdcommand1.CommandText += " and seg_fin_year=:FINYEAR";
                 OracleParameter loParapcdt5 = loUpdcommand1.Parameters.Add("LNO", Convert.ToInt32(ldtTpin.Rows[0]["step_n"]));
@@ -214,7 +215,7 @@ namespace jalletro
 
                 lnI = 1;
                 lcFilepath = string.Empty;
-                lcFilepath = lcDir + @"\" + tdTransactiondate.ToString("ddMMMyyyy") + @"\" + lnI.ToString().PadLeft(2, '0') + @"\H2MER.txt";
+                lcFilepath = Path.Combine(lcDir, tdTransactiondate.ToString("ddMMMyyyy"), lnI.ToString().PadLeft(2, '0'), "H2MER.txt");
 
                 if (File.Exists(lcFilepath))
                 {
@@ -249,6 +250,7 @@ namespace jalletro
                         + ",".PadRight(8, ' ') + ",".PadRight(20, ' ') + Convert.ToString(ldtTransactions.Rows[i]["reference_no"]).Trim().PadRight(20, ' ')
                         + ",1" + ",".PadRight(8, ' '));
                         lnSerino++;
+                        tcCount++;
                     }
                 }
                 if (lnSerino != 1) // user to generate clientpledge file when pledge transactions available
@@ -312,7 +314,7 @@ namespace jalletro
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
