@@ -113,3 +113,22 @@ CREATE TABLE ac_ledgertx (firmnumber varchar(20), financialyear integer, account
 CREATE TABLE ac_billtx (firmnumber varchar(20), accountid varchar(20), billno varchar(20), billdate integer, paydate integer, drcr varchar(1),
   billamount numeric, cancelflag integer);
 CREATE TABLE ac_clientbal (firmnumber varchar(20), accountid varchar(20), drcr varchar(1), amount numeric);
+-- SebiBankPledge_unpledge
+CREATE TABLE bankpledge_request (firmnumber varchar(20), requestno varchar(20), lineno integer, accountid varchar(20), isin varchar(12), trantype varchar(10),
+  quantity numeric, requestdate date, approvaldate date, exchangepledge integer, bankcode varchar(20), enterby varchar(30), remarks varchar(100), status varchar(1));
+CREATE TABLE bankpledge_account (firmnumber varchar(20), accountid varchar(20), depository varchar(4), dpid varchar(16), beneficiaryaccno varchar(16), recordstatus varchar(1));
+CREATE TABLE pledgebank (firmnumber varchar(20), bankcode varchar(20), bankname varchar(100), dpid varchar(16), clientid varchar(16));
+CREATE TABLE isin_master (isin varchar(12), isinname varchar(100));
+CREATE TABLE isin_closeprice (isin varchar(12), exchangecode varchar(10), pricedate date, closeprice numeric);
+
+-- SebiBankPledge_unpledge_export
+CREATE TABLE slipbook (litemnorm varchar(20), lsliptype varchar(20), lbookno varchar(20), lserialid integer, lserialno integer, p2_rcdcnt integer);
+CREATE TABLE xbs (svpcl_dpid varchar(16));
+
+-- SebiClientPledgeexport
+CREATE TABLE client (clientcode varchar(20), clientname varchar(100), penno varchar(10), party_code varchar(20));
+CREATE TABLE client1 (party_code varchar(20), firm_n varchar(20));
+CREATE TABLE firms (firmnumber varchar(20), seg_fin_year varchar(10), segmentcode varchar(10), exchangecode varchar(10));
+CREATE TABLE charges_sheet_n (seg_fin_year varchar(10), firmnumber varchar(20), exchangecode varchar(10), intcode varchar(10), instpayoutid varchar(20));
+CREATE TABLE institution (instpayoutid varchar(20), instname varchar(100));
+CREATE TABLE ac_step_rev_log (steptypecode varchar(20), seg_fin_year varchar(10), last_n integer, step_n integer, create_by varchar(30), create_dt timestamp, modify_dt timestamp);
