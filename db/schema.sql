@@ -5,6 +5,7 @@
 CREATE TABLE userimportfilesstat (statid integer PRIMARY KEY, firmnumber varchar(20), userid varchar(30), processdate timestamp, filetype varchar(20),
   filename varchar(500), separator varchar(5), qualifier varchar(5), headerrows integer, totalrecords bigint, processedrecords bigint, filesize bigint,
   filedate timestamp, errorrecords integer, totalamount numeric);
+CREATE SEQUENCE userimportfilesstat_seq;
 
 -- JalletroLedgerbalance
 CREATE TABLE sd_flttx (firmnumber varchar(20), accountid varchar(20), symbol varchar(20), sugtquantity numeric, sdsalquantity numeric);

@@ -70,7 +70,7 @@ namespace Ldcommon
         public int setUserImportFilesstat(DateTime tdProcessdate, string tcFiletype, string tcFilename, string tcSeparator, string tcQualifier, int tnHeaderrows,
             long tnTotalrecords, long tnProcessedrecords, long tnFilesize, DateTime tdFiledate, int tnErrorrecords, double tnTotalamount)
         {
-            var loCommand = new OracleCommand("SELECT NVL(MAX(statid),0)+1 FROM userimportfilesstat", gcConn);
+            var loCommand = new OracleCommand("SELECT userimportfilesstat_seq.NEXTVAL FROM dual", gcConn);
             int lnStatid = Convert.ToInt32(loCommand.ExecuteScalar());
             loCommand.CommandText = "INSERT INTO userimportfilesstat (statid, firmnumber, userid, processdate, filetype, filename, separator, qualifier, headerrows, "
                 + "totalrecords, processedrecords, filesize, filedate, errorrecords, totalamount) VALUES (:statid, :firmnumber, :userid, :processdate, :filetype, "

@@ -5,7 +5,6 @@ using Xunit;
 
 namespace jalletro.Tests
 {
-    [Collection("userimportfilesstat")] // statid = MAX+1: the file-statistics writers run one at a time
     public class BankPledgeUnpledgeExportTests
     {
         static readonly DateTime mdDate = new DateTime(2024, 3, 15);

@@ -5,7 +5,6 @@ using Xunit;
 
 namespace jalletro.Tests
 {
-    [Collection("userimportfilesstat")]
     public class ClientPledgeExportTests
     {
         static readonly DateTime mdDate = new DateTime(2024, 3, 15);
