@@ -17,3 +17,19 @@ CREATE TABLE sd_pricetx (symbol varchar(20), financialyear integer, pricedate da
 CREATE TABLE pldetail (plcode varchar(20), activestatus integer, plstype varchar(5));
 CREATE TABLE em_rmaecl (firmnumber varchar(20), accountid varchar(20), symbolid varchar(20), sugtquantity numeric);
 CREATE TABLE glcommodity (symbolid varchar(20), symbol varchar(20), descrip varchar(100), decimalpoint integer);
+
+-- Agtsdigitalclifilter
+CREATE TABLE customer_selection (customer_code varchar(20), custom_subbroker varchar(20), net_quantity numeric(18,3), transaction_type varchar(5),
+  exchange_shortname varchar(20), book_shortname varchar(20), settlement_no numeric(10), firm_number varchar(5), transaction_date date,
+  series_code varchar(10), scrip_code varchar(20));
+CREATE TABLE scrips_selected (exchange_shortname varchar(20), book_shortname varchar(20), settlement_no numeric(10), transaction_date date,
+  series_code varchar(10), scrip_code varchar(20), firm_number varchar(5));
+CREATE TABLE client_nonintegrated (client_code varchar(20), client_name varchar(75), dealer_code varchar(20), dealer_name varchar(50),
+  custom_subbroker varchar(20), pan_number varchar(15), net_quantity numeric(18,3), exchange_shortname varchar(20), book_shortname varchar(20),
+  settlement_no numeric(10), firm_number varchar(5), transaction_type varchar(5), transaction_date date);
+CREATE TABLE client_master (customer_code varchar(20), client_name varchar(75), dealer_code varchar(20), dealer_name varchar(50),
+  custom_subbroker varchar(20), pan_number varchar(15), email_id varchar(100), incomeholder varchar(1), firm_number varchar(5), user_id varchar(30),
+  digital_flag varchar(1));
+CREATE TABLE branch_code_master (branch_code varchar(20), branch_name varchar(100), encoded_key varchar(32), firm_number varchar(5), entity_id varchar(1),
+  finyear varchar(6));
+CREATE TABLE firm_master (firm_number varchar(5), firm_name varchar(100));

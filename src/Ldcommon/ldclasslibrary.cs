@@ -46,6 +46,9 @@ namespace Ldcommon
             { 25, "act_mst.ClientCode" },
             { 26, "cli_mst.BeneficiaryNo" },
             { 39, "cli_mst.ClientNo" },
+            { 1, "client_master.customer_code" },
+            { 2, "customer_selection.customer_code" },
+            { 8, "client_nonintegrated.client_code" },
         };
 
         /// <summary>Turns a comma-separated list into " AND column IN ('a','b')" for the column of the mode, or "".</summary>
@@ -64,6 +67,57 @@ namespace Ldcommon
                 return string.Empty;
             }
             return " AND " + moFiltercolumns[tnMode] + " IN (" + string.Join(",", loValues) + ")";
+        }
+
+        // A second argument of Loginoperatorfilter that names a relation instead of a column: how the table's clients are found in it
+        // ({0} the table filtered, {1} the login's codes).
+        private static readonly Dictionary<string, string> moLoginrelations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "PARAM", "{0}.CL_CODE IN (SELECT PARAM.PARTYCODE FROM PARAM WHERE PARAM.BRCD IN ({1}))" },
+        };
+
+        /// <summary>The login's sub-broker/branch restriction on tcTable as " AND ..." (mode 1), or "" for a head-office login (no branch code).
+        /// tcColumn is the table's sub-broker column, or a relation holding the client's branch; tlSubho takes a sub-HO login's branches.</summary>
+        public string Loginoperatorfilter(string tcTable, string tcColumn, int tnMode, bool tlSubho)
+        {
+            var loCodes = new List<string>();
+            if (tlSubho && gnSubho == 1)
+            {
+                foreach (string lcCode in gaSubbranchho ?? new string[0])
+                {
+                    if (!string.IsNullOrWhiteSpace(lcCode))
+                    {
+                        loCodes.Add("'" + lcCode.Trim().Replace("'", "''") + "'");
+                    }
+                }
+            }
+            else if (!string.IsNullOrWhiteSpace(gcBranchcode))
+            {
+                loCodes.Add("'" + gcBranchcode.Trim().Replace("'", "''") + "'");
+            }
+            if (tnMode != 1 || loCodes.Count == 0)
+            {
+                return string.Empty;
+            }
+            string lcCodes = string.Join(",", loCodes);
+            return " AND " + (moLoginrelations.TryGetValue(tcColumn, out string lcRelation)
+                ? string.Format(lcRelation, tcTable, lcCodes)
+                : tcTable + "." + tcColumn + " IN (" + lcCodes + ")");
+        }
+
+        /// <summary>A derivative position's quantity in units: the contract value over the rate for futures and options, rounded to 3 places.
+        /// Cash products (EQUITY, SPOT, CM) and rows without a rate keep their quantity.</summary>
+        public double Qtytounitconversion(double tnQuantity, string tcExchangesegment, string tcProduct, double tnRate, string tcSegment)
+        {
+            switch ((tcProduct ?? string.Empty).Trim().ToUpperInvariant())
+            {
+                case "FUTURES":
+                case "OPTIONS":
+                case "INTERESTRATEFUTURE":
+                    return tnRate == 0 ? tnQuantity : Math.Round(tnQuantity / tnRate, 3);
+                default:
+                    return tnQuantity;
+            }
         }
 
         /// <summary>Records the figures of an imported or exported file; returns the id of the record.</summary>

@@ -393,18 +393,18 @@ public partial class Sebienreport : BllDisposable
                 string filepath = string.Empty;
                 if(tnAngleselection == 1)
                 {
-                    filepath = tcFilepath+@"\"+Convert.ToString(loDatatable.Rows[i]["CLIENT_CODE"]).Trim()+".pdf";
+                    filepath = Path.Combine(tcFilepath, Convert.ToString(loDatatable.Rows[i]["CLIENT_CODE"]).Trim()+".pdf");
                 }
                 else
                 {
-                    filepath = tcFilepath+@"\\"+Convert.ToString(loDatatable.Rows[i]["CLIENT_CODE"]).Trim()+".pdf";
+                    filepath = Path.Combine(tcFilepath, Convert.ToString(loDatatable.Rows[i]["CLIENT_CODE"]).Trim()+".pdf");
                 }
                 DataRow loNewrow = finaldatatable.NewRow();
                 loNewrow["firm_number"] = loLdcommon.gcFirmnumber;
                 loNewrow["finyear"] = loLdcommon.gcFinancialyear;
                 loNewrow["client_code"] = loDatatable.Rows[i]["CLIENT_CODE"];
                 loNewrow["client_name"] = loDatatable.Rows[i]["CLIENT_NAME"];
-                loNewrow["transaction_date"] = "2022-04-01"; 
+                loNewrow["transaction_date"] = tdStartdate; 
                 loNewrow["as_on"] = tdEnddate;
                 loNewrow["settlement_no"] = ""; 
                 loNewrow["scrip_code"] = ""; 
