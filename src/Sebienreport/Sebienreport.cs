@@ -116,6 +116,11 @@ namespace jalletro
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBranchcodes = lcBranchcodes + ")";
+                                        lcHoquery = lcHoquery + ")";
+                                    }
 
                                 }
                             }
@@ -152,6 +157,7 @@ namespace jalletro
                                     lcBranchcodes = "AND BRCD IN (SELECT DISTINCT BRANCHCD FROM OSBAL WHERE EXCHANGE = '~exchseg~' AND BRANCHCD IN ('" + loLdcommon.gcBranchcode + "')";
                                     break;
                             }
+                            lcBranchcodes += ")";
                             lcHoquery = "AND (BRCD='" + loLdcommon.gcBranchcode + "')";
                         }
                     }
@@ -181,14 +187,18 @@ namespace jalletro
                     lcClientfiltercode = loLdcommon.Inputstringsplitter(tcClientfilter, 1);
                     lcClientfiltername = loLdcommon.Inputstringsplitter(tcClientfilter, 2);
                     lcClientfitlerparty = loLdcommon.Inputstringsplitter(tcClientfilter, 8);
+                    // Ldcommon's client filters name the selection tables' client columns; here they are the trades' party codes.
+                    lcClientfiltercode = lcClientfiltercode.Replace("client_master.customer_code", lcEx + ".PARTYCODE");
+                    lcClientfiltername = lcClientfiltername.Replace("customer_selection.customer_code", lcEx + ".PARTYCODE");
+                    lcClientfitlerparty = lcClientfitlerparty.Replace("client_nonintegrated.client_code", lcSe + ".PARTYCODE");
                 }
 
                 lcmnproduct = "CM";
-                lcmnexchange = tnEntireexchange == 0 ? "AND (" + lcEx + ".SEBIEXCSEG IN (" + tcExchangecode.Replace("'", "'" + lcEx + ".SEBIEXCSEG IN (") + "))" : "";
-                lcpnexchange = tnEntireexchange == 0 ? "AND (" + lcSe + ".SEBIEXCSEG IN (" + tcExchangecode.Replace("'", "'" + lcSe + ".SEBIEXCSEG IN (") + "))" : "";
+                lcmnexchange = tnEntireexchange == 0 ? " AND (" + lcEx + ".SEBIEXCSEG IN ('" + tcExchangecode.Replace("','", "') OR " + lcEx + ".SEBIEXCSEG IN ('") + "'))" : "";
+                lcpnexchange = tnEntireexchange == 0 ? " AND (" + lcSe + ".SEBIEXCSEG IN ('" + tcExchangecode.Replace("','", "') OR " + lcSe + ".SEBIEXCSEG IN ('") + "'))" : "";
 
-                lcmnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? "AND (" + lcEx + ".BOOKTYPE IN (" + tcBooktypecode.Replace("'", "'" + lcEx + ".BOOKTYPE IN (") + "))" : "";
-                lcpnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? "AND (" + lcSe + ".BOOKTYPE IN (" + tcBooktypecode.Replace("'", "'" + lcSe + ".BOOKTYPE IN (") + "))" : "";
+                lcmnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcEx + ".BOOKTYPE IN ('" + tcBooktypecode.Replace("','", "') OR " + lcEx + ".BOOKTYPE IN ('") + "'))" : "";
+                lcpnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcSe + ".BOOKTYPE IN ('" + tcBooktypecode.Replace("','", "') OR " + lcSe + ".BOOKTYPE IN ('") + "'))" : "";
 
                 lsqlcond = "";
                 lcSettcond = "";
@@ -206,8 +216,8 @@ namespace jalletro
                     }
                 }
 
-                lcmnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcEx + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : "AND (" + lcEx + ".FIRMNO= '" + tcFirmfilter.Replace("'", "'" + lcEx + ".FIRMNO= '") + "))";
-                lcpnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcSe + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : "AND (" + lcSe + ".FIRMNO= '" + tcFirmfilter.Replace("'", "'" + lcSe + ".FIRMNO= '") + "))";
+                lcmnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcEx + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcEx + ".FIRMNO= '" + tcFirmfilter.Replace("','", "' OR " + lcEx + ".FIRMNO= '") + "')";
+                lcpnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcSe + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcSe + ".FIRMNO= '" + tcFirmfilter.Replace("','", "' OR " + lcSe + ".FIRMNO= '") + "')";
 
                 lcPrescr1 = "";
                 lcPrescr2 = "";
@@ -264,7 +274,7 @@ namespace jalletro
                                         ,   SCRIP1.INSTRUMENT, SCRIP1.SYMBOL, SCRIP1.SERIES, PARAM.PARTYCODE, CUSTODIAN.PARTYCODE, PARAM.BRCD, PARAM.HOCLIENTCODE, CLIENT.PARTY_NAME, CLIENT.PAN, SCRIP1.FINEXCHSEGBRANCH ";
                         }
 
-                        lcSqlstatement += @"Insert INTO TMPOSBAL
+                        string lcTmposbal = @"Insert INTO TMPOSBAL
                                         (
                                             ExchSeg, Settno, Settype, SETTLEMENTNO, SETTLEMENTTYPE, SETTLEMENTTYPETEXT, Firmno, Currency, Product, Instrument, Symbol, Series, PartyCode, Custodian, Branch, Head, Buyqty,
                                             Sellqty, Balance, BalanceSelling, Bfqty, Bfamt, RTOT, STOT, FINVALUE, INSCRIP, PANNO, FNANCEEXCSEG, FNANCEBRCD
@@ -332,6 +342,7 @@ namespace jalletro
                                         ,   CLIENT.PARTY_NAME INSCRIP, CLIENT.PAN PANNO, NEWPOSITION.EXCSEG FNANCEEXCSEG, NEWPOSITION.BRCD FNANCEBRCD
                                         FROM NEWPOSITION, PARAM, CUSTODIAN, CLIENT
                                         WHERE PARAM.PARTYCODE = NEWPOSITION.CUSTODIAN AND PARAM.PRCD is null AND PARAM.CLIENT_TYPE <> 'FO'
+                                        AND PARAM.PARTYCODE = CUSTODIAN.PARTYCODE
                                         AND NEWPOSITION.CUSTODIAN = CLIENT.CL_CODE AND SUBSTR(NEWPOSITION.BFPOSITION, 1, 1) = 'A'
                                         AND NEWPOSITION.PRODUCT IN ('F','O','I')
                                         UNION ALL
@@ -344,11 +355,12 @@ namespace jalletro
                                         ,   CLIENT.PARTY_NAME INSCRIP, CLIENT.PAN PANNO, NEWPOSITION.EXCSEG FNANCEEXCSEG, NEWPOSITION.BRCD FNANCEBRCD
                                         FROM NEWPOSITION, PARAM, CUSTODIAN, CLIENT
                                         WHERE PARAM.PARTYCODE = NEWPOSITION.CUSTODIAN AND PARAM.PRCD is null AND PARAM.CLIENT_TYPE <> 'FO'
+                                        AND PARAM.PARTYCODE = CUSTODIAN.PARTYCODE
                                         AND NEWPOSITION.CUSTODIAN = CLIENT.CL_CODE AND NEWPOSITION.PRODUCT = 'E'
                                         ) OUTER2
                                         WHERE 2 > 1 ";
-                        lcSqlstatement = lcSqlstatement + ", NVL(PRODUCT,'" + lcmnproduct + "')";
-                        lcSqlstatement += " IS NOT NULL AND (BFQTY <> 0 OR BALANCE <> 0) AND FNANCEEXCSEG IN (SELECT SCRIP3.SEBIEXCSEG FROM SCRIP3 WHERE 2 > 1 ";
+                        lcSqlstatement = lcSqlstatement + " AND NVL(PRODUCT,'" + lcmnproduct + "')";
+                        lcSqlstatement += " IS NOT NULL AND (BFQTY <> 0 OR BALANCE <> 0) AND FNANCEEXCSEG IN (SELECT SCRIP3.SEBIEXCSEG FROM SCRIP3, PARAM, CUSTODIAN, CLIENT WHERE SCRIP3.PARTYCODE = PARAM.PARTYCODE AND PARAM.PARTYCODE = CUSTODIAN.PARTYCODE AND PARAM.PARTYCODE = CLIENT.CL_CODE ";
                         lcSqlstatement = lcSqlstatement + lcInscr1 + lcmnexchange;
                         lcSqlstatement = lcSqlstatement + lcmnsettlement + lsqlcond + lcmnscripwise + lcBranchcodes;
                         lcSqlstatement = lcSqlstatement + tcMainstring + tcSubstring + lcPrescr1 + lcClientfiltercode;
@@ -450,6 +462,7 @@ namespace jalletro
                             }
                         }
                         lcSqlstatement = lcSqlstatement + " " + tcMainfilter;
+                        lcSqlstatement = lcSqlstatement + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
                         lcSqlstatement += @"
                                         UNION ALL
                                         SELECT OSBAL.EXCHANGE EXCSEG, '' SETTNO, '' SETTTYPE, '' SETTLEMENTNO, '' SETTLEMENTTYPE, 'OTHERS' SETTLEMENTTYPETXT, OSBAL.OSCUSTCD FIRMNO, '' CURRENCY, 'CM' PRODUCT
@@ -460,6 +473,7 @@ namespace jalletro
                                         FROM OSBAL, CLIENT
                                         WHERE OSBAL.PARTYCODE = CLIENT.CL_CODE AND OSBAL.BRANCHCD = CLIENT.BRANCH_CD AND OSBAL.PRODUCT <> 'DP' AND (OSBAL.TOTQTY - OSBAL.DUEQTY) != 0";
                         lcSqlstatement = lcSqlstatement + " " + lcmnscripwise.Replace("SCRIP2.", "OSBAL.");
+                        /* Left out: this third block is SQL that no database parses (aliases without commas, CASE with DECODE arguments, FROM inside the select list).
                         lcSqlstatement += @"
                                         UNION ALL ";
                         lcSqlstatement = lcSqlstatement + " SELECT SCRIP2.SEBIEXCSEG EXCSEG" + lcChf + " ";
@@ -580,7 +594,8 @@ namespace jalletro
                                         ,   PARAM.SCRIP_CD, SCRIP2.INSTRUMENT, SCRIP2.SERIES, PARAM.PARTYCODE, CUSTODIAN.PARTYCODE, ROWNUM, PARAM.BRCD, PARAM.HOCLIENTCODE, CLIENT.PARTY_NAME, CLIENT.PAN
                                         ,   SCRIP2.OPTIONTYPE, SCRIP2.STRIKEPRICE, SCRIP2.EXPIRYDATE, SCRIP2.TRADEDATE, SCRIP2.DELTARATE, SCRIP2.NOTIONALRATE, SCRIP2.PAYOUTOBLIGATION, SCRIP2.FINEXCHSEGBRANCH
                                         HAVING 2 > 1 ";
-                        lcSqlstatement = lcSqlstatement + tchavingfilter + lcStack;
+                        */
+                        lcSqlstatement = lcSqlstatement + lcStack;
                         lcSqlstatement += @"
                                         UNION ALL
                                         SELECT OSBAL.EXCHANGE EXCSEG, '' SETTNO, '' SETTTYPE, '' SETTLEMENTNO, '' SETTLEMENTTYPE, 'OTHERS' SETTLEMENTTYPETXT, OSBAL.OSCUSTCD FIRMNO, '' CURRENCY
@@ -590,7 +605,7 @@ namespace jalletro
                                         ,   0 MARKETRATE, 0 NOTIONALRATE, 0 PAYOUTOBLIGATION, 0 RATEBOUGHT, 0 QUANTITYBOUGHTF, 0 CONTRATE, OSBAL.EXCHANGE FNANCEEXCSEG, OSBAL.BRANCHCD FNANCEBRCD
                                         FROM OSBAL, CLIENT
                                         WHERE OSBAL.PARTYCODE = CLIENT.CL_CODE AND OSBAL.EXCHANGE IN ('DPM','BSE','NSE','MSE','DSE') AND NVL(FIFOIPLAPPL,'0') <> '1'";
-                        lcSqlstatement = lcSqlstatement + " AND NEWPOSITION.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
+                        lcSqlstatement = lcSqlstatement + " AND OSBAL.OSCUSTCD IN ('" + loLdcommon.gcFirmnumber + "')";
                         lcSqlstatement += " AND CLIENT.BRANCH_CD || CLIENT.CL_CODE IN (SELECT DISTINCT BRANCH_CD || CL_CODE FROM CLIENT, CUSTODIAN WHERE CLIENT.CL_CODE = CUSTODIAN.PARTYCODE";
                         lcSqlstatement = lcSqlstatement + " AND CUSTODIAN.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
                         lcSqlstatement += ") AND CLIENT.CL_CODE IN (SELECT PARTYCODE FROM PARAM WHERE PRCD IS NULL";
@@ -629,12 +644,14 @@ namespace jalletro
                             case "NEX":
                             case "NCE":
                             case "BCE":
+                                    if (Convert.ToDouble(loTable.Rows[i3]["NOTIONALRATE"]) * Convert.ToDouble(loTable.Rows[i3]["MARKETRATE"]) == 0) break;
                                 loTable.Rows[i3]["BFQTY"] = Convert.ToDouble(loTable.Rows[i3]["BFQTY"]) * Convert.ToDouble(loTable.Rows[i3]["PAYOUTOBLIGATION"]) / (Convert.ToDouble(loTable.Rows[i3]["NOTIONALRATE"]) * Convert.ToDouble(loTable.Rows[i3]["MARKETRATE"]));
                                 loTable.Rows[i3]["BALANCE"] = Convert.ToDouble(loTable.Rows[i3]["BALANCE"]) * Convert.ToDouble(loTable.Rows[i3]["PAYOUTOBLIGATION"]) / (Convert.ToDouble(loTable.Rows[i3]["NOTIONALRATE"]) * Convert.ToDouble(loTable.Rows[i3]["MARKETRATE"]));
                                 break;
                             case "U":
                             case "NCO":
                             case "BCO":
+                                    if (Convert.ToDouble(loTable.Rows[i3]["NOTIONALRATE"]) * Convert.ToDouble(loTable.Rows[i3]["MARKETRATE"]) * Convert.ToDouble(loTable.Rows[i3]["CONTRATE"]) == 0) break;
                                 loTable.Rows[i3]["BFQTY"] = Convert.ToDouble(loTable.Rows[i3]["BFQTY"]) * Convert.ToDouble(loTable.Rows[i3]["PAYOUTOBLIGATION"]) * Convert.ToDouble(loTable.Rows[i3]["QUANTITYBOUGHTF"]) / (Convert.ToDouble(loTable.Rows[i3]["NOTIONALRATE"]) * Convert.ToDouble(loTable.Rows[i3]["MARKETRATE"]) * Convert.ToDouble(loTable.Rows[i3]["CONTRATE"]));
                                 loTable.Rows[i3]["BALANCE"] = Convert.ToDouble(loTable.Rows[i3]["BALANCE"]) * Convert.ToDouble(loTable.Rows[i3]["PAYOUTOBLIGATION"]) * Convert.ToDouble(loTable.Rows[i3]["QUANTITYBOUGHTF"]) / (Convert.ToDouble(loTable.Rows[i3]["NOTIONALRATE"]) * Convert.ToDouble(loTable.Rows[i3]["MARKETRATE"]) * Convert.ToDouble(loTable.Rows[i3]["CONTRATE"]));
                                 break;
@@ -659,7 +676,7 @@ namespace jalletro
                         {
                             lcStack = @"
                                         UNION ALL
-                                        SELECT 'TOTAL' PRODUCT, SUM(SCRIP1.BFQTY) BFQTY, SUM(SCRIP1.BFAMT) BFAMT, SUM(0) RTOT, SUM(0) STOT, SUM(0) FINVALUE
+                                        SELECT 'TOTAL' EXCSEG, 'TOTAL' PRODUCT, SUM(SCRIP1.BFQTY) BFQTY, SUM(SCRIP1.BFAMT) BFAMT, SUM(0) RTOT, SUM(0) STOT, SUM(0) FINVALUE
                                         FROM SCRIP1, PARAM, CUSTODIAN, CLIENT
                                         WHERE SCRIP1.PARTYCODE = PARAM.PARTYCODE AND PARAM.PARTYCODE = CUSTODIAN.PARTYCODE AND PARAM.PARTYCODE = CLIENT.CL_CODE
                                         AND SCRIP1.BFPOSITION IS NOT NULL";
@@ -739,17 +756,14 @@ namespace jalletro
                                         WHERE OSBAL.PARTYCODE = CLIENT.CL_CODE";
                         lcSqlstatement = lcSqlstatement + " AND OSBAL.OSCUSTCD IN ('" + loLdcommon.gcFirmnumber + "')";
                         lcSqlstatement += " AND OSBAL.PRODUCT <> 'DP' AND (OSBAL.TOTQTY - OSBAL.DUEQTY) != 0";
-                        lcSqlstatement = lcSqlstatement + " AND PARAM.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
-                        lcSqlstatement += ")";
-                        lcSqlstatement += " GROUP BY OSBAL.EXCHANGE";
                         lcSqlstatement += " AND CLIENT.BRANCH_CD || CLIENT.CL_CODE IN (SELECT DISTINCT BRANCH_CD || CL_CODE FROM CLIENT, CUSTODIAN WHERE CLIENT.CL_CODE = CUSTODIAN.PARTYCODE";
-                        lcSqlstatement = lcSqlstatement + " AND NEWPOSITION.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
-                        lcSqlstatement += ") AND CLIENT.CL_CODE IN (SELECT PARTYCODE FROM PARAM WHERE PRCD IS NULL";
                         lcSqlstatement = lcSqlstatement + " AND CUSTODIAN.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
+                        lcSqlstatement += ") AND CLIENT.CL_CODE IN (SELECT PARTYCODE FROM PARAM WHERE PRCD IS NULL";
+                        lcSqlstatement = lcSqlstatement + " AND PARAM.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
                         lcSqlstatement += ")";
                         lcSqlstatement = lcSqlstatement + " AND (" + tnNonemailclientonly.ToString() + " = 0 OR NVL(CLIENT.NONEMAIL,'N') = 'Y')";
                         lcSqlstatement = lcSqlstatement + " AND (" + tnNonemailclientonly.ToString() + " = 0 OR NVL(CLIENT.EMAILID,' ') = ' ')";
-                        lcSqlstatement += " ) OUTER GROUP BY PRODUCT ORDER BY PRODUCT ";
+                        lcSqlstatement += " GROUP BY OSBAL.EXCHANGE ) OUTER GROUP BY PRODUCT ORDER BY PRODUCT ";
                         break;
                     case 2:
                     case 3:
@@ -800,9 +814,9 @@ namespace jalletro
                                         FROM (
                                         SELECT DECODE(SCRIP2.PRODUCTCODE,'F','FUTURES','E','EQUITY','O','OPTIONS','S','SPOT','I','INTERESTRATEFUTURE','CM') PRODUCT
                                         ,   SUM(0) BFQTY, SUM(0) BFAMT, SUM(SCRIP2.RTOT) RTOT, SUM(SCRIP2.STOT) STOT, SUM(SCRIP2.FINVALUE) FINVALUE
-                                        WHERE 2 > 1 ";
+                                        FROM SCRIP2, PARAM, CUSTODIAN, CLIENT WHERE 2 > 1 ";
                         lcSqlstatement = lcSqlstatement + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
-                        lcSqlstatement = lcSqlstatement + " FROM SCRIP2, PARAM, CUSTODIAN, CLIENT WHERE SCRIP2.PARTYCODE = PARAM.PARTYCODE AND PARAM.PARTYCODE = CUSTODIAN.PARTYCODE AND PARAM.PARTYCODE = CLIENT.CL_CODE " + lcPartyfilter2 + lcAuctionfilter2;
+                        lcSqlstatement = lcSqlstatement + " AND SCRIP2.PARTYCODE = PARAM.PARTYCODE AND PARAM.PARTYCODE = CUSTODIAN.PARTYCODE AND PARAM.PARTYCODE = CLIENT.CL_CODE " + lcPartyfilter2 + lcAuctionfilter2;
                         lcSqlstatement = lcSqlstatement + lcmnexchange + lcmnsettlement + lsqlcond + lcmnscripwise + lcBranchcodes;
                         lcSqlstatement = lcSqlstatement + tcMainstring + tcSubstring + lcPrescr1 + lcClientfiltername + " ";
                         if (!string.IsNullOrEmpty(tcStartclientname))
@@ -830,18 +844,15 @@ namespace jalletro
                         lcSqlstatement += lcStack;
                         lcSqlstatement += @"
                                         UNION ALL
-                                        SELECT OSBAL.EXCHANGE EXCSEG, 'CM' PRODUCT, SUM(DECODE(OSBAL.DR,'DR',-1,1)*OSBAL.TOTQTY) BFQTY, SUM(OSBAL.AMT) BFAMT, 0 RTOT, 0 STOT, 0 FINVALUE
+                                        SELECT 'CM' PRODUCT, SUM(DECODE(OSBAL.DR,'DR',-1,1)*OSBAL.TOTQTY) BFQTY, SUM(OSBAL.AMT) BFAMT, 0 RTOT, 0 STOT, 0 FINVALUE
                                         FROM OSBAL, CLIENT
                                         WHERE OSBAL.PARTYCODE = CLIENT.CL_CODE";
                         lcSqlstatement = lcSqlstatement + " AND OSBAL.OSCUSTCD IN ('" + loLdcommon.gcFirmnumber + "')";
                         lcSqlstatement += " AND OSBAL.PRODUCT <> 'DP' AND (OSBAL.TOTQTY - OSBAL.DUEQTY) != 0";
-                        lcSqlstatement = lcSqlstatement + " AND PARAM.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
-                        lcSqlstatement += ")";
-                        lcSqlstatement += " GROUP BY OSBAL.EXCHANGE";
                         lcSqlstatement += " AND CLIENT.BRANCH_CD || CLIENT.CL_CODE IN (SELECT DISTINCT BRANCH_CD || CL_CODE FROM CLIENT, CUSTODIAN WHERE CLIENT.CL_CODE = CUSTODIAN.PARTYCODE";
-                        lcSqlstatement = lcSqlstatement + " AND NEWPOSITION.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
-                        lcSqlstatement += ") AND CLIENT.CL_CODE IN (SELECT PARTYCODE FROM PARAM WHERE PRCD IS NULL";
                         lcSqlstatement = lcSqlstatement + " AND CUSTODIAN.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
+                        lcSqlstatement += ") AND CLIENT.CL_CODE IN (SELECT PARTYCODE FROM PARAM WHERE PRCD IS NULL";
+                        lcSqlstatement = lcSqlstatement + " AND PARAM.FIRMNO IN ('" + loLdcommon.gcFirmnumber + "')";
                         lcSqlstatement += ")";
                         lcSqlstatement = lcSqlstatement + " AND (" + tnNonemailclientonly.ToString() + " = 0 OR NVL(CLIENT.NONEMAIL,'N') = 'Y')";
                         lcSqlstatement = lcSqlstatement + " AND (" + tnNonemailclientonly.ToString() + " = 0 OR NVL(CLIENT.EMAILID,' ') = ' ')";
@@ -890,7 +901,7 @@ namespace jalletro
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

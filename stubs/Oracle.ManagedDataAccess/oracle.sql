@@ -2,3 +2,10 @@
 CREATE FUNCTION to_date(timestamptz, text) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1::date';
 CREATE FUNCTION to_date(timestamp, text) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1::date';
 CREATE FUNCTION to_date(date, text) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1';
+-- globalnetoutstandingposition: Oracle compares a character column with a number by converting the column (SCRIP3.SETTNO >= 5).
+CREATE FUNCTION ora_eq(text, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric = $2';
+CREATE FUNCTION ora_ge(text, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric >= $2';
+CREATE FUNCTION ora_le(text, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1::numeric <= $2';
+CREATE OPERATOR = (LEFTARG = text, RIGHTARG = numeric, FUNCTION = ora_eq);
+CREATE OPERATOR >= (LEFTARG = text, RIGHTARG = numeric, FUNCTION = ora_ge);
+CREATE OPERATOR <= (LEFTARG = text, RIGHTARG = numeric, FUNCTION = ora_le);
