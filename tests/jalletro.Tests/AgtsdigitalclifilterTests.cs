@@ -70,6 +70,11 @@ namespace jalletro.Tests
             var loLdcommon = Db.Login("AG");
             loLdcommon.gcBranchcode = "AGB2";
             Assert.Equal("AG04", Codes(Run(loLdcommon, 1)));
+            loLdcommon = Db.Login("AG");
+            loLdcommon.gcBranchid = "H1";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "AGB1", "AGB9" };
+            Assert.Equal("AG01,AG02", Codes(Run(loLdcommon, 2)));
         }
 
         [Fact]

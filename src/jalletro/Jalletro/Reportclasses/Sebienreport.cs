@@ -77,6 +77,11 @@ public partial class Sebienreport : BllDisposable
                                         break;
                                     }                                  
                                 }
+                                else
+                                {
+                                    lcBanholidden = lcBanholidden + ") ";
+                                    lcBhanholidden = lcBhanholidden + ") ";
+                                }
                             }
                         }
                         else
