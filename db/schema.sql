@@ -127,7 +127,6 @@ CREATE TABLE slipbook (litemnorm varchar(20), lsliptype varchar(20), lbookno var
 CREATE TABLE xbs (svpcl_dpid varchar(16));
 
 -- SebiClientPledgeexport
-CREATE TABLE client (clientcode varchar(20), clientname varchar(100), penno varchar(10), party_code varchar(20));
 CREATE TABLE client1 (party_code varchar(20), firm_n varchar(20));
 CREATE TABLE firms (firmnumber varchar(20), seg_fin_year varchar(10), segmentcode varchar(10), exchangecode varchar(10));
 CREATE TABLE charges_sheet_n (seg_fin_year varchar(10), firmnumber varchar(20), exchangecode varchar(10), intcode varchar(10), instpayoutid varchar(20));
@@ -165,7 +164,8 @@ CREATE TABLE SCRIP1 (SEBIEXCSEG varchar(5), SETTNO varchar(10), SETTTYPE varchar
 CREATE TABLE PARAM (PARTYCODE varchar(20), SCRIP_CD varchar(20), BRCD varchar(10), HOCLIENTCODE varchar(20), PRCD varchar(10), CLIENT_TYPE varchar(5), FIRMNO varchar(5));
 CREATE TABLE CUSTODIAN (PARTYCODE varchar(20), FIRMNO varchar(5));
 CREATE TABLE CLIENT (CL_CODE varchar(20), PARTY_NAME varchar(75), PAN varchar(15), EBICLIENT varchar(2), CLIENTROWSTATUS varchar(2), STATUS varchar(2),
-  FAMILYHEAD varchar(20), BRANCH_CD varchar(10), PARTYTYPE varchar(30), NONEMAIL varchar(1), EMAILID varchar(100), USERID varchar(30));
+  FAMILYHEAD varchar(20), BRANCH_CD varchar(10), PARTYTYPE varchar(30), NONEMAIL varchar(1), EMAILID varchar(100), USERID varchar(30),
+  clientcode varchar(20), clientname varchar(100), penno varchar(10), party_code varchar(20));
 CREATE TABLE OSBAL (EXCHANGE varchar(5), OSCUSTCD varchar(5), FIRMNO varchar(5), INSTRUMENT varchar(20), SYMBOL varchar(20), SERIES varchar(5), PARTYCODE varchar(20),
   CUSTODIANCODE varchar(20), BRANCHCD varchar(10), DR varchar(2), TOTQTY numeric, DUEQTY numeric, AMT numeric, PRODUCT varchar(10), FIFOIPLAPPL varchar(1),
   OPTIONTYPE varchar(2), EXERCISEPRICE numeric, EXPIRYDATE date, TRADEDATE date);

@@ -15,7 +15,7 @@ namespace jalletro.Tests
             Db.Exec(@"DELETE FROM client WHERE clientcode LIKE 'CE%'; DELETE FROM client1 WHERE firm_n='CE'; DELETE FROM firms WHERE firmnumber='CE';
                 DELETE FROM charges_sheet_n WHERE firmnumber='CE'; DELETE FROM institution WHERE instpayoutid='CEINST'; DELETE FROM userimportfilesstat WHERE firmnumber='CE';
                 DELETE FROM ac_step_rev_log WHERE steptypecode='NSDL_TPIN';
-                INSERT INTO client VALUES ('CEA1','Asha','ABCDE1234F','CEP1'); INSERT INTO client1 VALUES ('CEP1','CE'); INSERT INTO firms VALUES ('CE','2024','EQ','NSE');
+                INSERT INTO client (clientcode, clientname, penno, party_code) VALUES ('CEA1','Asha','ABCDE1234F','CEP1'); INSERT INTO client1 VALUES ('CEP1','CE'); INSERT INTO firms VALUES ('CE','2024','EQ','NSE');
                 INSERT INTO charges_sheet_n VALUES ('2024','CE','NSE','12','CEINST'); INSERT INTO institution VALUES ('CEINST','Pledge Bank');
                 INSERT INTO ac_step_rev_log VALUES ('NSDL_TPIN','2024',1000,1,'CE','2024-04-01','2024-04-01');");
         }
