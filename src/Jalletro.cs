@@ -84,7 +84,7 @@ namespace jalletro
                             if(loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 int lnCtras;
-                                lcSegmentcode = lcSegmentcode + " Where (branchno IN( ";
+                                lcSegmentcode = lcSegmentcode + " and ( ";
 
                                 for(lnCtras = 0; lnCtras <= (loLdcommon.gaSubbranchcode.Length - 1); lnCtras++)
                                 {
@@ -122,7 +122,7 @@ namespace jalletro
                                     {
                                         if(loLdcommon.gaSubbranchcode[lnCtras + 1].Trim() != string.Empty)
                                         {
-                                            lcSegmentcode = lcSegmentcode + ",";
+                                            lcSegmentcode = lcSegmentcode + ") or ";
                                         }
                                         else
                                         {
@@ -234,7 +234,7 @@ namespace jalletro
                 lcSqlcommand = lcSqlcommand + " and validuntil < to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')+1) ";
                 lcSqlcommand = lcSqlcommand + " and (locallibrary.fnIsvaliddrlrates(d.rate1,d.rate2,d.rate3,d.rate4,d.rate5,d.rate6,d.field5,d.field6,d.field7,d.field8,d.field9,d.id)<>'Y' or (omn.includeratevalidation=0)) " + " and upper(substr(a.accountno,1,3)) not in ('D11','S11','ZBC') ";
                 lcSqlcommand = lcSqlcommand + " and trunc(k.procdate) <= to_date('" + tdMarketdate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
-                lcSqlcommand = lcSqlcommand + " and d.operation not in (select omntypecode from omntype@testdbdrl where share='S' and firmnumber='" + lcFirmnumber + "'";
+                lcSqlcommand = lcSqlcommand + " and d.operation not in (select omntypecode from omntype@testdbdrl where \"SHARE\"='S' and firmnumber='" + lcFirmnumber + "'";
                 lcSqlcommand = lcSqlcommand + ") " + " union select distinct omn.operation as bposransactiontype, d.branchno as branchnumber, d.firmnumber as firmnumber, d.accountno as clientnumber, c.client_name as clientname, c.firm as rfirmcode, c.nric_no as nricno, c.status as clientstatus, '-' as commoditycode, c.stampdutyexempted_id as etbgrant, '-' as sharecode, " + " (0 - sum(amtblock_hold(d.operation,d.reference,d.amtblock,d.procd,d.amountdue,d.commission,d.field1))) as securitiessubjected5626, 0 as buylimit, 0 as securitiescollateral6283, 0 as securitiesfreezing6282 " + " ,'FX APPLICABLE BALANCE SHARE' as rate7298,'PERIODIC REPORT' as rate7299, '6434' as vou6434, '6436' as vou6436, '6438' as vou6438, '6440' as vou6440 " + " from (select * from drf@testdbdrl where firmnumber='" + lcFirmnumber + "'";
                 lcSqlcommand = lcSqlcommand + " and procd is not null " + " and trunc(transactiondate) <= to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
                 lcSqlcommand = lcSqlcommand + " and trunc(nvl(procd,transactiondate)) <= to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')";
@@ -246,7 +246,7 @@ namespace jalletro
 
                 lnUccregistered = !lbUccactivation ? 1 : 0;
                 lcSqlcommand = lcSqlcommand + ") and nvl(d.uccregistered,0) >= " + lnUccregistered.ToString();
-                lcSqlcommand = lcSqlcommand + " and d.courierretstatus not in ('RTO') " + " and d.operation not in (select omntypecode from omntype@testdbdrl where share='S' and firmnumber='" + lcFirmnumber + "'";
+                lcSqlcommand = lcSqlcommand + " and d.courierretstatus not in ('RTO') " + " and d.operation not in (select omntypecode from omntype@testdbdrl where \"SHARE\"='S' and firmnumber='" + lcFirmnumber + "'";
                 lcSqlcommand = lcSqlcommand + ") and trunc(d.transactiondate) < to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')+1";
                 lcSqlcommand = lcSqlcommand + " and nvl(omn.reconciledbalanceonly,'0')='0' " + " and (locallibrary.fnIsvaliddrlrates(d.rate1,d.rate2,d.rate3,d.rate4,d.rate5,d.rate6,d.field5,d.field6,d.field7,d.field8,d.field9,d.id)<>'Y' or (omn.includeratevalidation=0)) " + " and d.branchno<>'F100' and upper(substr(d.accountno,1,3)) not in ('D11','S11','ZBC') ";
                 lcSqlcommand = lcSqlcommand + " and (to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MON/YYYY')-nvl(to_date(substr(d.operationapprovaltime,1,11),'DD/MON/YYYY'),trunc(d.transactiondate))) >= 0 ";
