@@ -9,7 +9,7 @@ CREATE TABLE userimportfilesstat (statid integer PRIMARY KEY, firmnumber varchar
 -- JalletroLedgerbalance
 CREATE TABLE sd_flttx (firmnumber varchar(20), accountid varchar(20), symbol varchar(20), sugtquantity numeric, sdsalquantity numeric);
 CREATE TABLE ac_codetx (accountid varchar(20), cliname varchar(100), dealer_team varchar(20), faid varchar(20), plcode varchar(20), activestatus integer, branchid varchar(20),
-  family varchar(20), subfamily varchar(20), dealer varchar(20), curdealer varchar(20), teamleader varchar(20), introducer varchar(20), relationshipcode varchar(20));
+  family varchar(20), subfamily varchar(20), dealer varchar(20), curdealer varchar(20), teamleader varchar(20), introducer varchar(20), relationshipcode varchar(20), firmnumber varchar(20));
 CREATE TABLE glsymbole (symbol varchar(20), symbolid varchar(20), decimalpoint integer, class varchar(10));
 CREATE TABLE fa_codetx (faid varchar(20), faname varchar(100));
 CREATE TABLE ms_bondane (symbol varchar(20), floatstatus varchar(5));
@@ -24,14 +24,15 @@ CREATE TABLE omntype (firmnumber varchar(20), omntypecode varchar(20), operation
   includeratevalidation integer, marginenablerev integer);
 CREATE TABLE ms_cs_bulk_share (firmnumber varchar(20), accountno varchar(20), branchno varchar(20), commoditycode varchar(20), datatype varchar(1),
   qty_in numeric, qty_out numeric, pridat varchar(20));
-CREATE TABLE ms_cs_bulk_money (firmnumber varchar(20), accountno varchar(20), branchno varchar(20), datatype varchar(1), qty_in numeric, qty_out numeric);
+CREATE TABLE ms_cs_bulk_money (firmnumber varchar(20), accountno varchar(20), branchno varchar(20), datatype varchar(1), qty_in numeric, qty_out numeric,
+  commoditycode varchar(20));
 CREATE TABLE drf (id numeric, firmnumber varchar(20), accountno varchar(20), branchno varchar(20), refno varchar(20), operation varchar(20), reference varchar(30),
   financialyear integer, transactiondate timestamp, transactiontime varchar(8), operationapprovaltime varchar(20), procd timestamp, premark varchar(20),
   statusmatch varchar(1), courierretstatus varchar(10), uccregistered integer, exchangecode varchar(10), amtblock numeric, amountdue numeric, commission numeric,
   field1 varchar(30), field2 varchar(30), field5 varchar(30), field6 varchar(30), field7 varchar(30), field8 varchar(30), field9 varchar(30),
-  rate1 numeric, rate2 numeric, rate3 numeric, rate4 numeric, rate5 numeric, rate6 numeric);
+  rate1 numeric, rate2 numeric, rate3 numeric, rate4 numeric, rate5 numeric, rate6 numeric, instclient integer, daytodaypledge integer);
 CREATE TABLE bodrf (firmnumber varchar(20), accountno varchar(20), refno varchar(20), reference varchar(30), transactiondate timestamp, statusmatch varchar(1),
-  uccregistered integer, tbktime varchar(20), audittime varchar(20));
+  uccregistered integer, tbktime varchar(20), audittime varchar(20), branchno varchar(20), operation varchar(20), instclient integer);
 CREATE TABLE bo (firmnumber varchar(20), accountno varchar(20), group1 varchar(30), family varchar(20), subfamily varchar(20), dealer varchar(20), curdealer varchar(20),
   teamleader varchar(20), introducer varchar(20), relationshipcode varchar(20));
 CREATE TABLE trade (firmnumber varchar(20), accountno varchar(20), branchno varchar(20), financialyear integer, client_name varchar(100), firm varchar(20),
@@ -72,3 +73,6 @@ CREATE FUNCTION amtblock_hold(p_operation varchar, p_reference varchar, p_amtblo
     WHEN p_procd IS NOT NULL THEN coalesce(p_amountdue, 0) + coalesce(p_commission, 0)
     ELSE 0 END
 $$;
+
+-- BseClientFunds: reads the CommodityClientFunds tables above and the client master ac_codetx (JalletroLedgerbalance), with the columns it adds
+-- in place: ac_codetx.firmnumber, ms_cs_bulk_money.commoditycode, drf.instclient/daytodaypledge, bodrf.branchno/operation/instclient.
