@@ -12,3 +12,6 @@ CREATE FUNCTION ora_le(text, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 
 CREATE OPERATOR = (LEFTARG = text, RIGHTARG = numeric, FUNCTION = ora_eq);
 CREATE OPERATOR >= (LEFTARG = text, RIGHTARG = numeric, FUNCTION = ora_ge);
 CREATE OPERATOR <= (LEFTARG = text, RIGHTARG = numeric, FUNCTION = ora_le);
+-- CommodityClientFunds: Oracle's date minus date is a number of days; after ora2pg a date minus a truncated date is an interval compared with 0.
+CREATE FUNCTION oracle_interval_ge_days(interval, numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT extract(epoch FROM $1) / 86400 >= $2';
+CREATE OPERATOR >= (LEFTARG = interval, RIGHTARG = numeric, FUNCTION = oracle_interval_ge_days);
