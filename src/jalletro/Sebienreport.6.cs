@@ -86,7 +86,7 @@ namespace jalletro
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            lcClientsubbroker = " (cli_ppa.ssb_cli_subbrokercode IN ( ";
+                            lcClientsubbroker = " AND (cli_ppa.ssb_cli_subbrokercode IN ( ";
                             for (int lnbranchcodeind = 0; lnbranchcodeind <= loLdcommon.gaSubbranchho.Length - 1; lnbranchcodeind++)
                             {
                                 lcClientsubbroker = lcClientsubbroker + " '" + loLdcommon.gaSubbranchho[lnbranchcodeind] + "' ";
@@ -96,14 +96,14 @@ namespace jalletro
                                         lcClientsubbroker = lcClientsubbroker + ",";
                                     else
                                     {
-                                        lcClientsubbroker = lcClientsubbroker + " ) ";
+                                        lcClientsubbroker = lcClientsubbroker + " ) ) ";
                                         break;
                                     }
                                 }
                             }
                             if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1) || (loLdcommon.gnDealerfilter == 1) || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
-                                lcClientsubbroker1 = lcClientsubbroker1 + " (cli_ppa.ssb_cli_subbrokercode IN ( ";
+                                lcClientsubbroker1 = lcClientsubbroker1 + " AND ( ";
                                 for (int lnbranchcodeind = 0; lnbranchcodeind <= loLdcommon.gaSubbranchcode.Length - 1; lnbranchcodeind++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
@@ -137,7 +137,7 @@ namespace jalletro
                                     if (lnbranchcodeind + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[lnbranchcodeind + 1].Trim() != string.Empty)
-                                            lcClientsubbroker1 = lcClientsubbroker1 + ",";
+                                            lcClientsubbroker1 = lcClientsubbroker1 + " OR ";
                                         else
                                         {
                                             lcClientsubbroker1 = lcClientsubbroker1 + " ) ";
@@ -148,7 +148,7 @@ namespace jalletro
                             }
                         }
                         else
-                            lcClientsubbroker = " (cli_ppa.ssb_cli_subbrokercode IN ( '" + loLdcommon.gcBranchcode + "' ";
+                            lcClientsubbroker = " AND (cli_ppa.ssb_cli_subbrokercode IN ( '" + loLdcommon.gcBranchcode + "' ) ) ";
                     }
                 }
                 #endregion
@@ -199,12 +199,12 @@ namespace jalletro
                     else
                         lcSqlstatement = lcSqlstatement + "  left join CIDB_mst_txnmstr  txn_txnmstr on txn_txnmstr.ID =  mcsh_mst.cti_mcw_dpid || '' || mcsh_mst.cti_mcw_clientid";
 
-                    lcSqlstatement = lcSqlstatement + "  WHERE txn_txnmstr.cti_dpd_benaccountopendate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' AND trx_ppa.cti_trx_dptrxno <> '0' AND act_mst.dateasclient <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' AND (act_mst.dateofdeactivation = '01-JAN-1900' OR act_mst.dateofdeactivation > '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "') AND deactivationind <> 1 AND cmp_txn.cti_txn_txndate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' " + lcClientfilter + "  AND cmp_txn.cti_txn_trxtypecode NOT IN ('BA', 'SA') AND cmp_txn.cti_txn_billflag = 1 AND cmp_txn.cti_txn_settlementno = '0' AND cmp_txn.cti_txn_confirmstatus = 0 AND cmp_txn.StampedbuyRatio <> 0 ";
-                    lcSqlstatement = lcSqlstatement + " AND " + lcClientsubbroker + lcClientsubbroker1;
+                    lcSqlstatement = lcSqlstatement + "  WHERE txn_txnmstr.cti_dpd_benaccountopendate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' AND cmp_txn.cti_trx_dptrxno <> '0' AND act_mst.dateasclient <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' AND (act_mst.dateofdeactivation = '01-JAN-1900' OR act_mst.dateofdeactivation > '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "') AND act_mst.deactivationind <> 1 AND cmp_txn.cti_txn_txndate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' " + lcClientfilter + "  AND cmp_txn.cti_txn_trxtypecode NOT IN ('BA', 'SA') AND cmp_txn.cti_txn_billflag = 1 AND cmp_txn.cti_txn_settlementno = '0' AND cmp_txn.cti_txn_confirmstatus = 0 AND cmp_txn.StampedbuyRatio <> 0 ";
+                    lcSqlstatement = lcSqlstatement + lcClientsubbroker + lcClientsubbroker1;
                 }
                 else
                 {
-                    lcSqlstatement = lcSqlstatement + "  select DISTINCT cli_mst.ClientNo,cti_trx_clientcode BeneficiaryNo,cmp_txn.cti_trx_scripcode,(cmp_txn.cti_trx_quantity - NVL((SELECT SUM(alc_txn.cti_alc_credit) FROM cidb_trx_trxfile alc_txn WHERE alc_txn.cti_alc_myalias = cmp_txn.cti_trx_myalias AND alc_txn.cti_alc_clienttypeid = cmp_txn.cti_trx_clienttypeid AND alc_txn.cti_alc_clientcode = cmp_txn.cti_trx_clientcode AND alc_txn.cti_alc_scripcode = cmp_txn.cti_trx_scripcode AND alc_txn.cti_alc_financialyear = " + loLdcommon.gnFinancialyear.ToString() + " AND alc_txn.cti_alc_settlementno = cmp_txn.cti_trx_settlementno AND alc_txn.cti_alc_settlementtype = cmp_txn.cti_trx_settlementtype AND alc_txn.cti_alc_trxtypecode = 'ALC'),0)) Qty, cmp_txn.cti_trx_sequenceno, cmp_txn.cti_trx_myalias, cmp_txn.cti_trx_trxtypecode, cmp_txn.cti_trx_trxno,dp_mst.dpm_DPCode DPID,dp_mst.dpm_DPName,round(cmp_txn.StampedbuyRatio * (cmp_txn.cti_trx_quantity - NVL((SELECT SUM(alc_txn.cti_alc_credit) FROM cidb_trx_trxfile alc_txn WHERE alc_txn.cti_alc_myalias = cmp_txn.cti_trx_myalias AND alc_txn.cti_alc_clienttypeid = cmp_txn.cti_trx_clienttypeid AND alc_txn.cti_alc_clientcode = cmp_txn.cti_trx_clientcode AND alc_txn.cti_alc_scripcode = cmp_txn.cti_trx_scripcode AND alc_txn.cti_alc_financialyear = " + loLdcommon.gnFinancialyear.ToString() + " AND alc_txn.cti_alc_settlementno = cmp_txn.cti_trx_settlementno AND alc_txn.cti_alc_settlementtype = cmp_txn.cti_trx_settlementtype AND alc_txn.cti_alc_trxtypecode = 'ALC'),0))) StampedBuyQty ";
+                    lcSqlstatement = lcSqlstatement + "  select DISTINCT cli_mst.ClientNo,cti_trx_clientcode BeneficiaryNo,cmp_txn.cti_trx_scripcode cti_txn_scripcode,(cmp_txn.cti_trx_quantity - NVL((SELECT SUM(alc_txn.cti_alc_credit) FROM cidb_trx_trxfile alc_txn WHERE alc_txn.cti_alc_myalias = cmp_txn.cti_trx_myalias AND alc_txn.cti_alc_clienttypeid = cmp_txn.cti_trx_clienttypeid AND alc_txn.cti_alc_clientcode = cmp_txn.cti_trx_clientcode AND alc_txn.cti_alc_scripcode = cmp_txn.cti_trx_scripcode AND alc_txn.cti_alc_financialyear = " + loLdcommon.gnFinancialyear.ToString() + " AND alc_txn.cti_alc_settlementno = cmp_txn.cti_trx_settlementno AND alc_txn.cti_alc_settlementtype = cmp_txn.cti_trx_settlementtype AND alc_txn.cti_alc_trxtypecode = 'ALC'),0)) Qty, cmp_txn.cti_trx_sequenceno cti_txn_sequenceno, cmp_txn.cti_trx_myalias cti_txn_myalias, cmp_txn.cti_trx_trxtypecode cti_txn_trxtypecode, cmp_txn.cti_trx_trxno cti_txn_trxno,dp_mst.dpm_DPCode DPID,dp_mst.dpm_DPName,round(cmp_txn.StampedbuyRatio * (cmp_txn.cti_trx_quantity - NVL((SELECT SUM(alc_txn.cti_alc_credit) FROM cidb_trx_trxfile alc_txn WHERE alc_txn.cti_alc_myalias = cmp_txn.cti_trx_myalias AND alc_txn.cti_alc_clienttypeid = cmp_txn.cti_trx_clienttypeid AND alc_txn.cti_alc_clientcode = cmp_txn.cti_trx_clientcode AND alc_txn.cti_alc_scripcode = cmp_txn.cti_trx_scripcode AND alc_txn.cti_alc_financialyear = " + loLdcommon.gnFinancialyear.ToString() + " AND alc_txn.cti_alc_settlementno = cmp_txn.cti_trx_settlementno AND alc_txn.cti_alc_settlementtype = cmp_txn.cti_trx_settlementtype AND alc_txn.cti_alc_trxtypecode = 'ALC'),0))) StampedBuyQty ";
                     if (tnExcludesebiexceptional == 1)
                     {
                         lcSqlstatement = lcSqlstatement + " ,(SELECT COUNT(dps_mst.cti_dps_serialno)from cidb_trn_dpstmst dps_mst where dps_mst.cti_dps_clientcode = cmp_txn.cti_trx_clientcode and dps_mst.cti_dps_scripcode = cmp_txn.cti_trx_scripcode  and ";
@@ -216,8 +216,8 @@ namespace jalletro
                     else
                         lcSqlstatement = lcSqlstatement + "  left join CIDB_mst_txnmstr  txn_txnmstr on txn_txnmstr.ID =  mcsh_mst.cti_mcw_dpid || '' || mcsh_mst.cti_mcw_clientid";
 
-                    lcSqlstatement = lcSqlstatement + " WHERE txn_txnmstr.cti_dpd_benaccountopendate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' AND (cli_mst.clientactivedate = '01-JAN-1900' OR cli_mst.clientactivedate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "') and ((cli_mst.closurestatus <> 2 and cli_mst.closurestatus is not null) and (cli_mst.status = 'ACTIVE') and (cli_mst.closurestatus <> 2 or cli_mst.closurestatus is null) and (cli_mst.status <> 'ACTIVE') ) AND cmp_txn.cti_trx_txndate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + lcClientfilter + " AND cmp_txn.cti_trx_settlementno = '0' AND cmp_txn.cti_trx_confirmstatus = 0 AND cmp_txn.StampedbuyRatio <> 0 ";
-                    lcSqlstatement = lcSqlstatement + " AND " + lcClientsubbroker + lcClientsubbroker1;
+                    lcSqlstatement = lcSqlstatement + " WHERE txn_txnmstr.cti_dpd_benaccountopendate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' AND (cli_mst.clientactivedate = '01-JAN-1900' OR cli_mst.clientactivedate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "') and ((cli_mst.closurestatus <> 2 and cli_mst.closurestatus is not null) and (cli_mst.status = 'ACTIVE') or (cli_mst.closurestatus <> 2 or cli_mst.closurestatus is null) and (cli_mst.status <> 'ACTIVE') ) AND cmp_txn.cti_trx_txndate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + lcClientfilter + " AND cmp_txn.cti_trx_settlementno = '0' AND cmp_txn.cti_trx_confirmstatus = 0 AND cmp_txn.StampedbuyRatio <> 0 ";
+                    lcSqlstatement = lcSqlstatement + lcClientsubbroker + lcClientsubbroker1;
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
@@ -243,6 +243,7 @@ namespace jalletro
                 lcSqlstatement = lcSqlstatement + "  cli_ppa.CTI_PTY_WORKERTYPECODE, ";
                 lcSqlstatement = lcSqlstatement + "  mcsh_mst.cti_mcw_beneficiaryaccno, ";            
                 lcSqlstatement = lcSqlstatement + "  '' cti_dpm_boid, ";
+                lcSqlstatement = lcSqlstatement + "  cmp_txn.cti_txn_myalias CLI_ISIN, cmp_txn.cti_txn_tradedquantity CLI_QTY, dp_mst.dpm_dpcode CLI_DPID, mcsh_mst.cti_mcw_beneficiaryaccno CLI_BENACCNO, mcsh_mst.cti_mcw_clientid CLI_CLIENTID, 0 CLI_CONFIRMEDDPS, '' passfile, cmp_txn.cti_txn_trxtypecode, cmp_txn.cti_txn_trxno, cmp_txn.cti_txn_sequenceno, cmp_txn.cti_txn_myalias, cmp_txn.StampedbuyRatio, '' flagpass, ";
                 lcSqlstatement = lcSqlstatement + "  mcsh_mst.cti_mcw_clientid, ";              
                 lcSqlstatement = lcSqlstatement + "  txn_txnmstr.cti_dpd_benaccountopendate, ";
                 lcSqlstatement = lcSqlstatement + "  (SELECT dsi_mst.cti_dtb_savedsignature signature";
@@ -280,12 +281,13 @@ namespace jalletro
                 lcSqlstatement = lcSqlstatement + " inner join CIDB_TRN_DPMAST dp_mst on dp_mst.DPM_DPCode = bnk_mst.cti_pbk_DPid "; 
                 lcSqlstatement = lcSqlstatement + "  LEFT JOIN cidb_mst_mcshmst mcsh_mst ON bnk_mst.cti_pbk_dpid = mcsh_mst.cti_mcw_dpid AND bnk_mst.cti_pbk_dptypecode = mcsh_mst.cti_mcw_dptypecode AND bnk_mst.cti_pbk_beneficiaryaccno = mcsh_mst.cti_mcw_benaccno AND MCW_FinYear = '" + loLdcommon.gnFinancialyear + "'";
                 lcSqlstatement = lcSqlstatement + "  inner join cidb_trn_clients cli_mst on cli_mst.clienttype = ben_ppa.cti_pty_holderclienttypeid and ben_ppa.cti_pty_holderclientcode = cli_mst.clientcode";
+                lcSqlstatement = lcSqlstatement + "  INNER JOIN cidb_trn_ptyinfo cli_ppa ON cli_mst.ClientType = cli_ppa.cti_pty_clienttypeid AND cli_mst.ClientCode = cli_ppa.cti_pty_clientcode";
                 lcSqlstatement = lcSqlstatement + "  left join CIDB_MST_BBOMST bbo on bbo.IS_Id = pt.CTI_PTY_BBOCODE";
                 lcSqlstatement = lcSqlstatement + "  left join CIDB_mst_txnmstr txn_txnmstr on txn_txnmstr.ID =  dp_mst.dpm_dpcode || '' || mcsh_mst.cti_mcw_clientid";
                 lcSqlstatement = lcSqlstatement + "  WHERE txn_txnmstr.BROKERID <> 0";
                 lcSqlstatement = lcSqlstatement + " and exists (select 1 From CIDB_MST_EXCCIRCULAR where exc_SettlementType = 'NO' and ExcClearingBroker = txn_txnmstr.BROKERID and exc_isin = cmp_txn.cti_txn_myalias and exc_trxtypecode in ('BA','SA') and exc_DPCode = dp_mst.dpm_dpcode and exc_BenAccNo = txn_txnmstr.ci_dpd_prefbenaccnoc and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between exc_Validfrom and exc_validto)";
                 lcSqlstatement = lcSqlstatement + " and mcsh_mst.CTI_MCW_CLIENTBO = 'CLIENT'";
-                lcSqlstatement = lcSqlstatement + " AND deactivationind <> 1  AND cmp_txn.cti_txn_txndate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' " + lcClientfilter + " AND cmp_txn.StampedbuyRatio <> 0 AND cmp_txn.cti_txn_trxtypecode NOT IN ('BA', 'SA') AND cmp_txn.cti_txn_billflag = 1 AND cmp_txn.cti_txn_settlementno = '0' AND cmp_txn.cti_txn_confirmstatus = 0 AND " + lcClientsubbroker + lcClientsubbroker1;
+                lcSqlstatement = lcSqlstatement + " AND act_mst.deactivationind <> 1  AND cmp_txn.cti_txn_txndate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' " + lcClientfilter + " AND cmp_txn.StampedbuyRatio <> 0 AND cmp_txn.cti_txn_trxtypecode NOT IN ('BA', 'SA') AND cmp_txn.cti_txn_billflag = 1 AND cmp_txn.cti_txn_settlementno = '0' AND cmp_txn.cti_txn_confirmstatus = 0 " + lcClientsubbroker + lcClientsubbroker1;
 
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
@@ -315,7 +317,7 @@ namespace jalletro
                         loDatarows["cti_txn_trxno"] = loDatatable.Rows[lnclientcode]["cti_txn_trxno"];
                         loDatarows["cti_txn_sequenceno"] = loDatatable.Rows[lnclientcode]["cti_txn_sequenceno"];
                         loDatarows["cti_txn_myalias"] = loDatatable.Rows[lnclientcode]["cti_txn_myalias"];
-                        loDatarows["StampedbuyRatio"] = loDatatable.Rows[lnclientcode]["StampedbuyRatio"];
+                        loDatarows["StampedbuyRatio"] = loDatatable.Rows[lnclientcode]["StampedBuyQty"];
 
                         if (File.Exists(lcScripbarcode))
                             loDatarows["flagpass"] = "YES";
