@@ -42,8 +42,8 @@ namespace Ldcommon
         // The column each client-filter mode stands for, in the queries that use it.
         private static readonly Dictionary<int, string> moFiltercolumns = new Dictionary<int, string>
         {
-            { 24, "q.ben_clicode" },
-            { 25, "act_mst.ClientCode" },
+            { 24, "CLIENT_CODE" },
+            { 25, "CM1.PARTY_CODE" },
             { 26, "cli_mst.BeneficiaryNo" },
             { 39, "cli_mst.ClientNo" },
         };

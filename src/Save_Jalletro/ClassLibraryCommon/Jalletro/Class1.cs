@@ -1,3 +1,4 @@
+using Stringtable = jalletro.StringTable;
 using BLL;
 using Ldcommon;
 using System.Data;
@@ -1294,7 +1295,7 @@ namespace jalletro
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
