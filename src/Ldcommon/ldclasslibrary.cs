@@ -54,19 +54,26 @@ namespace Ldcommon
         /// <summary>Turns a comma-separated list into " AND column IN ('a','b')" for the column of the mode, or "".</summary>
         public string Inputstringsplitter(string tcInput, int tnMode)
         {
-            var loValues = new List<string>();
-            foreach (string lcValue in (tcInput ?? string.Empty).Split(','))
+            string lcValues = Quotedlist((tcInput ?? string.Empty).Split(','));
+            if (lcValues == string.Empty || !moFiltercolumns.ContainsKey(tnMode))
             {
-                if (lcValue.Trim() != string.Empty)
+                return string.Empty;
+            }
+            return " AND " + moFiltercolumns[tnMode] + " IN (" + lcValues + ")";
+        }
+
+        // The non-blank values, trimmed, as SQL literals: 'a','b' (or "" when there is none).
+        private static string Quotedlist(IEnumerable<string> taValues)
+        {
+            var loValues = new List<string>();
+            foreach (string lcValue in taValues)
+            {
+                if (!string.IsNullOrWhiteSpace(lcValue))
                 {
                     loValues.Add("'" + lcValue.Trim().Replace("'", "''") + "'");
                 }
             }
-            if (loValues.Count == 0 || !moFiltercolumns.ContainsKey(tnMode))
-            {
-                return string.Empty;
-            }
-            return " AND " + moFiltercolumns[tnMode] + " IN (" + string.Join(",", loValues) + ")";
+            return string.Join(",", loValues);
         }
 
         // A second argument of Loginoperatorfilter that names a relation instead of a column: how the table's clients are found in it
@@ -80,26 +87,11 @@ namespace Ldcommon
         /// tcColumn is the table's sub-broker column, or a relation holding the client's branch; tlSubho takes a sub-HO login's branches.</summary>
         public string Loginoperatorfilter(string tcTable, string tcColumn, int tnMode, bool tlSubho)
         {
-            var loCodes = new List<string>();
-            if (tlSubho && gnSubho == 1)
-            {
-                foreach (string lcCode in gaSubbranchho ?? new string[0])
-                {
-                    if (!string.IsNullOrWhiteSpace(lcCode))
-                    {
-                        loCodes.Add("'" + lcCode.Trim().Replace("'", "''") + "'");
-                    }
-                }
-            }
-            else if (!string.IsNullOrWhiteSpace(gcBranchcode))
-            {
-                loCodes.Add("'" + gcBranchcode.Trim().Replace("'", "''") + "'");
-            }
-            if (tnMode != 1 || loCodes.Count == 0)
+            string lcCodes = Quotedlist(tlSubho && gnSubho == 1 ? gaSubbranchho ?? new string[0] : new[] { gcBranchcode });
+            if (tnMode != 1 || lcCodes == string.Empty)
             {
                 return string.Empty;
             }
-            string lcCodes = string.Join(",", loCodes);
             return " AND " + (moLoginrelations.TryGetValue(tcColumn, out string lcRelation)
                 ? string.Format(lcRelation, tcTable, lcCodes)
                 : tcTable + "." + tcColumn + " IN (" + lcCodes + ")");

@@ -175,8 +175,8 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 s = Regex.Replace(s, @"orabind(\d+)x", "$$$1");
                 s = Regex.Replace(s, @"(?<![\w.$])(\d+(?:\.\d+)?)(?=[A-Za-z_])", "$1 ");
-                // Oracle takes OUTER as a derived table's alias, PostgreSQL reserves it; ora2pg numbers the rows of ROWNUM in a select list
-                // but leaves it in GROUP BY, where each row is its own group: the groups are numbered instead.
+                // Oracle takes OUTER as a derived table's alias, PostgreSQL reserves it (quoted here); ora2pg numbers the rows of ROWNUM in a
+                // select list but leaves it in GROUP BY, where PostgreSQL has no such column: it is dropped from the GROUP BY list.
                 s = Regex.Replace(s, @"\)\s*OUTER\b(?!\s+JOIN)", ") \"outer\"", RegexOptions.IgnoreCase);
                 s = Regex.Replace(s, @"(\bGROUP\s+BY\b(?:(?!\bGROUP\s+BY\b).)*?),\s*ROWNUM\b", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 return UnwrapTable(s);
