@@ -8,7 +8,7 @@ namespace jalletro.Tests
 {
     public class AgtsdigitalclifilterTests
     {
-        static readonly DateTime mdDate = new DateTime(2024, 3, 3);
+        static readonly DateTime mdDate = new DateTime(2024, 3, 15);
         static readonly string mcFolder = Path.Combine(Path.GetTempPath(), "agtsdigital");
 
         static AgtsdigitalclifilterTests()
@@ -16,13 +16,14 @@ namespace jalletro.Tests
             Db.Exec(@"DELETE FROM customer_selection WHERE firm_number='AG'; DELETE FROM scrips_selected WHERE firm_number='AG';
                 DELETE FROM client_nonintegrated WHERE firm_number='AG'; DELETE FROM client_master WHERE firm_number='AG';
                 DELETE FROM branch_code_master WHERE firm_number='AG'; DELETE FROM firm_master WHERE firm_number='AG';
-                INSERT INTO customer_selection VALUES ('AG01','AGB1',10,'T','NSE','N',101,'AG','2024-03-03','EQ','AGS1'), ('AG02','AGB1',5,'T','NSE','N',101,'AG','2024-03-03','EQ','AGS1'),
-                  ('AG03','AGB2',0,'T','NSE','N',101,'AG','2024-03-03','EQ','AGS1'), ('AG05','AGB2',4,'BF','NSE','N',101,'AG','2024-03-03','EQ','AGS2');
-                INSERT INTO scrips_selected VALUES ('NSE','N',101,'2024-03-03','EQ','AGS1','AG');
-                INSERT INTO client_nonintegrated VALUES ('AG04','Devi','AGD2','Dealer Two','AGB2','PANAG4',3,'NSE','N',101,'AG','T','2024-03-03');
+                INSERT INTO customer_selection VALUES ('AG01','AGB1',10,'T','NSE','N',101,'AG','2024-03-15','EQ','AGS1'), ('AG02','AGB1',5,'T','NSE','N',101,'AG','2024-03-15','EQ','AGS1'),
+                  ('AG03','AGB2',0,'T','NSE','N',101,'AG','2024-03-15','EQ','AGS1'), ('AG05','AGB2',4,'BF','NSE','N',101,'AG','2024-03-15','EQ','AGS2'),
+                  ('AG06','AGB1',7,'T','NSE','N',101,'AG','2024-04-03','EQ','AGS1');
+                INSERT INTO scrips_selected VALUES ('NSE','N',101,'2024-03-15','EQ','AGS1','AG'), ('NSE','N',101,'2024-04-03','EQ','AGS1','AG');
+                INSERT INTO client_nonintegrated VALUES ('AG04','Devi','AGD2','Dealer Two','AGB2','PANAG4',3,'NSE','N',101,'AG','T','2024-03-15');
                 INSERT INTO client_master VALUES ('AG01','Asha','AGD1','Dealer One','AGB1','PANAG1',NULL,'O','AG','U1','1'), ('AG02','Bala','AGD1','Dealer One','AGB1','PANAG2','b@x.in','C','AG','U1','1'),
                   ('AG03','Chitra','AGD2','Dealer Two','AGB2','PANAG3',NULL,'O','AG','U2','1'), ('AG04','Devi','AGD2','Dealer Two','AGB2','PANAG4','d@x.in','O','AG','U2','1'),
-                  ('AG05','Esha','AGD2','Dealer Two','AGB2','PANAG5',NULL,'O','AG','U2','1');
+                  ('AG05','Esha','AGD2','Dealer Two','AGB2','PANAG5',NULL,'O','AG','U2','1'), ('AG06','Farah','AGD1','Dealer One','AGB1','PANAG6',NULL,'O','AG','U1','1');
                 INSERT INTO branch_code_master VALUES ('AGB1','Branch One','KEY1','AG','O','2024'), ('AGB2','Branch Two','KEY2','AG','O','2024'), ('AGB2','Old Two','OLD2','AG','O','2023');
                 INSERT INTO firm_master VALUES ('AG','Agts Firm');");
             Directory.CreateDirectory(mcFolder);
@@ -30,10 +31,10 @@ namespace jalletro.Tests
         }
 
         static DataTable Run(Ldcommon.ldclasslibrary loLdcommon, int tnAngle, int tnIgnoreExtra = 0, string tcClientfilter = "", string tcStartcode = "",
-            string tcEndcode = "", string tcStartname = "", string tcEndname = "", int tnNonemail = 0)
+            string tcEndcode = "", string tcStartname = "", string tcEndname = "", int tnNonemail = 0, DateTime? tdDate = null)
         {
             using var loReport = new Sebienreport();
-            return loReport.Agtsdigitalclifilter(0, "NSE", 0, "N", 101, 101, mdDate, mdDate, 0, tnAngle, 0, "", "", "", 0, "", "", false, tcClientfilter,
+            return loReport.Agtsdigitalclifilter(0, "NSE", 0, "N", 101, 101, tdDate ?? mdDate, tdDate ?? mdDate, 0, tnAngle, 0, "", "", "", 0, "", "", false, tcClientfilter,
                 tnIgnoreExtra, 0, mdDate, "", loLdcommon, "", "", null, tnNonemail, tcStartcode, tcEndcode, tcStartname, tcEndname, "", "", mcFolder);
         }
 
@@ -84,7 +85,7 @@ namespace jalletro.Tests
             Assert.Null(Run(loLdcommon, 1));
             Assert.Equal("Unable to establish connection.", loLdcommon.gcErrormessage);
             loLdcommon = Db.Login("AG");
-            Assert.Null(Run(loLdcommon, 1, tcStartcode: "AG90", tcEndcode: "AG99"));
+            Assert.Null(Run(loLdcommon, 1, tdDate: new DateTime(2024, 3, 4)));
             Assert.Equal("No data available for selection", loLdcommon.gcErrormessage);
         }
     }

@@ -180,13 +180,13 @@ public partial class Sebienreport : BllDisposable
             string lcTransactionDatefilter2 = "";
             if(tdStartdate == tdEnddate)
             {
-                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date in ('" + tdStartdate.ToString("d") + "') ";
-                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date in ('" + tdStartdate.ToString("d") + "') ";
+                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date in ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') ";
+                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date in ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') ";
             }
             else 
             {
-                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date >= ('" + tdStartdate.ToString("d") + "') and " + lcMainalias + ".transaction_date <= ('" + tdEnddate.ToString("d") + "') ";
-                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date >= ('" + tdStartdate.ToString("d") + "') and " + lcExtraalias + ".transaction_date <= ('" + tdEnddate.ToString("d") + "') ";
+                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date >= ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') and " + lcMainalias + ".transaction_date <= ('" + tdEnddate.ToString("dd-MMM-yyyy") + "') ";
+                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date >= ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') and " + lcExtraalias + ".transaction_date <= ('" + tdEnddate.ToString("dd-MMM-yyyy") + "') ";
             }
             String lcCustomercode1 = string.Empty;
             String lcCustomerorig1 = string.Empty;
