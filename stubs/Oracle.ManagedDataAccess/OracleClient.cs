@@ -97,6 +97,7 @@ namespace Oracle.ManagedDataAccess.Client
 
         internal NpgsqlCommand ToNpgsql()
         {
+            if (string.IsNullOrWhiteSpace(CommandText)) throw new InvalidOperationException("ORA-00900: invalid SQL statement");
             var loNames = new List<string>();
             string lcSql = SqlDialect.Convert(CommandText, loNames);
             var loCommand = new NpgsqlCommand(lcSql, Connection.Inner, (Transaction ?? Connection.Current)?.Inner);

@@ -84,11 +84,14 @@ namespace jalletro.Tests
         }
 
         [Fact]
-        public void Closed_connection_returns_null_with_its_message()
+        public void Closed_connection_or_unknown_angle_returns_null_with_its_message()
         {
             var loLdcommon = Db.Login("GN", false);
             Assert.Null(Run(loLdcommon, 1, "N"));
             Assert.Equal("Error at: Connection state is not open as Database cannot be fetched. Kindly contact Client Support.", loLdcommon.gcErrormessage);
+            loLdcommon = Db.Login("GN");
+            Assert.Null(Run(loLdcommon, 4, "N"));
+            Assert.StartsWith("ERROR at: ORA-00900", loLdcommon.gcErrormessage);
         }
     }
 }
