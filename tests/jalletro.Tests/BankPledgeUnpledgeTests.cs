@@ -13,7 +13,7 @@ namespace jalletro.Tests
         {
             Db.Exec(@"DELETE FROM bankpledge_request WHERE firmnumber='BP'; DELETE FROM bankpledge_account WHERE firmnumber='BP'; DELETE FROM pledgebank WHERE firmnumber='BP';
                 DELETE FROM ac_codetx WHERE accountid LIKE 'BP%'; DELETE FROM isin_master WHERE isin LIKE 'INEBP%'; DELETE FROM isin_closeprice WHERE isin LIKE 'INEBP%';
-                INSERT INTO ac_codetx (accountid, cliname, activestatus, branchid) VALUES ('BPA1','Asha',1,'BR1'), ('BPA2','Bala',1,'BR2');
+                INSERT INTO ac_codetx (accountid, cliname, activestatus, branchid, firmnumber) VALUES ('BPA1','Asha',1,'BR1','BP'), ('BPA2','Bala',1,'BR2','BP'), ('BPA1','Asha',1,'BR2','BQ');
                 INSERT INTO bankpledge_account VALUES ('BP','BPA1','NSDL','IN300001','10000001','V'), ('BP','BPA1','CDSL','12010600','00000011','V'),
                     ('BP','BPA2','CDSL','12010600','00000022','V');
                 INSERT INTO pledgebank VALUES ('BP','HDFC','HDFC Bank','IN300999','20000001');
