@@ -78,6 +78,7 @@ namespace jalletro
                                         break;
                                     }
                                 }
+                                else lcBranchcode = lcBranchcode + ")) ";
                             }
 
 
@@ -130,6 +131,7 @@ namespace jalletro
                                             break;
                                         }
                                     }
+                                    else lcSegmentcode = lcSegmentcode + ")) ";
                                 }
                             }
 

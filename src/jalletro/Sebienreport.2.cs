@@ -52,6 +52,7 @@ namespace jalletro
                                         break;
                                     }
                                 }
+                                else lccondstr7 += Strings.VB6ENDCHAR11();
 
                             }
 
@@ -114,6 +115,7 @@ namespace jalletro
                                             break;
                                         }
                                     }
+                                    else lccondstr8 += Strings.VB6ENDCHAR11();
 
                                 }
 

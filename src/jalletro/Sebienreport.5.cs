@@ -71,6 +71,7 @@ namespace jalletro
                                         break;
                                     }
                                 }
+                                else lcFirmnumberfilter = lcFirmnumberfilter + getlangvalue(364);
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
@@ -119,6 +120,7 @@ namespace jalletro
                                             break;
                                         }
                                     }
+                                    else lcfirmmovementfilter = lcfirmmovementfilter + getlangvalue(364);
                                 }
                             }
 

@@ -100,6 +100,7 @@ namespace jalletro
                                         break;
                                     }
                                 }
+                                else lcClientsubbroker = lcClientsubbroker + " ) ) ";
                             }
                             if ((loLdcommon.gnFamilyfilter == 1) || (loLdcommon.gnSubFamilyfilter == 1) || (loLdcommon.gnDealerfilter == 1) || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
@@ -144,6 +145,7 @@ namespace jalletro
                                             break;
                                         }
                                     }
+                                    else lcClientsubbroker1 = lcClientsubbroker1 + " ) ";
                                 }
                             }
                         }

@@ -51,13 +51,18 @@ namespace jalletro.Tests
         }
 
         [Fact]
-        public void Branch_login_sees_its_branch_only()
+        public void Branch_and_sub_office_logins_see_their_branches_only()
         {
             var loLdcommon = Db.Login("BP");
             loLdcommon.gcBranchid = "HB";
             loLdcommon.gcBranchcode = "BR2";
             DataTable loTable = Run(loLdcommon);
             Assert.Equal("R2", Assert.Single(loTable.Rows.Cast<DataRow>())["TRANSEQNO"]);
+            loLdcommon = Db.Login("BP");
+            loLdcommon.gcBranchid = "HB";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "BR2", "BR9" };
+            Assert.Equal("R2", Assert.Single(Run(loLdcommon).Rows.Cast<DataRow>())["TRANSEQNO"]);
         }
 
         [Fact]

@@ -81,9 +81,9 @@ namespace jalletro.Tests
             var loLdcommon = Db.Login("CF1");
             loLdcommon.gcBranchid = "HB";
             loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "B10", "B20", "" };
+            loLdcommon.gaSubbranchho = new[] { "B10", "B20" };
             loLdcommon.gnDealerfilter = 1;
-            loLdcommon.gaSubbranchcode = new[] { "CFDL1", "CFDLX", "" };
+            loLdcommon.gaSubbranchcode = new[] { "CFDL1", "CFDLX" };
             DataTable loTable = Run(loLdcommon);
             Assert.Equal("Successfully proccessed.", loLdcommon.gcErrormessage);
             Assert.Equal(10m, Sum(loTable, "CF01", "BUYLIMIT", "CFGOLD"));

@@ -69,7 +69,7 @@ namespace jalletro.Tests
             loLdcommon = Db.Login("DC1");
             loLdcommon.gcBranchid = "HB";
             loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "BR1", "" };
+            loLdcommon.gaSubbranchho = new[] { "BR1" };
             loTable = Run(loLdcommon, tnMargin: 1);
             Assert.Equal(700m, Row(loTable, "DCA1")["DEBTORBALANCE"]);
             Assert.Null(Row(loTable, "DCA2"));

@@ -66,7 +66,7 @@ namespace jalletro.Tests
             loLdcommon = Db.Login("LB1");
             loLdcommon.gcBranchid = "/B";
             loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "BR2", "" };
+            loLdcommon.gaSubbranchho = new[] { "BR2" };
             loTable = Run(loLdcommon, tnMargin: 1);
             Assert.Equal(0m, Qty(loTable, "LBA1", "LBGOLD"));
             Assert.Equal(4m, Qty(loTable, "LBA2", "LBGOLD"));

@@ -90,9 +90,9 @@ namespace jalletro.Tests
             loLdcommon = Db.Login("PD1");
             loLdcommon.gcBranchid = "S1";
             loLdcommon.gnSubho = 1;
-            loLdcommon.gaSubbranchho = new[] { "PDBR1", "PDBR2", "" };
+            loLdcommon.gaSubbranchho = new[] { "PDBR1", "PDBR2" };
             loLdcommon.gnDealerfilter = 1;
-            loLdcommon.gaSubbranchcode = new[] { "PDX", "" };
+            loLdcommon.gaSubbranchcode = new[] { "PDX" };
             Assert.Null(Run(loLdcommon, 1));
             Assert.Equal("No Records.", loLdcommon.gcErrormessage);
         }

@@ -52,6 +52,7 @@ namespace jalletro
                                         break;
                                     }
                                 }
+                                else lcSubcompany += StringTable.Get(364);
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
@@ -99,6 +100,7 @@ namespace jalletro
                                             break;
                                         }
                                     }
+                                    else lcCompany += StringTable.Get(364);
                                 }
                             }
                         }

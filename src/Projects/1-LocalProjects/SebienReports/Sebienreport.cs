@@ -59,6 +59,7 @@ namespace jalletro
                                         break;
                                     }
                                 }
+                                else lcBranchcode += ") ";
                             }
 
 
@@ -87,6 +88,7 @@ namespace jalletro
                                             break;
                                         }
                                     }
+                                    else lcDealerteamfilter += ") ";
                                 }
                             }
 

@@ -71,6 +71,7 @@ namespace jalletro
                                         break;
                                     }
                                 }
+                                else lcHoconditions = lcHoconditions + " " + ")" + " ";
                             }
                         }
                         else
