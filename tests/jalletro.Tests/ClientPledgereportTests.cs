@@ -91,6 +91,25 @@ namespace jalletro.Tests
         }
 
         [Fact]
+        public void Branch_and_sub_office_logins_see_their_branches_pledges_only()
+        {
+            var loLdcommon = Db.Login("CP1");
+            loLdcommon.gcBranchid = "H01";
+            loLdcommon.gcBranchcode = "CPBR1";
+            var laRefs = Run(loLdcommon, 1, out _, out _).Rows.Cast<DataRow>().Select(r => (string)r["PLEDGE_REFERENCE_NO"]).ToArray();
+            Assert.Contains("CPR1", laRefs);
+            Assert.DoesNotContain("CPR3", laRefs);
+
+            loLdcommon = Db.Login("CP1");
+            loLdcommon.gcBranchid = "H02";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "CPBR2", "CPBR9" };
+            laRefs = Run(loLdcommon, 1, out _, out _).Rows.Cast<DataRow>().Select(r => (string)r["PLEDGE_REFERENCE_NO"]).ToArray();
+            Assert.Contains("CPR3", laRefs);
+            Assert.DoesNotContain("CPR1", laRefs);
+        }
+
+        [Fact]
         public void Closed_connection_and_empty_operation_return_null_with_their_message()
         {
             var loLdcommon = Db.Login("CP1", tlOpen: false);
