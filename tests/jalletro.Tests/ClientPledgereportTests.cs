@@ -88,6 +88,9 @@ namespace jalletro.Tests
         {
             DataTable loTable = Run(Db.Login("CP1"), 1, out _, out _, tcClientfilter: "CPB2");
             Assert.Equal(new[] { "CPB2" }, loTable.Rows.Cast<DataRow>().Select(r => (string)r["CLIENT_CODE"]).Distinct());
+
+            loTable = Run(Db.Login("CP1"), 1, out _, out _, tnDaytodaypledge: 1, tcClientfilter: "CPN2");
+            Assert.Equal(new[] { "CPN2" }, loTable.Rows.Cast<DataRow>().Select(r => (string)r["CLIENT_CODE"]).Distinct());
         }
 
         [Fact]

@@ -111,6 +111,9 @@ namespace jalletro
                     }
                 }
 
+                if (tnDaytodaypledge != 0)
+                    lcMarginfilter = lcMarginfilter.Replace("CM1.PARTY_CODE", "CM1.PLEDGEE_ACCT_CODE");
+
                 var loDataset = new DataTable();
                 lcSqlstatement = "";
                 if (tnDaytodaypledge == 0)
