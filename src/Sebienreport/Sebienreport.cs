@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using Oracle.ManagedDataAccess.Client;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -24,6 +26,20 @@ namespace jalletro
             string lcEndclientname = string.IsNullOrEmpty(tcEndclientname) ? tcEndclientname : tcEndclientname.Replace("'", "''");
             string lcStartclientcode = string.IsNullOrEmpty(tcStartclientcode) ? tcStartclientcode : tcStartclientcode.Replace("'", "''");
             string lcEndclientcode = string.IsNullOrEmpty(tcEndclientcode) ? tcEndclientcode : tcEndclientcode.Replace("'", "''");
+            Dictionary<string, string> loBinds = new Dictionary<string, string>();
+
+            // Each code of the caller's list (a','b) as a bind variable (:tcName0,:tcName1), kept in loBinds for both queries.
+            string Bindlist(string tcList, string tcName)
+            {
+                string[] laCodes = Regex.Split(tcList, @"'\s*,\s*'");
+                string lcBinds = string.Empty;
+                for (int i = 0; i < laCodes.Length; i++)
+                {
+                    loBinds[tcName + i] = laCodes[i];
+                    lcBinds += (i == 0 ? ":" : ",:") + tcName + i;
+                }
+                return lcBinds;
+            }
 
             try
             {
@@ -194,11 +210,11 @@ namespace jalletro
                 }
 
                 lcmnproduct = "CM";
-                lcmnexchange = tnEntireexchange == 0 ? " AND (" + lcEx + ".SEBIEXCSEG IN ('" + tcExchangecode.Replace("','", "') OR " + lcEx + ".SEBIEXCSEG IN ('") + "'))" : "";
-                lcpnexchange = tnEntireexchange == 0 ? " AND (" + lcSe + ".SEBIEXCSEG IN ('" + tcExchangecode.Replace("','", "') OR " + lcSe + ".SEBIEXCSEG IN ('") + "'))" : "";
+                lcmnexchange = tnEntireexchange == 0 ? " AND (" + lcEx + ".SEBIEXCSEG IN (" + Bindlist(tcExchangecode, "exchangecode").Replace(",", ") OR " + lcEx + ".SEBIEXCSEG IN (") + "))" : "";
+                lcpnexchange = tnEntireexchange == 0 ? " AND (" + lcSe + ".SEBIEXCSEG IN (" + Bindlist(tcExchangecode, "exchangecode").Replace(",", ") OR " + lcSe + ".SEBIEXCSEG IN (") + "))" : "";
 
-                lcmnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcEx + ".BOOKTYPE IN ('" + tcBooktypecode.Replace("','", "') OR " + lcEx + ".BOOKTYPE IN ('") + "'))" : "";
-                lcpnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcSe + ".BOOKTYPE IN ('" + tcBooktypecode.Replace("','", "') OR " + lcSe + ".BOOKTYPE IN ('") + "'))" : "";
+                lcmnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcEx + ".BOOKTYPE IN (" + Bindlist(tcBooktypecode, "booktypecode").Replace(",", ") OR " + lcEx + ".BOOKTYPE IN (") + "))" : "";
+                lcpnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcSe + ".BOOKTYPE IN (" + Bindlist(tcBooktypecode, "booktypecode").Replace(",", ") OR " + lcSe + ".BOOKTYPE IN (") + "))" : "";
 
                 lsqlcond = "";
                 lcSettcond = "";
@@ -216,20 +232,20 @@ namespace jalletro
                     }
                 }
 
-                lcmnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcEx + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcEx + ".FIRMNO= '" + tcFirmfilter.Replace("','", "' OR " + lcEx + ".FIRMNO= '") + "')";
-                lcpnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcSe + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcSe + ".FIRMNO= '" + tcFirmfilter.Replace("','", "' OR " + lcSe + ".FIRMNO= '") + "')";
+                lcmnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcEx + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcEx + ".FIRMNO= " + Bindlist(tcFirmfilter, "firmfilter").Replace(",", " OR " + lcEx + ".FIRMNO= ") + ")";
+                lcpnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcSe + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcSe + ".FIRMNO= " + Bindlist(tcFirmfilter, "firmfilter").Replace(",", " OR " + lcSe + ".FIRMNO= ") + ")";
 
                 lcPrescr1 = "";
                 lcPrescr2 = "";
                 if (tdStartdate == tdEnddate)
                 {
-                    lcPrescr1 = " AND " + lcEx + ".TRADEDATE ='" + tdStartdate.ToString("dd MMM yyyy") + "'";
-                    lcPrescr2 = " AND " + lcSe + ".TRADEDATE ='" + tdStartdate.ToString("dd MMM yyyy") + "'";
+                    lcPrescr1 = " AND " + lcEx + ".TRADEDATE ='" + tdStartdate.ToString("dd MMM yyyy", CultureInfo.InvariantCulture) + "'";
+                    lcPrescr2 = " AND " + lcSe + ".TRADEDATE ='" + tdStartdate.ToString("dd MMM yyyy", CultureInfo.InvariantCulture) + "'";
                 }
                 else
                 {
-                    lcPrescr1 = " AND " + lcEx + ".TRADEDATE >='" + tdStartdate.ToString("dd MMM yyyy") + "' AND " + lcEx + ".TRADEDATE <='" + tdEnddate.ToString("dd MMM yyyy") + "'";
-                    lcPrescr2 = " AND " + lcSe + ".TRADEDATE >='" + tdStartdate.ToString("dd MMM yyyy") + "' AND " + lcSe + ".TRADEDATE <='" + tdEnddate.ToString("dd MMM yyyy") + "'";
+                    lcPrescr1 = " AND " + lcEx + ".TRADEDATE >='" + tdStartdate.ToString("dd MMM yyyy", CultureInfo.InvariantCulture) + "' AND " + lcEx + ".TRADEDATE <='" + tdEnddate.ToString("dd MMM yyyy", CultureInfo.InvariantCulture) + "'";
+                    lcPrescr2 = " AND " + lcSe + ".TRADEDATE >='" + tdStartdate.ToString("dd MMM yyyy", CultureInfo.InvariantCulture) + "' AND " + lcSe + ".TRADEDATE <='" + tdEnddate.ToString("dd MMM yyyy", CultureInfo.InvariantCulture) + "'";
                 }
 
                 lcEbicode1 = "B";
@@ -304,7 +320,7 @@ namespace jalletro
                         {
                             if (tcStartclientcode.Contains(","))
                             {
-                                lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN ('" + tcStartclientcode + "')";
+                                lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
                             }
                             else
                             {
@@ -417,6 +433,7 @@ namespace jalletro
                             lcStack = lcStack + lcpnsettlement + lcSettcond + lcpnscripwise + lcHoquery + lcInscr2;
                             lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfitlerparty;
                             lcStack += lcStatuscondition;
+                            lcStack = lcStack + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
                             lcStack += @"
                                         AND NVL(CLIENT.PARTYTYPE,'~emeatblank~') NOT IN ('~emeatbrcd~','~emeatzone~','~emeatgeneral~','~emeatbrokerinteractivity~','~emeatebo~')
                                         GROUP BY SCRIP1.SEBIEXCSEG, SCRIP1.SETTNO, SCRIP1.SETTTYPE, SCRIP1.SETTLEMENTNO, SCRIP1.SETTLEMENTTYPE, SCRIP1.SETTLEMENTTYPETXT, SCRIP1.FIRMNO, SCRIP1.CURRENCY, SCRIP1.PRODUCT
@@ -452,7 +469,7 @@ namespace jalletro
                             {
                                 if (tcStartclientcode.Contains(","))
                                 {
-                                    lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN ('" + tcStartclientcode + "')";
+                                    lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
                                 }
                                 else
                                 {
@@ -618,6 +635,8 @@ namespace jalletro
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                foreach (KeyValuePair<string, string> loBind in loBinds) loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);
                 loTable = new DataTable();
                 int i2 = loLdcommon.moDataadapter.Fill(loTable);
                 loTable.TableName = "SEBIoutstandingposition";
@@ -699,7 +718,7 @@ namespace jalletro
                                 {
                                     if (tcStartclientcode.Contains(","))
                                     {
-                                        lcStack = lcStack + " AND SCRIP1.PARTYCODE IN ('" + tcStartclientcode + "')";
+                                        lcStack = lcStack + " AND SCRIP1.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
                                     }
                                     else
                                     {
@@ -735,7 +754,7 @@ namespace jalletro
                             {
                                 if (tcStartclientcode.Contains(","))
                                 {
-                                    lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN ('" + tcStartclientcode + "')";
+                                    lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
                                 }
                                 else
                                 {
@@ -785,6 +804,7 @@ namespace jalletro
                             lcStack = lcStack + lcpnsettlement + lcSettcond + lcpnscripwise + lcHoquery + lcInscr2;
                             lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfitlerparty + " ";
                             lcStack += lcStatuscondition;
+                            lcStack = lcStack + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
                             if (!string.IsNullOrEmpty(tcStartclientname))
                             {
                                 if (!string.IsNullOrEmpty(tcEndclientname))
@@ -797,7 +817,7 @@ namespace jalletro
                             {
                                 if (tcStartclientcode.Contains(","))
                                 {
-                                    lcStack = lcStack + " AND SCRIP1.PARTYCODE IN ('" + tcStartclientcode + "')";
+                                    lcStack = lcStack + " AND SCRIP1.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
                                 }
                                 else
                                 {
@@ -805,7 +825,7 @@ namespace jalletro
                                     lcStack = lcStack + " AND (SCRIP1.PARTYCODE <= '" + lcEndclientcode + "')";
                                 }
                             }
-                            lcStack = lcStack + " " + tcMainstring;
+                            lcStack = lcStack + " " + tcMainfilter;
                             lcStack += " AND SCRIP1.BOOKTYPE IN ('N','W','S','C','F','Z') ";
                         }
 
@@ -831,7 +851,7 @@ namespace jalletro
                         {
                             if (tcStartclientcode.Contains(","))
                             {
-                                lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN ('" + tcStartclientcode + "')";
+                                lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
                             }
                             else
                             {
@@ -862,6 +882,8 @@ namespace jalletro
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                foreach (KeyValuePair<string, string> loBind in loBinds) loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);
                 int i4 = loLdcommon.moDataadapter.Fill(loTable2);
                 loTable2.TableName = "SEBIoutstandingpositionsummary";
 
@@ -882,11 +904,11 @@ namespace jalletro
             catch (Exception ex)
             {
                 int loError = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line [0-9]+"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line [0-9]+").Index > 0)
                     {
-                        loError = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        loError = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line [0-9]+").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = "ERROR at: " + ex.Message + Environment.NewLine + "PROGRAM -> " + System.Reflection.MethodBase.GetCurrentMethod().Name + " LINE -> " + loError;

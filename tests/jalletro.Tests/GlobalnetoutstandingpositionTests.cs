@@ -1,6 +1,9 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace jalletro.Tests
@@ -14,11 +17,13 @@ namespace jalletro.Tests
             Db.Exec(@"DELETE FROM SCRIP1 WHERE FIRMNO='GN'; DELETE FROM SCRIP2 WHERE FIRMNO='GN'; DELETE FROM SCRIP3 WHERE FIRMNO='GN';
                 DELETE FROM PARAM WHERE FIRMNO='GN'; DELETE FROM CUSTODIAN WHERE FIRMNO='GN'; DELETE FROM CLIENT WHERE CL_CODE LIKE 'GN%';
                 DELETE FROM OSBAL WHERE OSCUSTCD='GN'; DELETE FROM NEWPOSITION WHERE FIRMNO='GN';
-                INSERT INTO CLIENT VALUES ('GN01','Gopal','PANGN1',NULL,NULL,NULL,'GN01','GB1',NULL,NULL,'g@x.in','U1'), ('GN02','Hema','PANGN2',NULL,NULL,NULL,'GN02','GB1',NULL,NULL,'h@x.in','U1');
-                INSERT INTO PARAM VALUES ('GN01','GNINS','GB1','GNHO',NULL,'CL','GN'), ('GN02','GNINS','GB1','GNHO',NULL,'CL','GN');
-                INSERT INTO CUSTODIAN VALUES ('GN01','GN'), ('GN02','GN');
+                INSERT INTO CLIENT VALUES ('GN01','Gopal','PANGN1',NULL,NULL,NULL,'GN01','GB1',NULL,NULL,'g@x.in','U1'), ('GN02','Hema','PANGN2',NULL,NULL,NULL,'GN02','GB1',NULL,NULL,'h@x.in','U1'),
+                  ('GNO''NEIL','Neil','PANGN3',NULL,NULL,NULL,'GNO''NEIL','GB1',NULL,NULL,'n@x.in','U1');
+                INSERT INTO PARAM VALUES ('GN01','GNINS','GB1','GNHO',NULL,'CL','GN'), ('GN02','GNINS','GB1','GNHO',NULL,'CL','GN'), ('GNO''NEIL','GNINS','GB1','GNHO',NULL,'CL','GN');
+                INSERT INTO CUSTODIAN VALUES ('GN01','GN'), ('GN02','GN'), ('GNO''NEIL','GN');
                 INSERT INTO SCRIP3 VALUES ('N','101','N','101','N','NORMAL','GN',NULL,NULL,'GNSHARE','EQ','GN01',100,40,1000,400,600,'N','N','2024-03-15','GB1'),
-                  ('N','101','N','101','N','NORMAL','GN',NULL,NULL,'GNSHARE','EQ','GN02',10,30,100,300,-200,'N','N','2024-03-15','GB1');
+                  ('N','101','N','101','N','NORMAL','GN',NULL,NULL,'GNSHARE','EQ','GN02',10,30,100,300,-200,'N','N','2024-03-15','GB1'),
+                  ('N','101','N','101','N','NORMAL','GN',NULL,NULL,'GNSHARE','EQ','GNO''NEIL',8,0,0,0,0,'N','N','2024-03-15','GB1');
                 INSERT INTO SCRIP1 VALUES ('N','101','N','101','N','NORMAL','GN',NULL,'CM','E','GNSHARE','GNSHARE','EQ','GN01',25,2500,'N','2024','N','A','2024-03-15',NULL,0,NULL,0),
                   ('M','101','N','101','N','NORMAL','GN',NULL,'FUTURES','F','GNGOLD','GNGOLD','FUT','GN02',4,400,'M','2024','N','A','2024-03-15',NULL,0,'2024-04-30',1);
                 INSERT INTO SCRIP2 VALUES ('X','101','N','101','N','NORMAL','GN',NULL,'F','GNUSD','FUT','GN01',3,1,300,100,200,'X','N','2024-03-15','GB1',NULL,0,'2024-03-27',1,1,1,2,1,1,'N'),
@@ -28,12 +33,15 @@ namespace jalletro.Tests
                 INSERT INTO NEWPOSITION VALUES ('N','GN','F','GNFUT','FUT','GB1','A',5,2,50,20,30,'GN01','A1');");
         }
 
-        static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, int tnAngle, string tcExchange, string tcClientfilter = "", string tcStartcode = "", string tcEndcode = "")
+        static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, int tnAngle, string tcExchange, string tcClientfilter = "", string tcStartcode = "", string tcEndcode = "",
+            string tcBooktype = "N", string tcFirmfilter = null, string tcMainfilter = "")
         {
             using var loReport = new Sebienreport();
-            return loReport.globalnetoutstandingposition(0, tcExchange, 0, "N", 101, 101, mdDate, mdDate, 0, tnAngle, 0, "", "", "", 0, "", "", false, tcClientfilter,
-                0, 0, mdDate, "", loLdcommon, "", "", null, 0, tcStartcode, tcEndcode, "", "", "");
+            return loReport.globalnetoutstandingposition(0, tcExchange, 0, tcBooktype, 101, 101, mdDate, mdDate, tcFirmfilter == null ? 0 : 1, tnAngle, 0, "", "", "", 0, "", "", false,
+                tcClientfilter, 0, 0, mdDate, tcFirmfilter, loLdcommon, "", "", null, 0, tcStartcode, tcEndcode, "", "", tcMainfilter);
         }
+
+        static string Source([CallerFilePath] string tcTestfile = "") => Path.Combine(Path.GetDirectoryName(tcTestfile), "..", "..", "src", "Sebienreport", "Sebienreport.cs");
 
         static decimal Sum(DataTable loTable, string tcColumn, Func<DataRow, bool> toWhere = null) =>
             loTable.Rows.Cast<DataRow>().Where(toWhere ?? (r => true)).Sum(r => Convert.ToDecimal(r[tcColumn]));
@@ -81,6 +89,30 @@ namespace jalletro.Tests
             loSet = Run(Db.Login("GN"), 2, "X','M", tcStartcode: "GN02", tcEndcode: "GN02");
             Assert.Equal(600m, Product(loSet.Tables[1], "FUTURES", "FINVALUE"));
             Assert.Equal(0m, Sum(loSet.Tables[0], "BALANCE", r => (string)r["EXCSEG"] == "X"));
+
+            // The brought-forward rows and totals keep to the login's branch and to the main filter, as angle 1's do.
+            var loLdcommon = Db.Login("GN");
+            loLdcommon.gcBranchcode = "GB2";
+            loSet = Run(loLdcommon, 2, "X','M");
+            Assert.DoesNotContain(loSet.Tables[0].Rows.Cast<DataRow>(), r => (string)r["SETTLEMENTTYPETXT"] == "NORMAL");
+            Assert.Equal(DBNull.Value, loSet.Tables[1].Select("PRODUCT = 'TOTAL'")[0]["BFQTY"]);
+            loSet = Run(Db.Login("GN"), 2, "X','M", tcMainfilter: " AND CLIENT.CL_CODE = 'GN01'");
+            Assert.Equal(200m, Product(loSet.Tables[1], "FUTURES", "FINVALUE"));
+            Assert.Equal(DBNull.Value, loSet.Tables[1].Select("PRODUCT = 'TOTAL'")[0]["BFQTY"]);
+        }
+
+        [Fact]
+        public void Codes_with_an_apostrophe_are_taken_as_codes()
+        {
+            DataSet loSet = Run(Db.Login("GN"), 1, "N", tcStartcode: "GN01','GNO'NEIL", tcEndcode: "GNO'NEIL");
+            Assert.Equal(8m, Sum(loSet.Tables[0], "BALANCE", r => (string)r["PARTYCODE"] == "GNO'NEIL" && Convert.ToDecimal(r["BUYQTY"]) > 0));
+            Assert.DoesNotContain(loSet.Tables[0].Rows.Cast<DataRow>(), r => (string)r["PARTYCODE"] == "GN02" && (string)r["SETTLEMENTTYPETXT"] == "NORMAL");
+            Assert.Equal(600m, Product(loSet.Tables[1], "CM", "FINVALUE"));
+            Assert.Equal(600m, Product(Run(Db.Login("GN"), 2, "X','M", tcStartcode: "GN02','GNO'NEIL", tcEndcode: "GNO'NEIL").Tables[1], "FUTURES", "FINVALUE"));
+
+            Assert.Equal(800m, Product(Run(Db.Login("GN"), 2, "X','M','M'X").Tables[1], "FUTURES", "FINVALUE"));
+            Assert.Equal(800m, Product(Run(Db.Login("GN"), 2, "X','M", tcBooktype: "N','N'W").Tables[1], "FUTURES", "FINVALUE"));
+            Assert.Equal(800m, Product(Run(Db.Login("GN"), 2, "X','M", tcFirmfilter: "GN','G'N").Tables[1], "FUTURES", "FINVALUE"));
         }
 
         [Fact]
@@ -92,6 +124,8 @@ namespace jalletro.Tests
             loLdcommon = Db.Login("GN");
             Assert.Null(Run(loLdcommon, 4, "N"));
             Assert.StartsWith("ERROR at: ORA-00900", loLdcommon.gcErrormessage);
+            int lnLine = int.Parse(Regex.Match(loLdcommon.gcErrormessage, @"LINE -> (\d+)$").Groups[1].Value);
+            Assert.Contains(".Fill(", File.ReadAllLines(Source())[lnLine - 1]);
         }
     }
 }
