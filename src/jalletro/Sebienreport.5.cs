@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Text.RegularExpressions;
 using BLL;
 using Ldcommon;
@@ -132,7 +133,7 @@ namespace jalletro
 
                         }  // If main.gnSubho=1 Then
                     }  // If main.gcBranchid<>getlangvalue(277) Then
-                lcprefirmmovement = getlangvalue(149999) + tcOperation.Replace(getlangvalue(149704), getlangvalue(150044)) + getlangvalue(150095);
+                lcprefirmmovement = getlangvalue(149999) + string.Join(getlangvalue(149704), tcOperation.Split(getlangvalue(149704)).Select((lcOperation, lnOperation) => ":operation" + lnOperation)) + getlangvalue(150095);
                 loDatatable = new System.Data.DataTable();
                 laapp = new System.Data.DataTable();
                 lcSPName = getlangvalue(735);
@@ -221,7 +222,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(22976);
                 lcSPName = lcSPName + getlangvalue(23063);
                 lcSPName = lcSPName + getlangvalue(23178);
-                lcSPName = lcSPName + getlangvalue(23277) + loLdcommon.gcFirmnumber + getlangvalue(350);
+                lcSPName = lcSPName + getlangvalue(23277) + ":firmnumber" + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(23350);
                 lcSPName = lcSPName + getlangvalue(23429);
                 lcSPName = lcSPName + getlangvalue(23534);
@@ -230,7 +231,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(23787);
                 lcSPName = lcSPName + getlangvalue(23816);
                 lcSPName = lcSPName + getlangvalue(23929);
-                lcSPName = lcSPName + getlangvalue(24002) + loLdcommon.gcFirmnumber + getlangvalue(350);
+                lcSPName = lcSPName + getlangvalue(24002) + ":firmnumber" + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(24079);
                 lcSPName = lcSPName + getlangvalue(24162);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
@@ -238,7 +239,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(23787);
                 lcSPName = lcSPName + getlangvalue(24376);
                 lcSPName = lcSPName + getlangvalue(24485);
-                lcSPName = lcSPName + getlangvalue(23277) + loLdcommon.gcFirmnumber + getlangvalue(350);
+                lcSPName = lcSPName + getlangvalue(23277) + ":firmnumber" + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(23350);
                 lcSPName = lcSPName + getlangvalue(23534);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
@@ -247,7 +248,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(23787);
                 lcSPName = lcSPName + getlangvalue(23816);
                 lcSPName = lcSPName + getlangvalue(24598);
-                lcSPName = lcSPName + getlangvalue(24002) + loLdcommon.gcFirmnumber + getlangvalue(350);
+                lcSPName = lcSPName + getlangvalue(24002) + ":firmnumber" + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(24079);
                 lcSPName = lcSPName + getlangvalue(24162);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
@@ -258,7 +259,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(23787);
                     lcSPName = lcSPName + getlangvalue(24376);
                     lcSPName = lcSPName + getlangvalue(22911);
-                    lcSPName = lcSPName + getlangvalue(23277) + tcCommodityfirmnumber + getlangvalue(350);
+                    lcSPName = lcSPName + getlangvalue(23277) + ":commodityfirmnumber" + getlangvalue(1605);
                     lcSPName = lcSPName + getlangvalue(23350);
                     lcSPName = lcSPName + getlangvalue(23534);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
@@ -266,7 +267,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(23787);
                     lcSPName = lcSPName + getlangvalue(23816);
                     lcSPName = lcSPName + getlangvalue(23929);
-                    lcSPName = lcSPName + getlangvalue(24002) + tcCommodityfirmnumber + getlangvalue(350);
+                    lcSPName = lcSPName + getlangvalue(24002) + ":commodityfirmnumber" + getlangvalue(1605);
                     lcSPName = lcSPName + getlangvalue(24079);
                     lcSPName = lcSPName + getlangvalue(24162);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
@@ -274,7 +275,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(23787);
                     lcSPName = lcSPName + getlangvalue(24376);
                     lcSPName = lcSPName + getlangvalue(24485);
-                    lcSPName = lcSPName + getlangvalue(23277) + tcCommodityfirmnumber + getlangvalue(350);
+                    lcSPName = lcSPName + getlangvalue(23277) + ":commodityfirmnumber" + getlangvalue(1605);
                     lcSPName = lcSPName + getlangvalue(23350);
                     lcSPName = lcSPName + getlangvalue(23534);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
@@ -282,7 +283,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(23787);
                     lcSPName = lcSPName + getlangvalue(23816);
                     lcSPName = lcSPName + getlangvalue(24598);
-                    lcSPName = lcSPName + getlangvalue(24002) + tcCommodityfirmnumber + getlangvalue(350);
+                    lcSPName = lcSPName + getlangvalue(24002) + ":commodityfirmnumber" + getlangvalue(1605);
                     lcSPName = lcSPName + getlangvalue(24079);
                     lcSPName = lcSPName + getlangvalue(24162);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
@@ -657,7 +658,20 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(34265);
                 lcSPName = lcSPName + getlangvalue(183880);
                 lcSPName = lcSPName + getlangvalue(183913);
+                loLdcommon.moDataadapter.SelectCommand.Dispose();
+                loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSPName, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
+                string[] laOperations = tcOperation.Split(getlangvalue(149704));
+                for (int lnOperation = 0; lnOperation < laOperations.Length; lnOperation++)
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add("operation" + lnOperation, laOperations[lnOperation]);
+                }
+                if (!string.IsNullOrEmpty(tcCommodityfirmnumber))
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add("commodityfirmnumber", tcCommodityfirmnumber);
+                }
                 loLdcommon.moDataadapter.Fill(loDatatable);
                 loLdcommon.gcErrormessage = getlangvalue(78198);
                 if (loLdcommon.gcConn.State == ConnectionState.Open) //'Return immediately if the connection is closed
@@ -678,7 +692,7 @@ namespace jalletro
                 {
                     if (Regex.Match(Loex.StackTrace, getlangvalue(78205)).Index > 0)
                     {
-                        LnlineNo = Convert.ToInt32(Loex.StackTrace.Substring(Loex.StackTrace.IndexOf(getlangvalue(78216), 0) + 6));
+                        LnlineNo = Convert.ToInt32(Regex.Match(Loex.StackTrace, getlangvalue(78216) + @"\d+").Value.Substring(6));
 
                     }
                 }

@@ -18,12 +18,14 @@ namespace jalletro.Tests
                 DELETE FROM branch_code_master WHERE firm_number='AG'; DELETE FROM firm_master WHERE firm_number='AG';
                 INSERT INTO customer_selection VALUES ('AG01','AGB1',10,'T','NSE','N',101,'AG','2024-03-15','EQ','AGS1'), ('AG02','AGB1',5,'T','NSE','N',101,'AG','2024-03-15','EQ','AGS1'),
                   ('AG03','AGB2',0,'T','NSE','N',101,'AG','2024-03-15','EQ','AGS1'), ('AG05','AGB2',4,'BF','NSE','N',101,'AG','2024-03-15','EQ','AGS2'),
-                  ('AG06','AGB1',7,'T','NSE','N',101,'AG','2024-04-03','EQ','AGS1');
-                INSERT INTO scrips_selected VALUES ('NSE','N',101,'2024-03-15','EQ','AGS1','AG'), ('NSE','N',101,'2024-04-03','EQ','AGS1','AG');
+                  ('AG06','AGB1',7,'T','NSE','N',101,'AG','2024-04-03','EQ','AGS1'), ('AG08','AGB1',2,'T','N''SE','N',101,'AG','2024-03-15','EQ','AGS1');
+                INSERT INTO scrips_selected VALUES ('NSE','N',101,'2024-03-15','EQ','AGS1','AG'), ('NSE','N',101,'2024-04-03','EQ','AGS1','AG'),
+                  ('N''SE','N',101,'2024-03-15','EQ','AGS1','AG');
                 INSERT INTO client_nonintegrated VALUES ('AG04','Devi','AGD2','Dealer Two','AGB2','PANAG4',3,'NSE','N',101,'AG','T','2024-03-15');
                 INSERT INTO client_master VALUES ('AG01','Asha','AGD1','Dealer One','AGB1','PANAG1',NULL,'O','AG','U1','1'), ('AG02','Bala','AGD1','Dealer One','AGB1','PANAG2','b@x.in','C','AG','U1','1'),
                   ('AG03','Chitra','AGD2','Dealer Two','AGB2','PANAG3',NULL,'O','AG','U2','1'), ('AG04','Devi','AGD2','Dealer Two','AGB2','PANAG4','d@x.in','O','AG','U2','1'),
-                  ('AG05','Esha','AGD2','Dealer Two','AGB2','PANAG5',NULL,'O','AG','U2','1'), ('AG06','Farah','AGD1','Dealer One','AGB1','PANAG6',NULL,'O','AG','U1','1');
+                  ('AG05','Esha','AGD2','Dealer Two','AGB2','PANAG5',NULL,'O','AG','U2','1'), ('AG06','Farah','AGD1','Dealer One','AGB1','PANAG6',NULL,'O','AG','U1','1'),
+                  ('AG08','Gauri','AGD1','Dealer One','AGB1','PANAG8',NULL,'O','AG','U1','1');
                 INSERT INTO branch_code_master VALUES ('AGB1','Branch One','KEY1','AG','O','2024'), ('AGB2','Branch Two','KEY2','AG','O','2024'), ('AGB2','Old Two','OLD2','AG','O','2023');
                 INSERT INTO firm_master VALUES ('AG','Agts Firm');");
             Directory.CreateDirectory(mcFolder);
@@ -31,11 +33,11 @@ namespace jalletro.Tests
         }
 
         static DataTable Run(Ldcommon.ldclasslibrary loLdcommon, int tnAngle, int tnIgnoreExtra = 0, string tcClientfilter = "", string tcStartcode = "",
-            string tcEndcode = "", string tcStartname = "", string tcEndname = "", int tnNonemail = 0, DateTime? tdDate = null)
+            string tcEndcode = "", string tcStartname = "", string tcEndname = "", int tnNonemail = 0, DateTime? tdDate = null, string tcExchangecode = "NSE", string tcFirmfilter = "")
         {
             using var loReport = new Sebienreport();
-            return loReport.Agtsdigitalclifilter(0, "NSE", 0, "N", 101, 101, tdDate ?? mdDate, tdDate ?? mdDate, 0, tnAngle, 0, "", "", "", 0, "", "", false, tcClientfilter,
-                tnIgnoreExtra, 0, mdDate, "", loLdcommon, "", "", null, tnNonemail, tcStartcode, tcEndcode, tcStartname, tcEndname, "", "", mcFolder);
+            return loReport.Agtsdigitalclifilter(0, tcExchangecode, 0, "N", 101, 101, tdDate ?? mdDate, tdDate ?? mdDate, tcFirmfilter == "" ? 0 : 1, tnAngle, 0, "", "", "", 0, "",
+                "", false, tcClientfilter, tnIgnoreExtra, 0, mdDate, tcFirmfilter, loLdcommon, "", "", null, tnNonemail, tcStartcode, tcEndcode, tcStartname, tcEndname, "", "", mcFolder);
         }
 
         static string Codes(DataTable loTable) => string.Join(",", loTable.Rows.Cast<DataRow>().Select(r => (string)r["client_code"]));
@@ -58,6 +60,9 @@ namespace jalletro.Tests
                 Assert.Null(loLdcommon.gcConn);
             }
             Assert.Equal("AG01,AG02", Codes(Run(Db.Login("AG"), 2, tnIgnoreExtra: 1)));
+            // an exchange code with an apostrophe is a value, not SQL; a list takes each of its codes, and so does a firm list
+            Assert.Equal("AG08", Codes(Run(Db.Login("AG"), 2, tcExchangecode: "N'SE")));
+            Assert.Equal("AG01,AG02,AG04,AG08", Codes(Run(Db.Login("AG"), 1, tcExchangecode: "NSE','N'SE", tcFirmfilter: "AG','BS1")));
         }
 
         [Fact]
@@ -71,6 +76,9 @@ namespace jalletro.Tests
             var loLdcommon = Db.Login("AG");
             loLdcommon.gcBranchcode = "AGB2";
             Assert.Equal("AG04", Codes(Run(loLdcommon, 1)));
+            loLdcommon = Db.Login("AG");
+            loLdcommon.gcBranchcode = "AGB1";
+            Assert.Equal("AG01,AG02", Codes(Run(loLdcommon, 2)));
             loLdcommon = Db.Login("AG");
             loLdcommon.gcBranchid = "H1";
             loLdcommon.gnSubho = 1;

@@ -11,10 +11,11 @@ namespace jalletro.Tests
 
         static BseClientFundsTests()
         {
-            Db.Exec(@"DELETE FROM omntype WHERE firmnumber IN ('BS1','BS2'); DELETE FROM ms_cs_bulk_share WHERE firmnumber='BS1'; DELETE FROM ms_cs_bulk_money WHERE firmnumber='BS1';
-                DELETE FROM drf WHERE firmnumber IN ('BS1','BS2'); DELETE FROM bodrf WHERE firmnumber IN ('BS1','BS2'); DELETE FROM bo WHERE firmnumber='BS1'; DELETE FROM trade WHERE firmnumber='BS1';
+            Db.Exec(@"DELETE FROM omntype WHERE firmnumber IN ('BS1','BS2','B''S'); DELETE FROM ms_cs_bulk_share WHERE firmnumber='BS1'; DELETE FROM ms_cs_bulk_money WHERE firmnumber='BS1';
+                DELETE FROM drf WHERE firmnumber IN ('BS1','BS2','B''S'); DELETE FROM bodrf WHERE firmnumber IN ('BS1','BS2','B''S'); DELETE FROM bo WHERE firmnumber='BS1'; DELETE FROM trade WHERE firmnumber='BS1';
                 DELETE FROM client_details WHERE firmnumber='BS1'; DELETE FROM procdate WHERE firmnumber='BS1'; DELETE FROM ac_codetx WHERE accountid LIKE 'BS%';
-                INSERT INTO omntype VALUES ('BS1','BSD','BSDEPOSIT','N','0',0,1), ('BS1','BSW','BSWITHDRAW','N','0',0,1), ('BS1','BSS','BSSHARE','S','0',0,1), ('BS2','BSW','BSWITHDRAW','N','0',0,1);
+                INSERT INTO omntype VALUES ('BS1','BSD','BSDEPOSIT','N','0',0,1), ('BS1','BSW','BSWITHDRAW','N','0',0,1), ('BS1','BSS','BSSHARE','S','0',0,1), ('BS2','BSW','BSWITHDRAW','N','0',0,1),
+                  ('B''S','BSW','BSWITHDRAW','N','0',0,1);
                 INSERT INTO trade VALUES ('BS1','BS01','B10',2024,'Gita','BSX','N1','A','E1',1), ('BS1','BS02','B10',2024,'Hari','BSX','N2','A','E2',1), ('BS1','BS03','B20',2024,'Indu','BSX','N3','A','E3',1);
                 INSERT INTO bo (firmnumber, accountno, group1) VALUES ('BS1','BS01','CLIENT'), ('BS1','BS02','CLIENT');
                 INSERT INTO client_details VALUES ('BS1','BS01'), ('BS1','BS02'), ('BS1','BS03');
@@ -26,9 +27,11 @@ namespace jalletro.Tests
                   (11,'BS1','BS01','B10','BSR1','BSD','MARGINAMT',2024,'2024-03-01','10:00:00',NULL,NULL,'M','DLV',1,'MAKE',NULL,NULL,NULL),
                   (21,'BS1','BS02','B10','BSR2','BSW','RECOMONEY',2024,'2024-03-10','10:00:00','11/MAR/2024 10:00','2024-03-11','M','DLV',1,NULL,NULL,300,5),
                   (22,'BS1','BS02','B10','BSR3','BSW','PAYOUT',2024,'2024-03-12','11:00:00','12/MAR/2024 09:00','2024-03-12','M','DLV',1,NULL,500,NULL,NULL),
-                  (31,'BS2','BS03','B20','BSR4','BSW','RECOMONEY',2024,'2024-03-10','10:00:00','11/MAR/2024 10:00','2024-03-11','M','DLV',1,NULL,NULL,NULL,NULL);
+                  (31,'BS2','BS03','B20','BSR4','BSW','RECOMONEY',2024,'2024-03-10','10:00:00','11/MAR/2024 10:00','2024-03-11','M','DLV',1,NULL,NULL,NULL,NULL),
+                  (32,'B''S','BS03','B20','BSR5','BSW','RECOMONEY',2024,'2024-03-10','10:00:00','11/MAR/2024 10:00','2024-03-11','M','DLV',1,NULL,NULL,NULL,NULL);
                 INSERT INTO bodrf (firmnumber, accountno, refno, reference, transactiondate, statusmatch, uccregistered, branchno, operation, instclient) VALUES
-                  ('BS1','BS02','BSR2','RECOMONEY','2024-03-10','M',1,'B10','BSW',0), ('BS2','BS03','BSR4','RECOMONEY','2024-03-10','M',1,'B20','BSW',0);
+                  ('BS1','BS02','BSR2','RECOMONEY','2024-03-10','M',1,'B10','BSW',0), ('BS2','BS03','BSR4','RECOMONEY','2024-03-10','M',1,'B20','BSW',0),
+                  ('B''S','BS03','BSR5','RECOMONEY','2024-03-10','M',1,'B20','BSW',0);
                 INSERT INTO procdate VALUES ('BS1','BSR2','2024-03-11'), ('BS1','BSR3','2024-03-12');");
         }
 
@@ -59,6 +62,8 @@ namespace jalletro.Tests
             // amount due 300 + commission 5 of the processed money request, and the 500 blocked by the payout
             Assert.Equal(-805m, Row(loTable, "BS02", "-")["SECURITIESSUBJECTED5626"]);
             Assert.Equal("BSWITHDRAW", Row(loTable, "BS02", "-")["BPOSRANSACTIONTYPE"]);
+            // an operation code with an apostrophe is a value, not SQL
+            Assert.Equal(-805m, Row(Run(Db.Login("BS1"), "BSW,O'BS"), "BS02", "-")["SECURITIESSUBJECTED5626"]);
         }
 
         [Fact]
@@ -68,6 +73,8 @@ namespace jalletro.Tests
             DataTable loTable = Run(Db.Login("BS1"), tcCommodityfirmnumber: "BS2");
             Assert.Equal(500m, Row(loTable, "BS03", "INR")["BUYLIMIT"]);
             Assert.Equal(750m, Row(loTable, "BS02", "INR")["BUYLIMIT"]);
+            // a commodity firm number with an apostrophe is a value, not SQL
+            Assert.Equal(500m, Row(Run(Db.Login("BS1"), tcCommodityfirmnumber: "B'S"), "BS03", "INR")["BUYLIMIT"]);
         }
 
         [Fact]

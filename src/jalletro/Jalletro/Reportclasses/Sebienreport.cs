@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Data;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
@@ -134,26 +135,29 @@ public partial class Sebienreport : BllDisposable
                 lcExtraalias = "client_nonintegrated";
             }
             string lcEntityfilter = "O','C";
+            string[] laExchangecodes = ((tnEntireexchange == 0) ? tcExchangecode.Split("','") : new string[0]);
+            string[] laBooktypecodes = ((tnEntireexchange == 0 && tnEntirebooktype == 0) ? tcBooktypecode.Split("','") : new string[0]);
+            string[] laFirmfilters = (tnIgnorefirmnumber == 0 ? new string[0] : tcFirmfilter.Split("','"));
     
             String lcExchangefilter1 = ((tnEntireexchange == 0) 
-                     ?" and (" + lcMainalias + ".exchange_shortname in ('" + 
-                     tcExchangecode.Replace("','",("') or " + lcMainalias + ".exchange_shortname in ('")) 
-                     + "')) "
+                     ?" and (" + lcMainalias + ".exchange_shortname in (" + 
+                     string.Join(") or " + lcMainalias + ".exchange_shortname in (", laExchangecodes.Select((lcCode, lnCode) => ":exchangecode" + lnCode)) 
+                     + ")) "
                      : "");
             String lcExchangefilter2 = ((tnEntireexchange == 0) 
-                     ?" and (" + lcExtraalias + ".exchange_shortname in ('" + 
-                     tcExchangecode.Replace("','",("') or " + lcExtraalias + ".exchange_shortname in ('")) 
-                     + "')) "
+                     ?" and (" + lcExtraalias + ".exchange_shortname in (" + 
+                     string.Join(") or " + lcExtraalias + ".exchange_shortname in (", laExchangecodes.Select((lcCode, lnCode) => ":exchangecode" + lnCode)) 
+                     + ")) "
                      : "");          
             String lcBooktypefilter1 = (((tnEntireexchange == 0 && tnEntirebooktype == 0)) 
-                     ?" and (" + lcMainalias + ".book_shortname in ('" + 
-                     tcBooktypecode.Replace("','",("') or " + lcMainalias + ".book_shortname in ('")) 
-                     + "')) "
+                     ?" and (" + lcMainalias + ".book_shortname in (" + 
+                     string.Join(") or " + lcMainalias + ".book_shortname in (", laBooktypecodes.Select((lcCode, lnCode) => ":booktypecode" + lnCode)) 
+                     + ")) "
                      : "");
             String lcBooktypefilter2 = (((tnEntireexchange == 0 && tnEntirebooktype == 0)) 
-                     ?" and (" + lcExtraalias + ".book_shortname in ('" + 
-                     tcBooktypecode.Replace("','",("') or " + lcExtraalias + ".book_shortname in ('")) 
-                     + "')) "
+                     ?" and (" + lcExtraalias + ".book_shortname in (" + 
+                     string.Join(") or " + lcExtraalias + ".book_shortname in (", laBooktypecodes.Select((lcCode, lnCode) => ":booktypecode" + lnCode)) 
+                     + ")) "
                      : "");
             String lcSettlementfilter1 = "";
             String lcSettlementfilter2 = "";
@@ -172,10 +176,10 @@ public partial class Sebienreport : BllDisposable
             }
             String lcFirmfilter1 = (tnIgnorefirmnumber == 0 
                      ?" and " + lcMainalias + ".firm_number in ('" + loLdcommon.gcFirmnumber + "') "
-                     :" and (" + lcMainalias + ".firm_number in ('" + tcFirmfilter.Replace("','",("') or " + lcMainalias + ".firm_number in ('")) + "')) ");
+                     :" and (" + lcMainalias + ".firm_number in (" + string.Join(") or " + lcMainalias + ".firm_number in (", laFirmfilters.Select((lcFirm, lnFirm) => ":firmfilter" + lnFirm)) + ")) ");
             String lcFirmfilter2 = (tnIgnorefirmnumber == 0 
                      ?" and " + lcExtraalias + ".firm_number in ('" + loLdcommon.gcFirmnumber + "') "
-                     :" and (" + lcExtraalias + ".firm_number in ('" + tcFirmfilter.Replace("','",("') or " + lcExtraalias + ".firm_number in ('")) + "')) ");
+                     :" and (" + lcExtraalias + ".firm_number in (" + string.Join(") or " + lcExtraalias + ".firm_number in (", laFirmfilters.Select((lcFirm, lnFirm) => ":firmfilter" + lnFirm)) + ")) ");
             String lcTransactionDatefilter1 = "";
             string lcTransactionDatefilter2 = "";
             if(tdStartdate == tdEnddate)
@@ -294,6 +298,7 @@ public partial class Sebienreport : BllDisposable
                         lcExtraselected = lcExtraselected + lcBooktypefilter2 + lcSettlementfilter2 + lcFirmfilter2 + lcBhanholidden + lcExcludefilter2;
                         lcExtraselected = lcExtraselected + tcMainstring + tcSubstring + lcTransactionDatefilter2 + lcCustomername1 + lcCustomername2 + " ";
                         lcExtraselected = lcExtraselected + "and client_nonintegrated.firm_number = client_master.firm_number ";
+                        lcExtraselected = lcExtraselected + " " + loLdcommon.Loginoperatorfilter("client_master","custom_subbroker",1,true);
                         if(!string.IsNullOrEmpty(tcStartclientname) && !string.IsNullOrEmpty(tcEndclientname))
                         {
                             lcExtraselected = lcExtraselected + " and (client_master.client_name >= :startclientname)\n";
@@ -363,6 +368,9 @@ public partial class Sebienreport : BllDisposable
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("startclientcode", tcStartclientcode));
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("endclientcode", tcEndclientcode));
             }
+            for (int i = 0; i < laExchangecodes.Length; i++) loAdapter.SelectCommand.Parameters.Add(new OracleParameter("exchangecode" + i, laExchangecodes[i]));
+            for (int i = 0; i < laBooktypecodes.Length; i++) loAdapter.SelectCommand.Parameters.Add(new OracleParameter("booktypecode" + i, laBooktypecodes[i]));
+            for (int i = 0; i < laFirmfilters.Length; i++) loAdapter.SelectCommand.Parameters.Add(new OracleParameter("firmfilter" + i, laFirmfilters[i]));
             loLdcommon.moDataadapter = loAdapter;
             loLdcommon.moDataadapter.Fill(loDatatable);
             DataTable loTemp = new DataTable();
@@ -391,6 +399,8 @@ public partial class Sebienreport : BllDisposable
             lcCommandline = lcCommandline + "cast(null as varchar2(15)) pan_number,cast(null as varchar2(100)) branchname,";
             lcCommandline = lcCommandline + "cast(null as varchar2(32)) encoded_key,cast(null as varchar2(255)) file_exist ";
             lcCommandline = lcCommandline + "from dual where 1 = 2";
+            loLdcommon.moDataadapter.SelectCommand.Dispose();
+            loLdcommon.moDataadapter.Dispose();
             loLdcommon.moDataadapter = new OracleDataAdapter(lcCommandline,loLdcommon.gcConn);
             int lnI = loLdcommon.moDataadapter.Fill(finaldatatable);
             for (var i = 0; i <= loDatatable.Rows.Count-1; i++)
@@ -449,7 +459,7 @@ public partial class Sebienreport : BllDisposable
             {
                 if(Regex.Match(loError.StackTrace,"line \\d+").Index > 0)
                 {
-                    stackTrace = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line ",0)+6));
+                    stackTrace = Convert.ToString(Regex.Match(loError.StackTrace,"line \\d+").Value.Substring(5));
                 }
             }
             loLdcommon.gcErrormessage = "Error : " + loError.Message + System.Environment.NewLine+
