@@ -13,8 +13,9 @@ namespace jalletro.Tests
         {
             Db.Exec(@"DELETE FROM ac_ledgertx WHERE firmnumber='DC1'; DELETE FROM ac_billtx WHERE firmnumber='DC1'; DELETE FROM ac_clientbal WHERE firmnumber='DC1';
                 DELETE FROM ac_codetx WHERE accountid LIKE 'DC%'; DELETE FROM pldetail WHERE plcode LIKE 'DC%'; DELETE FROM fa_codetx WHERE faid LIKE 'DC%';
-                INSERT INTO ac_codetx (accountid, cliname, dealer_team, faid, plcode, activestatus, branchid, firmnumber) VALUES
-                  ('DCA1','Asha','T1','DCF','DCPL',1,'BR1','DC1'), ('DCA2','Bala','T2',NULL,'DCMG',1,'BR2','DC1'), ('DCA3','Chitra','T1',NULL,'DCPL',1,'BR1','DC1');
+                INSERT INTO ac_codetx (accountid, cliname, dealer_team, faid, plcode, activestatus, branchid, firmnumber, dealer) VALUES
+                  ('DCA1','Asha','T1','DCF','DCPL',1,'BR1','DC1','D1'), ('DCA2','Bala','T2',NULL,'DCMG',1,'BR2','DC1','D2'),
+                  ('DCA3','Chitra','T1',NULL,'DCPL',1,'BR1','DC1','D1'), ('DCA4','Devi','T2',NULL,'DCMG',1,'BR2','DC1','D2');
                 INSERT INTO fa_codetx VALUES ('DCF','Family A');
                 INSERT INTO pldetail VALUES ('DCMG',1,'LS'), ('DCPL',1,'NR');
                 INSERT INTO ac_ledgertx VALUES ('DC1',2024,'DCA1','V1','2024-03-10','BL','D',1000,0,1), ('DC1',2024,'DCA1','V2','2024-03-12','RC','C',300,0,1),
@@ -23,7 +24,7 @@ namespace jalletro.Tests
                   ('DC1',2024,'DCA2','V7','2024-03-01','RC','C',500,0,1);
                 INSERT INTO ac_billtx VALUES ('DC1','DCA1','B1',20240310,20240318,'D',1000,0), ('DC1','DCA1','B2',20240301,20240305,'D',80,0),
                   ('DC1','DCA1','B3',20240314,20240316,'C',40,0), ('DC1','DCA1','B4',20240314,20240316,'C',9,1);
-                INSERT INTO ac_clientbal VALUES ('DC1','DCA3','C',250);");
+                INSERT INTO ac_clientbal VALUES ('DC1','DCA3','C',250), ('DC1','DCA4','C',60);");
         }
 
         static DataTable Run(Ldcommon.ldclasslibrary loLdcommon, int tnMargin = 0, int tnExcludebill = 0)
@@ -48,12 +49,14 @@ namespace jalletro.Tests
             Assert.Equal("Family A", loRow["FANAME"]);
             Assert.Null(Row(loTable, "DCA2"));
             Assert.Equal(250m, Row(loTable, "DCA3")["CREDITORBALANCE"]);
+            Assert.Null(Row(loTable, "DCA4"));
             Assert.Null(loLdcommon.gcConn);
 
             loTable = Run(Db.Login("DC1"), tnMargin: 1, tnExcludebill: 1);
             Assert.Equal(0m, Row(loTable, "DCA1")["DEBTORBALANCE"]);
             Assert.Equal(300m, Row(loTable, "DCA1")["CREDITORBALANCE"]);
             Assert.Equal(500m, Row(loTable, "DCA2")["CREDITORBALANCE"]);
+            Assert.Equal(60m, Row(loTable, "DCA4")["CREDITORBALANCE"]);
         }
 
         [Fact]
@@ -65,6 +68,7 @@ namespace jalletro.Tests
             DataTable loTable = Run(loLdcommon, tnMargin: 1);
             Assert.Null(Row(loTable, "DCA1"));
             Assert.Equal(500m, Row(loTable, "DCA2")["CREDITORBALANCE"]);
+            Assert.Null(Row(loTable, "DCA3"));
 
             loLdcommon = Db.Login("DC1");
             loLdcommon.gcBranchid = "HB";
@@ -73,6 +77,37 @@ namespace jalletro.Tests
             loTable = Run(loLdcommon, tnMargin: 1);
             Assert.Equal(700m, Row(loTable, "DCA1")["DEBTORBALANCE"]);
             Assert.Null(Row(loTable, "DCA2"));
+
+            loLdcommon = Db.Login("DC1");
+            loLdcommon.gcBranchid = "HB";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "BR1", "BR2" };
+            loLdcommon.gnDealerfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "D2" };
+            loTable = Run(loLdcommon, tnMargin: 1);
+            Assert.Null(Row(loTable, "DCA1"));
+            Assert.Equal(500m, Row(loTable, "DCA2")["CREDITORBALANCE"]);
+            Assert.Null(Row(loTable, "DCA3"));
+            Assert.Equal(60m, Row(loTable, "DCA4")["CREDITORBALANCE"]);
+        }
+
+        [Fact]
+        public void Dates_are_written_in_english_under_any_culture()
+        {
+            var loCulture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+                var loLdcommon = Db.Login("DC1");
+                DataRow loRow = Row(Run(loLdcommon), "DCA1");
+                Assert.Equal("OK.", loLdcommon.gcErrormessage);
+                Assert.Equal(700m, loRow["DEBTORBALANCE"]);
+                Assert.Equal(1000m, loRow["PENDINGDEBITBILL"]);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = loCulture;
+            }
         }
 
         [Fact]

@@ -14,7 +14,8 @@ namespace jalletro.Tests
             Db.Exec(@"DELETE FROM sd_flttx WHERE firmnumber='LB1'; DELETE FROM em_rmaecl WHERE firmnumber='LB1';
                 DELETE FROM ac_codetx WHERE accountid LIKE 'LB%'; DELETE FROM glsymbole WHERE symbol LIKE 'LB%'; DELETE FROM sd_pricetx WHERE symbol LIKE 'LB%';
                 DELETE FROM pldetail WHERE plcode LIKE 'LB%'; DELETE FROM glcommodity WHERE symbolid LIKE 'LB%';
-                INSERT INTO ac_codetx VALUES ('LBA1','Asha','T1',NULL,'LBPL',1,'BR1'), ('LBA2','Bala','T2',NULL,'LBMG',1,'BR2');
+                INSERT INTO ac_codetx (accountid, cliname, dealer_team, faid, plcode, activestatus, branchid, dealer) VALUES
+                  ('LBA1','Asha','T1',NULL,'LBPL',1,'BR1','D1'), ('LBA2','Bala','T2',NULL,'LBMG',1,'BR2','D2');
                 INSERT INTO pldetail VALUES ('LBMG',1,'LS'), ('LBPL',1,'NR');
                 INSERT INTO glsymbole VALUES ('LBGOLD','LBG',3,'10'), ('LBSILV','LBS',2,'10');
                 INSERT INTO sd_pricetx VALUES ('LBGOLD',2024,'2024-03-15'), ('LBSILV',2024,'2024-03-15');
@@ -41,11 +42,12 @@ namespace jalletro.Tests
             Assert.Equal(15m, Qty(loTable, "LBA1", "LBGOLD"));
             Assert.Equal(7m, Qty(loTable, "LBA1", "LBSILV"));
             Assert.Equal(0m, Qty(loTable, "LBA2", "LBGOLD"));
-            Assert.Equal(9m, Qty(loTable, "LBA2", "LBCOPR"));
+            Assert.Equal(0m, Qty(loTable, "LBA2", "LBCOPR"));
             Assert.Null(loLdcommon.gcConn);
 
             loTable = Run(Db.Login("LB1"), tnMargin: 1);
             Assert.Equal(4m, Qty(loTable, "LBA2", "LBGOLD"));
+            Assert.Equal(9m, Qty(loTable, "LBA2", "LBCOPR"));
 
             loTable = Run(Db.Login("LB1"), tnMargin: 1, tnReconciled: 1);
             Assert.Equal(5m, Qty(loTable, "LBA1", "LBGOLD"));
@@ -62,6 +64,7 @@ namespace jalletro.Tests
             DataTable loTable = Run(loLdcommon, tnMargin: 1);
             Assert.Equal(15m, Qty(loTable, "LBA1", "LBGOLD"));
             Assert.Equal(0m, Qty(loTable, "LBA2", "LBGOLD"));
+            Assert.Equal(0m, Qty(loTable, "LBA2", "LBCOPR"));
 
             loLdcommon = Db.Login("LB1");
             loLdcommon.gcBranchid = "/B";
@@ -70,6 +73,35 @@ namespace jalletro.Tests
             loTable = Run(loLdcommon, tnMargin: 1);
             Assert.Equal(0m, Qty(loTable, "LBA1", "LBGOLD"));
             Assert.Equal(4m, Qty(loTable, "LBA2", "LBGOLD"));
+            Assert.Equal(9m, Qty(loTable, "LBA2", "LBCOPR"));
+
+            loLdcommon = Db.Login("LB1");
+            loLdcommon.gcBranchid = "/B";
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "BR1", "BR2" };
+            loLdcommon.gnDealerfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "D1" };
+            loTable = Run(loLdcommon, tnMargin: 1);
+            Assert.Equal(15m, Qty(loTable, "LBA1", "LBGOLD"));
+            Assert.Equal(0m, Qty(loTable, "LBA2", "LBGOLD"));
+            Assert.Equal(0m, Qty(loTable, "LBA2", "LBCOPR"));
+        }
+
+        [Fact]
+        public void Price_date_is_written_in_english_under_any_culture()
+        {
+            var loCulture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var loLdcommon = Db.Login("LB1");
+                Assert.Equal(15m, Qty(Run(loLdcommon), "LBA1", "LBGOLD"));
+                Assert.Equal("Successful", loLdcommon.gcErrormessage);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = loCulture;
+            }
         }
 
         [Fact]

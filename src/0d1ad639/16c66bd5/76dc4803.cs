@@ -111,7 +111,7 @@ namespace jalletro
                     }
                 }
                 DataTable loDatatable = new DataTable();
-                int lnDate = Convert.ToInt32(Convert.ToString(tdTransactiondate.ToString(StringTable.Get(18378))));
+                int lnDate = Convert.ToInt32(Convert.ToString(tdTransactiondate.ToString(StringTable.Get(18378), System.Globalization.CultureInfo.InvariantCulture)));
                 string lcFirmnumber = EscapeLedgerBalanceValue(loLdcommon.gcFirmnumber);
                 lcSql = string.Empty;
                 lcSql += StringTable.Get(58739);
@@ -153,8 +153,8 @@ namespace jalletro
                 lcSql += StringTable.Get(134860);
                 lcSql += StringTable.Get(134985);
                 lcSql = lcSql + StringTable.Get(59177) + lcFirmnumber + StringTable.Get(350);
-                lcSql = lcSql + StringTable.Get(59626) + tdTransactiondate.ToString(StringTable.Get(2568)) + StringTable.Get(2589);
-                lcSql = lcSql + StringTable.Get(135100) + lcSubcompany;
+                lcSql = lcSql + StringTable.Get(59626) + tdTransactiondate.ToString(StringTable.Get(2568), System.Globalization.CultureInfo.InvariantCulture) + StringTable.Get(2589);
+                lcSql = lcSql + StringTable.Get(135100) + lcSubcompany + lcCompany;
                 lcSql += StringTable.Get(135554);
                 lcSql += StringTable.Get(135591);
                 lcSql += StringTable.Get(135656);
@@ -182,6 +182,7 @@ namespace jalletro
                 lcSql += StringTable.Get(138166);
                 lcSql += StringTable.Get(138237);
                 lcSql = lcSql + StringTable.Get(138373) + lcFirmnumber + StringTable.Get(350);
+                lcSql = lcSql + StringTable.Get(134476) + StringTable.Get(359100) + tnIncludemarginaccount.ToString() + StringTable.Get(134762) + lcSubcompany + lcCompany;
                 lcSql += StringTable.Get(138484);
                 lcSql += StringTable.Get(138636);
                 lcSql += StringTable.Get(138671);
@@ -202,7 +203,7 @@ namespace jalletro
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, StringTable.Get(78205)).Index > 0)
                     {
-                        lnResult = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf(StringTable.Get(78216), 0) + 6));
+                        lnResult = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(loError.StackTrace, StringTable.Get(78216) + "[0-9]+").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = StringTable.Get(78229) + loError.Message + System.Environment.NewLine + StringTable.Get(78276) + System.Reflection.MethodBase.GetCurrentMethod().Name + StringTable.Get(78295) + lnResult.ToString();

@@ -68,20 +68,20 @@ namespace jalletro
                             || loLdcommon.gnCurDealerfilter    == 1)
                             {
                                 I = 0;
-                                lcDealerteamfilter += "AND ac_codetx.branchid IN (";
+                                lcDealerteamfilter += "AND (";
                                 for (I = 0; I < loLdcommon.gaSubbranchcode.Length; I++)
                                 {
-                                    if (loLdcommon.gnFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "'FAM:" + loLdcommon.gaSubbranchcode[I] + "'"; }
-                                    else if (loLdcommon.gnSubFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "'SFAM:" + loLdcommon.gaSubbranchcode[I] + "'"; }
-                                    else if (loLdcommon.gnDealerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "'DEA:" + loLdcommon.gaSubbranchcode[I] + "'"; }
-                                    else if (loLdcommon.gnCurDealerfilter  == 1) { lcDealerteamfilter = lcDealerteamfilter + "'CURDEA:" + loLdcommon.gaSubbranchcode[I] + "'"; }
-                                    else if (loLdcommon.gnTeamleaderfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "'TEAM:" + loLdcommon.gaSubbranchcode[I] + "'"; }
-                                    else if (loLdcommon.gnIntroducerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "'INTROD:" + loLdcommon.gaSubbranchcode[I] + "'"; }
-                                    else { lcDealerteamfilter = lcDealerteamfilter + "'RM:" + loLdcommon.gaSubbranchcode[I] + "'"; }
+                                    if (loLdcommon.gnFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.family='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
+                                    else if (loLdcommon.gnSubFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.subfamily='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
+                                    else if (loLdcommon.gnDealerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.dealer='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
+                                    else if (loLdcommon.gnCurDealerfilter  == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.curdealer='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
+                                    else if (loLdcommon.gnTeamleaderfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.teamleader='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
+                                    else if (loLdcommon.gnIntroducerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.introducer='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
+                                    else { lcDealerteamfilter = lcDealerteamfilter + "t2.relationshipcode='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
 
                                     if (I + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[I + 1].Trim() != string.Empty) { lcDealerteamfilter += ", "; }
+                                        if (loLdcommon.gaSubbranchcode[I + 1].Trim() != string.Empty) { lcDealerteamfilter += " OR "; }
                                         else
                                         {
                                             lcDealerteamfilter += ") ";
@@ -127,8 +127,8 @@ namespace jalletro
                 lcSql += " AND (" + tnIncludemarginaccount.ToString() + " = 1 OR t2.plcode NOT IN (SELECT plcode FROM pldetail WHERE activestatus = 1 AND plstype IN ('LS','GJ'))) ";
                 lcSql += " AND t4.financialyear = " + loLdcommon.gnFinancialyear.ToString() + " ";
                 lcSql += " AND t1.firmnumber = '" + lcFirmnumber + "'";
-                lcSql += " AND t4.pricedate = '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'";
-                lcSql += " AND t2.activestatus =1 " + lcBranchcode;
+                lcSql += " AND t4.pricedate = '" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'";
+                lcSql += " AND t2.activestatus =1 " + lcBranchcode + lcDealerteamfilter;
                 lcSql += " ";
                 lcSql += " AND (" + tnRecomade.ToString() + " = 0 OR t2.accountid IN (SELECT accountid FROM em_rmaecl)) ";
                 lcSql += " AND (" + tnRecomade.ToString() + " = 1 OR t1.sugtquantity <> 0) ";
@@ -156,8 +156,9 @@ namespace jalletro
                 lcSql += "   t1.symbolid = t3.symbolid ";
 
                 lcSql += "  WHERE  ";
-                lcSql += "  t2.activestatus = 1 ";
+                lcSql += "  t2.activestatus = 1 " + lcBranchcode + lcDealerteamfilter;
                 lcSql += "  AND t1.firmnumber = '" + lcFirmnumber + "'";
+                lcSql += " AND (" + tnIncludemarginaccount.ToString() + " = 1 OR t2.plcode NOT IN (SELECT plcode FROM pldetail WHERE activestatus = 1 AND plstype IN ('LS','GJ'))) ";
 
                 lcSql += " Group by t3.descrip, t1.accountid , t2.cliname, ";
                 lcSql += " t3.decimalpoint, t3.symbol, t3.symbolid, t2.dealer_team ";
@@ -185,7 +186,7 @@ namespace jalletro
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+").Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Error Occured : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "  " + lnLinenumber.ToString();
