@@ -48,7 +48,7 @@ namespace jalletro.Tests
             string lcActive = "ACTIVETRADERSCOUNT_" + DateTime.Today.ToString("dd-MM-yyyy") + "-15-03-2024.csv";
             Assert.Equal(new[] { lcActive, "ONHANDFUNDBAL_2024-03-15.csv" },
                 tblFilename.Rows.Cast<DataRow>().Select(r => Path.GetFileName((string)r["cfile_name"])).OrderBy(f => f).ToArray());
-            Assert.Equal(new[] { "Date,Cash Balance,Collateral Value", "", "EFC1,M,1500.5,a,b,COM,CB,MCX", "EFC2,F,-20,c,d,COM,BS,MCX" },
+            Assert.Equal(new[] { "Date,Cash Balance,Collateral Value", "", "2024-03-15,EFC1,M,1500.5,a,b,COM,CB,MCX", "2024-03-15,EFC2,F,-20,c,d,COM,BS,MCX" },
                 File.ReadAllLines(Path.Combine(lcDir, "ONHANDFUNDBAL_2024-03-15.csv")));
             Assert.Equal(new[] { "Date,Filler1,Filler2,Filler3,Seg1", "2024-03-15,EFC1,M,1500.5,a,b,COM,CB,FUT,2024-03-14,MCX", "2024-03-15,EFC2,F,-20,c,d,COM,BS,OPT,2024-03-13,MCX" },
                 File.ReadAllLines(Path.Combine(lcDir, lcActive)));

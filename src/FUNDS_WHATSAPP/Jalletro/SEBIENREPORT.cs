@@ -16,6 +16,7 @@ namespace jalletro
         {
             string lcFilepath, lcSql, lcReturn;
             DataTable tblXml, tblRecon;
+            StreamWriter loStreamwriter = null;
 
             tblFilename = null;
             try
@@ -94,6 +95,8 @@ namespace jalletro
                 lcSql = "select rc.i_type from pk_reconciliations rc";
                 lcSql = lcSql + " where rc.firmnumber=:firmnumber";
                 lcSql = lcSql + " and rc.exchangecode=:exchangecode";
+                loLdcommon.moDataadapter.SelectCommand.Dispose();
+                loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("exchangecode", tcExchangecode));
@@ -106,6 +109,8 @@ namespace jalletro
                 lcSql = lcSql + " where ss.division_code='TOT' and sf.firmnumber=:firmnumber";
                 lcSql = lcSql + " and trunc(ss.session_startdate)=to_date(sysdate,'dd-mon-yy') and sf.financialyear=:financialyear";
                 lcSql = lcSql + " and exchangecode=:exchangecode";
+                loLdcommon.moDataadapter.SelectCommand.Dispose();
+                loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("financialyear", loLdcommon.gcFinancialyear));
@@ -151,16 +156,19 @@ namespace jalletro
                     drFilename["cfile_name"] = lcFilename;
                     tblFilename.Rows.Add(drFilename);
 
-                    StreamWriter loStreamwriter = new StreamWriter(lcFilename);
+                    loStreamwriter = new StreamWriter(lcFilename);
+                    string lcDate = string.Empty;
 
                     switch (Convert.ToString(tblReporttype.Rows[lnCount]["I_TYPE"]).Trim())
                     {
                         case "FS":
                             loStreamwriter.WriteLine("Date,Cash Balance,Collateral Value");
                             loStreamwriter.WriteLine("");
+                            lcDate = tdTransactiondate.ToString("yyyy-MM-dd") + ",";
                             break;
                         case "FP":
                             loStreamwriter.WriteLine("Date,FunSub,Type,Balance");
+                            lcDate = tdTransactiondate.ToString("yyyy-MM-dd") + ",";
                             break;
                         case "AC":
                             loStreamwriter.WriteLine("Date,Filler1,Filler2,Filler3,Seg1");
@@ -178,7 +186,7 @@ namespace jalletro
                         }
                         else
                         {
-                            loStreamwriter.WriteLine(Convert.ToString(tblXml.Rows[lnCnt]["funsub"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["mtm_fundsflag"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["balance"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["filler1"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["filler2"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["segment"]).Trim()
+                            loStreamwriter.WriteLine(lcDate + Convert.ToString(tblXml.Rows[lnCnt]["funsub"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["mtm_fundsflag"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["balance"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["filler1"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["filler2"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["segment"]).Trim()
                                 + "," + Convert.ToString(tblXml.Rows[lnCnt]["cb_bs"]).Trim() + "," + Convert.ToString(tblXml.Rows[lnCnt]["exchangecode"]).Trim());
                         }
                     }
@@ -218,14 +226,15 @@ namespace jalletro
             catch (Exception loe)
             {
                 int lnLinenumber = 0;
-                if (Regex.IsMatch(loe.StackTrace, "g__.+[0-9]"))
+                if (Regex.IsMatch(loe.StackTrace, ":line [0-9]+"))
                 {
-                    if (Regex.Match(loe.StackTrace, "g__.+[0-9]").Index > 0)
+                    if (Regex.Match(loe.StackTrace, ":line [0-9]+").Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(Regex.Match(loe.StackTrace, ":line [0-9]+").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Exception in " + loe.Message + System.Environment.NewLine + "Method: " + MethodBase.GetCurrentMethod().Name + " line: " + lnLinenumber.ToString();
+                if (loStreamwriter != null) { loStreamwriter.Close(); }
                 //Error Write in Log              
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loe.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, "");
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
