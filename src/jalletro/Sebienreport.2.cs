@@ -231,8 +231,8 @@ namespace jalletro
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, Strings.VB6ENDCHAR58546()).Index > 0)
                     {
-                        line = System.Convert.ToInt32(ex.StackTrace.Substring(
-                        ex.StackTrace.IndexOf(Strings.VB6STARTCHAR11591_INCRUD(), 0) + 6));
+                        line = System.Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace,
+                        Strings.VB6STARTCHAR11591_INCRUD() + "[0-9]+").Value.Substring(6));
                     }
 
                 }

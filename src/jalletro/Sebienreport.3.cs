@@ -66,11 +66,11 @@ namespace jalletro
                     }
                     catch (Exception ex)
                     {
-                        if (Regex.IsMatch(ex.StackTrace, @" line \d+$"))
+                        if (Regex.IsMatch(ex.StackTrace, @":line \d+$"))
                         {
-                            if (Regex.Match(ex.StackTrace, @" line \d+$").Index > 0)
+                            if (Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                             {
-                                Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@"in", 0) + 6));
+                                Convert.ToString(Regex.Match(ex.StackTrace, @":line \d+$").Value.Substring(6));
                             }
                         }
                         loLdcommon.gcErrormessage = "OutoutFilepathisnotvalid|" + lcOutputfilepath + "|";
@@ -177,6 +177,7 @@ namespace jalletro
                 var lnNextslipno = Convert.ToInt32(ladtSlipbook.Rows[0]["P2_RCDCNT"]);
                 ladtSlipbook.Rows[0]["P2_RCDCNT"] = Convert.ToInt32(ladtSlipbook.Rows[0]["P2_RCDCNT"])
                     + 1;
+                oCmd.Dispose();
                 oCmd = loLdcommon.gcConn.CreateCommand();
                 oCmd.CommandType = System.Data.CommandType.Text;
                 OracleTransaction transaction = null;
@@ -306,8 +307,10 @@ namespace jalletro
                 int lnOldlslipno = Convert.ToInt32(ladtSlipbook.Rows[0]["P2_RCDCNT"]);
                 ladtSlipbook.Rows[0]["P2_RCDCNT"] = Convert.ToInt32(ladtSlipbook.Rows[0]["P2_RCDCNT"])
                     + 1;
+                oCmd.Dispose();
                 oCmd = loLdcommon.gcConn.CreateCommand();
                 oCmd.CommandType = System.Data.CommandType.Text;
+                transaction.Dispose();
                 transaction = null;
                 transaction = loLdcommon.gcConn.BeginTransaction();
                 oCmd.Transaction = transaction;
@@ -358,6 +361,7 @@ namespace jalletro
                             var ltDate2 = DateTime.ParseExact(Convert.ToString(ladtinputfile.Rows[row]["AN_DATE2"]), "yyyyMMdd", new CultureInfo("en-US"));
                             DataTable ladt = new DataTable();
                             lcSqlstring = "SELECT A.SVPCL_DPID FROM XBS A WHERE ROWNUM = 1";
+                            loLdcommon.moDataadapter?.Dispose();
                             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
                             int lnFilleddata = loLdcommon.moDataadapter.Fill(ladt);
                             sw.WriteLine(lnEntryno.ToString().PadLeft(2, '0') + "," + Convert.ToString(ladt.Rows[0]["SVPCL_DPID"]) + "," + Convert.ToString(ladtinputfile.Rows[row]["TRANSEQNO"]).Trim().PadRight(12, ' ') + "," + Convert.ToString(ladtinputfile.Rows[row]["P3DPID"]).Trim() + Convert.ToString(ladtinputfile.Rows[row]["P3CLIENTID"]).Trim() + "," + Convert.ToString(ladtinputfile.Rows[row]["TRANTYPE"]).Trim() + Convert.ToString(ladtinputfile.Rows[row]["P3ENTERBY"]).Trim() + "," + lcChar + "," + lnFromslipno.ToString().Trim() + ",NSE," + Convert.ToString(ladtinputfile.Rows[row]["P3REMARKS"]).Trim() + "," + tdTransactiondate.ToString("yyyyMMdd") + "," + ltDate2.ToString("yyyyMMdd"));
@@ -406,11 +410,11 @@ namespace jalletro
             catch (Exception ex)
             {
                 int lnLineno = 0;
-                if (Regex.IsMatch(ex.StackTrace, @" line \d+$"))
+                if (Regex.IsMatch(ex.StackTrace, @":line \d+$"))
                 {
-                    if (Regex.Match(ex.StackTrace, @" line \d+$").Index > 0)
+                    if (Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                     {
-                        lnLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@"in", 0) + 6));
+                        lnLineno = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line \d+$").Value.Substring(6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Method : " + MethodBase.GetCurrentMethod().Name + " Line : " + lnLineno.ToString();

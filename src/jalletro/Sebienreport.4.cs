@@ -63,8 +63,8 @@ namespace jalletro
                         if (System.Text.RegularExpressions.Regex.IsMatch(stacktrace, @":line [0-9]+"))
                         {
                             if (System.Text.RegularExpressions.Regex.Match(stacktrace, @":line [0-9]+").Index > 0)
-                                tcLinenumber = Convert.ToString(stacktrace.Substring(
-                                    stacktrace.IndexOf(@":line ", 0) + 6));
+                                tcLinenumber = Convert.ToString(
+                                    System.Text.RegularExpressions.Regex.Match(stacktrace, @":line [0-9]+").Value.Substring(6));
                         }
                         loLdcommon.gcErrormessage = "XP00008 - Error in creating folder " + lcDir + " to import.";
                         loLdcommon.WriteToErrorLog("6067", e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, ",", lcSqlstr);
@@ -77,6 +77,15 @@ namespace jalletro
                 }
                 DataTable ldtTransactions = new DataTable();
                 ldtTransactions.ReadXml(tcFilename);
+                if (ldtTransactions.Rows.Count == 0)
+                {
+                    loLdcommon.gcErrormessage = "XP00029 - Unable file " + tcFilename.Trim() + " to import. No data exists.";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
                 DataTable ldtTransactions1 = new DataTable();
                 lcSqlstr = string.Empty;
                 lcSqlstr = "select client.clientcode demat_accid,nvl(client.penno,'') pan,";
@@ -97,10 +106,6 @@ namespace jalletro
                 loLdcommon.moDataadapter.Fill(ldtTransactions1);
 
                 var tcPanno = string.Empty;
-                if (ldtTransactions1.Rows.Count != 0)
-                {
-                    tcPanno = Convert.ToString(ldtTransactions1.Rows[0]["pan"]).Trim();
-                }
 
                 long lnI = 1;
                 string lcFilepath = string.Empty;
@@ -122,10 +127,12 @@ namespace jalletro
                 {
                     if (Convert.ToDouble(ldtTransactions.Rows[i]["BALANCE"]) != 0) //print transactions with not 0 balance
                     {
+                        DataRow[] laClient = ldtTransactions1.Select("demat_accid = '" + Convert.ToString(ldtTransactions.Rows[i]["demat_accid"]).Trim().Replace("'", "''") + "'");
+                        tcPanno = laClient.Length != 0 ? Convert.ToString(laClient[0]["pan"]).Trim() : string.Empty;
                         loStreamwriter.WriteLine(tcPanno.Trim().PadLeft(5, '0') + "," + Convert.ToString(ldtTransactions.Rows[i]["isin_code"]).Trim() + ","
                         + Convert.ToString(ldtTransactions.Rows[i]["demat_accid"]).Trim() + "," +
                         Convert.ToString(ldtTransactions.Rows[i]["BALANCE"]).Trim() +
-                        ",,02-03-2020,NSDL-MPLG," + Convert.ToString(ldtTransactions.Rows[i]["isin_code"]).Trim() + ",");
+                        ",," + tdTransactiondate.ToString("dd-MM-yyyy") + ",NSDL-MPLG," + Convert.ToString(ldtTransactions.Rows[i]["isin_code"]).Trim() + ",");
                         tcCount++;
                     }
                 }
@@ -189,11 +196,10 @@ namespace jalletro
                 ldtTpin.Rows[0]["step_n"] = Convert.ToInt32(ldtTpin.Rows[0]["step_n"]) + 1;
 
 
-                OracleCommand loUpdcommand = loLdcommon.gcConn.CreateCommand();
-                OracleCommand loUpdcommand1 = loLdcommon.gcConn.CreateCommand();
+                using OracleCommand loUpdcommand = loLdcommon.gcConn.CreateCommand();
+                using OracleCommand loUpdcommand1 = loLdcommon.gcConn.CreateCommand();
                 loUpdcommand1.CommandType = CommandType.Text;
-                OracleTransaction loTrans = null;
-                loTrans = loLdcommon.gcConn.BeginTransaction();
+                using OracleTransaction loTrans = loLdcommon.gcConn.BeginTransaction(); // disposed uncommitted, it rolls back
                 loUpdcommand1.Transaction = loTrans;
                 loUpdcommand1.CommandText = "update ac_step_rev_log set step_n=:LNO, create_by=:CREATEBY, create_dt=:CREATEDATE,";
                 loUpdcommand1.CommandText += " modify_dt=:MODIFYDATE where steptypecode = :STEPCODE";

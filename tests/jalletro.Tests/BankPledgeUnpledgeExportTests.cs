@@ -58,6 +58,13 @@ namespace jalletro.Tests
             new Oracle.ManagedDataAccess.Client.OracleDataAdapter("SELECT filename, totalrecords FROM userimportfilesstat WHERE firmnumber = 'BE' AND filetype = 'EXPORT' ORDER BY statid", loCheck.gcConn).Fill(loStats);
             loCheck.gcConn.Dispose();
             Assert.Equal((lcNsdlfile, 1L, lcCdslfile, 1L), ((string)loStats.Rows[0]["filename"], (long)loStats.Rows[0]["totalrecords"], (string)loStats.Rows[1]["filename"], (long)loStats.Rows[1]["totalrecords"]));
+
+            // a date in another layout fails the run, and the message names the line that failed
+            loInput.Rows[0]["AN_DATE2"] = "15/03/2024";
+            loInput.WriteXml(lcInput, XmlWriteMode.WriteSchema);
+            loLdcommon = Db.Login("BE");
+            Assert.Null(Run(loLdcommon, lcInput, out _, out _));
+            Assert.Matches(@"^Error : .*\nMethod : SebiBankPledge_unpledge_export Line : [1-9][0-9]*$", loLdcommon.gcErrormessage);
         }
 
         [Fact]

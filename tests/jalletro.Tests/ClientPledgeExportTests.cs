@@ -15,7 +15,8 @@ namespace jalletro.Tests
             Db.Exec(@"DELETE FROM client WHERE clientcode LIKE 'CE%'; DELETE FROM client1 WHERE firm_n='CE'; DELETE FROM firms WHERE firmnumber='CE';
                 DELETE FROM charges_sheet_n WHERE firmnumber='CE'; DELETE FROM institution WHERE instpayoutid='CEINST'; DELETE FROM userimportfilesstat WHERE firmnumber='CE';
                 DELETE FROM ac_step_rev_log WHERE steptypecode='NSDL_TPIN';
-                INSERT INTO client (clientcode, clientname, penno, party_code) VALUES ('CEA1','Asha','ABCDE1234F','CEP1'); INSERT INTO client1 VALUES ('CEP1','CE'); INSERT INTO firms VALUES ('CE','2024','EQ','NSE');
+                INSERT INTO client (clientcode, clientname, penno, party_code) VALUES ('CEA1','Asha','ABCDE1234F','CEP1'); INSERT INTO client1 VALUES ('CEP1','CE');
+                INSERT INTO client (clientcode, clientname, penno, party_code) VALUES ('CEA2','Bala','PQRST6789K','CEP2'); INSERT INTO client1 VALUES ('CEP2','CE'); INSERT INTO firms VALUES ('CE','2024','EQ','NSE');
                 INSERT INTO charges_sheet_n VALUES ('2024','CE','NSE','12','CEINST'); INSERT INTO institution VALUES ('CEINST','Pledge Bank');
                 INSERT INTO ac_step_rev_log VALUES ('NSDL_TPIN','2024',1000,1,'CE','2024-04-01','2024-04-01');");
         }
@@ -45,8 +46,8 @@ namespace jalletro.Tests
             Assert.Equal(Path.Combine(mcDir, "15Mar2024", "01", "S2ST.txt"), lcS2stfile);
             string[] laS2st = File.ReadAllLines(lcS2stfile);
             Assert.Equal(2, laS2st.Length);
-            Assert.EndsWith(",INECE0000001,CEA1,25,,02-03-2020,NSDL-MPLG,INECE0000001,", laS2st[0]);
-            Assert.EndsWith(",INECE0000002,CEA2,-4,,02-03-2020,NSDL-MPLG,INECE0000002,", laS2st[1]);
+            Assert.Equal("ABCDE1234F,INECE0000001,CEA1,25,,15-03-2024,NSDL-MPLG,INECE0000001,", laS2st[0]);
+            Assert.Equal("PQRST6789K,INECE0000002,CEA2,-4,,15-03-2024,NSDL-MPLG,INECE0000002,", laS2st[1]);
             string[] laH2mer = File.ReadAllLines(lcH2merfile);
             Assert.Equal(5, laH2mer.Length);
             Assert.Equal(("TYPE01", "TYPE01"), (laH2mer[0], laH2mer[4]));
