@@ -53,10 +53,12 @@ namespace jalletro
                 // Check if there are earlier runs for the date
                 lcSqlstatement = "select dg_fdr from fdrinfo";
                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "where dg_fdr = '01' and prev_security is not null and cumulative_id is not null and firmnumber = '" + lcFirmnumber + "'"; // checks if values for cumulative_id and prev_security are not blank
-                lcSqlstatement = lcSqlstatement + Environment.NewLine + "and lastsavedate = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "', 'dd-mon-yyyy')";
+                lcSqlstatement = lcSqlstatement + Environment.NewLine + "and lastsavedate = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'dd-mon-yyyy')";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.SelectCommand.Dispose();
+                loLdcommon.moDataadapter.Dispose();
 
                 lbNorecord = loDataTable.Rows.Count == 0;
 
@@ -335,7 +337,7 @@ namespace jalletro
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "SELECT FIRMNUMBER,NSCC_PRINCIPAL, NSCC_POSTING,0 AS ENTRY_TYPE,NSCC_CONTROL,USAGE_9F,ORIGCONTROL_NUMBER,INACTIVE,AUDIT_NUMBER, TRANSCODE,INCOME_CODE,'0' AS TAX_CODE,ACTION_CODE,DEPOSIT_DATE,DTC_PAR,SETTLE_DATE,TRANS_DATE, POST_DATE, TRSHARE_CLASS,TRSHARE_NUMBER, ISSUEDESC,NO_OF_SHARES,OWN_SHARES,LENT_SHARES, BORROW_SHARES,EXPOSURE_AMT, COLLATERAL_AMT,MARGINRESERVE_SHARES, ISSUERFIRMNO,NTC_COMMENT,CHG_USER,CHG_DATE,RESERVE1,RESERVE2,RESERVE3,RESERVE4, RESERVE5,CASHREPLACEMENT,EC_FLAG,UNDERLYING_SHARES,FMV_FXCONVERSION,FX_RATE,ORIG_TRANSCODE,DELIVERING_AGENT,PARITY_UNIT, GROSS_AMT,COMMISSION,STATE_TAX,SETTLE_AMT, FED_TAX,NET_AMT,REPO_RATE,NEW_GROSS_AMT,NEW_NET_AMT,NSCC_REF_NUMBER, CUSTODIAN_ID,SOURCE_ACCOUNT_ID,SOURCE_PDR_CODE,SOURCE_PDR_ID, PDR_CODE,PDR_ID,CLAIM_ADJ_REASON_CODE,DTC_ADJUSTED_INCOME,TRADE_RISK_BASE_RATE,TRADE_MARGIN_RATE,EXTENDED_FIRM_NO,EXTENDED_OWNER_ID,EXTENDED_ACCT_ID,RECORD_SEQUENCE,DEMAT_ACCOUNT_NUMBER,PROXYCARD,PROXYVOTE, CUSTODIAN_ACCOUNT_ID,CUSTODIAN_SAFEKEEPING_ACCOUNT,POINTOUT_ENTITY,FDR_DEPOSITARY,DG_FDR,SOURCE_TRANSCODE,MATURITY_DATE, TIPS_INFLATION_FACTOR,TIPS_PRINCIPAL_AMOUNT,SUPERSEDES_CONTROLN,COMMODITYFIRMNUMBER,ACCOUNT_ID,ACCOUNTOWNER_ID FROM ubsnotify ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "WHERE firmnumber = '" + lcFirmnumber + "'  and commodityfirmnumber != '02424' ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND inactive != '1'";
-                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('CDVP','CDVR','PIVP','PIVR','RCPC') THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('LINS') AND NTC_COMMENT = 'EX' THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT (CASE WHEN ACTION_CODE = 'D' AND TRANSCODE IN('LDVR') THEN 0  WHEN ACTION_CODE = 'J' AND TRANSCODE IN('PIVR','CDVR','RCPC') THEN 0 ELSE 1 END)= 0";
@@ -394,7 +396,7 @@ namespace jalletro
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "SELECT FIRMNUMBER,NSCC_PRINCIPAL, NSCC_POSTING,0 AS ENTRY_TYPE,NSCC_CONTROL,USAGE_9F,ORIGCONTROL_NUMBER,INACTIVE,AUDIT_NUMBER, TRANSCODE,INCOME_CODE,'0' AS TAX_CODE,ACTION_CODE,DEPOSIT_DATE,DTC_PAR,SETTLE_DATE,TRANS_DATE, POST_DATE, TRSHARE_CLASS,TRSHARE_NUMBER, ISSUEDESC,NO_OF_SHARES,OWN_SHARES,LENT_SHARES, BORROW_SHARES,EXPOSURE_AMT, COLLATERAL_AMT,MARGINRESERVE_SHARES, ISSUERFIRMNO,NTC_COMMENT,CHG_USER,CHG_DATE,RESERVE1,RESERVE2,RESERVE3,RESERVE4, RESERVE5,CASHREPLACEMENT,EC_FLAG,UNDERLYING_SHARES,FMV_FXCONVERSION,FX_RATE,ORIG_TRANSCODE,DELIVERING_AGENT,PARITY_UNIT, GROSS_AMT,COMMISSION,STATE_TAX,SETTLE_AMT, FED_TAX,NET_AMT,REPO_RATE,NEW_GROSS_AMT,NEW_NET_AMT,NSCC_REF_NUMBER, CUSTODIAN_ID,SOURCE_ACCOUNT_ID,SOURCE_PDR_CODE,SOURCE_PDR_ID, PDR_CODE,PDR_ID,CLAIM_ADJ_REASON_CODE,DTC_ADJUSTED_INCOME,TRADE_RISK_BASE_RATE,TRADE_MARGIN_RATE,EXTENDED_FIRM_NO,EXTENDED_OWNER_ID,EXTENDED_ACCT_ID,RECORD_SEQUENCE,DEMAT_ACCOUNT_NUMBER,PROXYCARD,PROXYVOTE, CUSTODIAN_ACCOUNT_ID,CUSTODIAN_SAFEKEEPING_ACCOUNT,POINTOUT_ENTITY,FDR_DEPOSITARY,DG_FDR,SOURCE_TRANSCODE,MATURITY_DATE, TIPS_INFLATION_FACTOR,TIPS_PRINCIPAL_AMOUNT,SUPERSEDES_CONTROLN,COMMODITYFIRMNUMBER,ACCOUNT_ID,ACCOUNTOWNER_ID FROM ubsnotify ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "WHERE firmnumber = '" + lcFirmnumber + "'  and commodityfirmnumber != '02424' ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND inactive != '1'";
-                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('CDVP','CDVR','PIVP','PIVR','RCPC') THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('LINS') AND NTC_COMMENT = 'EX' THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT (CASE WHEN ACTION_CODE = 'D' AND TRANSCODE IN('LDVR') THEN 0  WHEN ACTION_CODE = 'J' AND TRANSCODE IN('PIVR','CDVR','RCPC') THEN 0 ELSE 1 END)= 0";
@@ -526,7 +528,7 @@ namespace jalletro
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "SELECT FIRMNUMBER,NSCC_PRINCIPAL, NSCC_POSTING,0 AS ENTRY_TYPE,NSCC_CONTROL,USAGE_9F,ORIGCONTROL_NUMBER,INACTIVE,AUDIT_NUMBER, TRANSCODE,INCOME_CODE,'0' AS TAX_CODE,ACTION_CODE,DEPOSIT_DATE,DTC_PAR,SETTLE_DATE,TRANS_DATE, POST_DATE, TRSHARE_CLASS,TRSHARE_NUMBER, ISSUEDESC,NO_OF_SHARES,OWN_SHARES,LENT_SHARES, BORROW_SHARES,EXPOSURE_AMT, COLLATERAL_AMT,MARGINRESERVE_SHARES, ISSUERFIRMNO,NTC_COMMENT,CHG_USER,CHG_DATE,RESERVE1,RESERVE2,RESERVE3,RESERVE4, RESERVE5,CASHREPLACEMENT,EC_FLAG,UNDERLYING_SHARES,FMV_FXCONVERSION,FX_RATE,ORIG_TRANSCODE,DELIVERING_AGENT,PARITY_UNIT, GROSS_AMT,COMMISSION,STATE_TAX,SETTLE_AMT, FED_TAX,NET_AMT,REPO_RATE,NEW_GROSS_AMT,NEW_NET_AMT,NSCC_REF_NUMBER, CUSTODIAN_ID,SOURCE_ACCOUNT_ID,SOURCE_PDR_CODE,SOURCE_PDR_ID, PDR_CODE,PDR_ID,CLAIM_ADJ_REASON_CODE,DTC_ADJUSTED_INCOME,TRADE_RISK_BASE_RATE,TRADE_MARGIN_RATE,EXTENDED_FIRM_NO,EXTENDED_OWNER_ID,EXTENDED_ACCT_ID,RECORD_SEQUENCE,DEMAT_ACCOUNT_NUMBER,PROXYCARD,PROXYVOTE, CUSTODIAN_ACCOUNT_ID,CUSTODIAN_SAFEKEEPING_ACCOUNT,POINTOUT_ENTITY,FDR_DEPOSITARY,DG_FDR,SOURCE_TRANSCODE,MATURITY_DATE, TIPS_INFLATION_FACTOR,TIPS_PRINCIPAL_AMOUNT,SUPERSEDES_CONTROLN,COMMODITYFIRMNUMBER,ACCOUNT_ID,ACCOUNTOWNER_ID FROM ubsnotify ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "WHERE firmnumber = '" + lcFirmnumber + "'  and commodityfirmnumber != '02424' ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND inactive != '1'";
-                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('CDVP','CDVR','PIVP','PIVR','RCPC') THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('LINS') AND NTC_COMMENT = 'EX' THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT (CASE WHEN ACTION_CODE = 'D' AND TRANSCODE IN('LDVR') THEN 0  WHEN ACTION_CODE = 'J' AND TRANSCODE IN('PIVR','CDVR','RCPC') THEN 0 ELSE 1 END)= 0";
@@ -540,7 +542,7 @@ namespace jalletro
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "and a.firmnumber='" + lcFirmnumber + "'";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "and a.TRNAMT = 0 ";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "and NVL(a.NO_OF_SHARES,0) <> 0 ";
-                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT(case when a.tax_code not in('0','A') and substr(nvl(a.ntc_comment,'X'),1,6) = 'TX9400' THEN 1 ELSE 0 END) = 1";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND nvl(a.CPB_MODEL,'X') != 'Y'";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + ") NTC, NSCCNOT NSCC WHERE COMMODITY_MEMBER.FIRMNUMBER = ";
@@ -555,7 +557,7 @@ namespace jalletro
                                 else
                                 {
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "FROM NTC a WHERE TRNAMT = 0 and NVL(NO_OF_SHARES,0) <> 0 ";
-                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT(case when a.tax_code not in('0','A') and substr(nvl(a.ntc_comment,'X'),1,6) = 'TX9400' THEN 1 ELSE 0 END) = 1";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND nvl(a.CPB_MODEL,'X') != 'Y'";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + " and a.firmnumber='" + lcFirmnumber + "'";
@@ -584,7 +586,7 @@ namespace jalletro
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "SELECT FIRMNUMBER,NSCC_PRINCIPAL, NSCC_POSTING,0 AS ENTRY_TYPE,NSCC_CONTROL,USAGE_9F,ORIGCONTROL_NUMBER,INACTIVE,AUDIT_NUMBER, TRANSCODE,INCOME_CODE,'0' AS TAX_CODE,ACTION_CODE,DEPOSIT_DATE,DTC_PAR,SETTLE_DATE,TRANS_DATE, POST_DATE, TRSHARE_CLASS,TRSHARE_NUMBER, ISSUEDESC,NO_OF_SHARES,OWN_SHARES,LENT_SHARES, BORROW_SHARES,EXPOSURE_AMT, COLLATERAL_AMT,MARGINRESERVE_SHARES, ISSUERFIRMNO,NTC_COMMENT,CHG_USER,CHG_DATE,RESERVE1,RESERVE2,RESERVE3,RESERVE4, RESERVE5,CASHREPLACEMENT,EC_FLAG,UNDERLYING_SHARES,FMV_FXCONVERSION,FX_RATE,ORIG_TRANSCODE,DELIVERING_AGENT,PARITY_UNIT, GROSS_AMT,COMMISSION,STATE_TAX,SETTLE_AMT, FED_TAX,NET_AMT,REPO_RATE,NEW_GROSS_AMT,NEW_NET_AMT,NSCC_REF_NUMBER, CUSTODIAN_ID,SOURCE_ACCOUNT_ID,SOURCE_PDR_CODE,SOURCE_PDR_ID, PDR_CODE,PDR_ID,CLAIM_ADJ_REASON_CODE,DTC_ADJUSTED_INCOME,TRADE_RISK_BASE_RATE,TRADE_MARGIN_RATE,EXTENDED_FIRM_NO,EXTENDED_OWNER_ID,EXTENDED_ACCT_ID,RECORD_SEQUENCE,DEMAT_ACCOUNT_NUMBER,PROXYCARD,PROXYVOTE, CUSTODIAN_ACCOUNT_ID,CUSTODIAN_SAFEKEEPING_ACCOUNT,POINTOUT_ENTITY,FDR_DEPOSITARY,DG_FDR,SOURCE_TRANSCODE,MATURITY_DATE, TIPS_INFLATION_FACTOR,TIPS_PRINCIPAL_AMOUNT,SUPERSEDES_CONTROLN,COMMODITYFIRMNUMBER,ACCOUNT_ID,ACCOUNTOWNER_ID FROM ubsnotify ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "WHERE firmnumber = '" + lcFirmnumber + "'  and commodityfirmnumber != '02424' ";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND inactive != '1'";
-                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('CDVP','CDVR','PIVP','PIVR','RCPC') THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND (CASE WHEN INCOME_CODE = 'C' AND TRANSCODE in('LINS') AND NTC_COMMENT = 'EX' THEN 0 ELSE 1 END)=1";
                                 lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT (CASE WHEN ACTION_CODE = 'D' AND TRANSCODE IN('LDVR') THEN 0  WHEN ACTION_CODE = 'J' AND TRANSCODE IN('PIVR','CDVR','RCPC') THEN 0 ELSE 1 END)= 0";
@@ -599,7 +601,7 @@ namespace jalletro
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "and a.firmnumber='" + lcFirmnumber + "'";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "and a.TRNAMT = 0 ";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "and NVL(a.NO_OF_SHARES,0) <> 0 ";
-                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT(case when a.tax_code not in('0','A') and substr(nvl(a.ntc_comment,'X'),1,6) = 'TX9400' THEN 1 ELSE 0 END) = 1";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND nvl(a.CPB_MODEL,'X') != 'Y'";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + ") NTC, NSCCNOT NSCC WHERE COMMODITY_MEMBER.FIRMNUMBER = ";
@@ -614,7 +616,7 @@ namespace jalletro
                                 else
                                 {
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "FROM NTC a WHERE TRNAMT = 0 and NVL(NO_OF_SHARES,0) <> 0 ";
-                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy')";
+                                    lcSqlstatement = lcSqlstatement + Environment.NewLine + " AND a.TRANS_DATE <= to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "','dd-mon-yyyy')";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND NOT(case when a.tax_code not in('0','A') and substr(nvl(a.ntc_comment,'X'),1,6) = 'TX9400' THEN 1 ELSE 0 END) = 1";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + "AND nvl(a.CPB_MODEL,'X') != 'Y'";
                                     lcSqlstatement = lcSqlstatement + Environment.NewLine + " and a.firmnumber='" + lcFirmnumber + "'";
@@ -697,7 +699,7 @@ namespace jalletro
                 {
                     if (Regex.Match(loEx.StackTrace, "[C][:][\\\\]").Index > 0)
                     {
-                        lcRetval = Convert.ToString(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("c:\\", 0) + 6));
+                        lcRetval = Convert.ToString(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("C:\\", 0) + 6));
                     }
                 }
                 

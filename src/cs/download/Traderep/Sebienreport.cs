@@ -22,6 +22,12 @@ namespace jalletro
             StreamWriter matchdelivery = null;
             DataTable tblTradedeal = null;
             DataTable tblSummary = null;
+            Thread TMFFcashequivalentclentsthreadvariable = null;
+            Thread TMFFfotpositionscashequivalentof = null;
+            Thread TMTMcontrolcashequivalentclients = null;
+            Thread TMTMprocesscashequivalentclients = null;
+            Thread TMTMandTMCPmatchtrade = null;
+            Thread TMDMandTMCPmatchdelivery = null;
             tblFilename = null;
             try
             {
@@ -82,6 +88,8 @@ namespace jalletro
                 string lcSqlstring = "SELECT SEBI_FILEHEADER,INTL_FILEIDENTIFICATION FROM TABLE(FN_TRADEREPORTINGHEADER)";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
                 int lnResult = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.SelectCommand.Dispose();
+                loLdcommon.moDataadapter.Dispose();
                 tblFilename.Columns.Add("FILE_NAME", typeof(string));
 
                 DataTable tblSetupdata = loLdcommon.getsetupparameters(1, 5);
@@ -127,12 +135,6 @@ namespace jalletro
                     return null;
                 }
                 moTradedeal = tblTradedeal; moSummary = tblSummary; moLdcommon = loLdcommon; mnGrossDebtorsCreditors = tnGrossDebtorsCreditors;
-                Thread TMFFcashequivalentclentsthreadvariable = null;
-                Thread TMFFfotpositionscashequivalentof = null;
-                Thread TMTMcontrolcashequivalentclients = null;
-                Thread TMTMprocesscashequivalentclients = null;
-                Thread TMTMandTMCPmatchtrade = null;
-                Thread TMDMandTMCPmatchdelivery = null;
 
                 for (int i = 0; i <= tblDataformat.Rows.Count - 1; i++)
                 {
@@ -371,6 +373,11 @@ namespace jalletro
                     }
                     Thread.Sleep(5000);
                 }
+                // a failed worker ends the polling while the others may still write: wait for every started worker before closing the writers
+                foreach (Thread loThread in new[] { TMFFcashequivalentclentsthreadvariable, TMFFfotpositionscashequivalentof, TMTMcontrolcashequivalentclients, TMTMprocesscashequivalentclients, TMTMandTMCPmatchtrade, TMDMandTMCPmatchdelivery })
+                {
+                    if (loThread != null && loThread.ThreadState != ThreadState.Unstarted) loThread.Join();
+                }
 
                 cashequivalentclients?.Close();
                 positioncashequivalentclients?.Close();
@@ -428,8 +435,14 @@ namespace jalletro
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d+)$").Index > 0)
                     {
-                        lnnumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lnnumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
+                }
+
+                // the workers already started still write: wait for them before closing the writers
+                foreach (Thread loThread in new[] { TMFFcashequivalentclentsthreadvariable, TMFFfotpositionscashequivalentof, TMTMcontrolcashequivalentclients, TMTMprocesscashequivalentclients, TMTMandTMCPmatchtrade, TMDMandTMCPmatchdelivery })
+                {
+                    if (loThread != null && loThread.ThreadState != ThreadState.Unstarted) loThread.Join();
                 }
 
                 cashequivalentclients?.Close();
