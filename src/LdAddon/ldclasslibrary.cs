@@ -19,7 +19,7 @@ namespace LdAddon
                     loLdcommon.gcErrormessage = "1-Connection not open";
                     return null;
                 }
-                var loCommand = new OracleCommand(null, loLdcommon.gcConn) { BindByName = true };
+                using var loCommand = new OracleCommand(null, loLdcommon.gcConn) { BindByName = true };
                 if (tcSliptype == "NSDL_TPIN")
                 {
                     lcSql = "SELECT last_n, step_n, create_by, create_dt, modify_dt, steptypecode, seg_fin_year FROM ac_step_rev_log "

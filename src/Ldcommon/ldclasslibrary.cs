@@ -116,7 +116,7 @@ namespace Ldcommon
         public int setUserImportFilesstat(DateTime tdProcessdate, string tcFiletype, string tcFilename, string tcSeparator, string tcQualifier, int tnHeaderrows,
             long tnTotalrecords, long tnProcessedrecords, long tnFilesize, DateTime tdFiledate, int tnErrorrecords, double tnTotalamount)
         {
-            var loCommand = new OracleCommand("SELECT userimportfilesstat_seq.NEXTVAL FROM dual", gcConn);
+            using var loCommand = new OracleCommand("SELECT userimportfilesstat_seq.NEXTVAL FROM dual", gcConn);
             int lnStatid = Convert.ToInt32(loCommand.ExecuteScalar());
             loCommand.CommandText = "INSERT INTO userimportfilesstat (statid, firmnumber, userid, processdate, filetype, filename, separator, qualifier, headerrows, "
                 + "totalrecords, processedrecords, filesize, filedate, errorrecords, totalamount) VALUES (:statid, :firmnumber, :userid, :processdate, :filetype, "
@@ -147,7 +147,7 @@ namespace Ldcommon
             try
             {
                 var loSetup = new DataTable();
-                var loAdapter = new OracleDataAdapter("SELECT * FROM setupparameters WHERE firmnumber = :firmnumber AND setupmode = :setupmode AND setuptype = :setuptype", gcConn);
+                using var loAdapter = new OracleDataAdapter("SELECT * FROM setupparameters WHERE firmnumber = :firmnumber AND setupmode = :setupmode AND setuptype = :setuptype", gcConn);
                 loAdapter.SelectCommand.BindByName = true;
                 loAdapter.SelectCommand.Parameters.Add("firmnumber", gcFirmnumber);
                 loAdapter.SelectCommand.Parameters.Add("setupmode", tnSetupmode);

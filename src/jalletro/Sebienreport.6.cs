@@ -221,6 +221,7 @@ namespace jalletro
                     lcSqlstatement = lcSqlstatement + " WHERE txn_txnmstr.cti_dpd_benaccountopendate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' AND (cli_mst.clientactivedate = '01-JAN-1900' OR cli_mst.clientactivedate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "') and ((cli_mst.closurestatus <> 2 and cli_mst.closurestatus is not null) and (cli_mst.status = 'ACTIVE') or (cli_mst.closurestatus <> 2 or cli_mst.closurestatus is null) and (cli_mst.status <> 'ACTIVE') ) AND cmp_txn.cti_trx_txndate <= '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "'" + lcClientfilter + " AND cmp_txn.cti_trx_settlementno = '0' AND cmp_txn.cti_trx_confirmstatus = 0 AND cmp_txn.StampedbuyRatio <> 0 ";
                     lcSqlstatement = lcSqlstatement + lcClientsubbroker + lcClientsubbroker1;
                 }
+                lcSqlstatement = lcSqlstatement + " ORDER BY cti_txn_scripcode";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
                 loDatatable = new DataTable();
@@ -285,7 +286,7 @@ namespace jalletro
                 lcSqlstatement = lcSqlstatement + "  inner join cidb_trn_clients cli_mst on cli_mst.clienttype = ben_ppa.cti_pty_holderclienttypeid and ben_ppa.cti_pty_holderclientcode = cli_mst.clientcode";
                 lcSqlstatement = lcSqlstatement + "  INNER JOIN cidb_trn_ptyinfo cli_ppa ON cli_mst.ClientType = cli_ppa.cti_pty_clienttypeid AND cli_mst.ClientCode = cli_ppa.cti_pty_clientcode";
                 lcSqlstatement = lcSqlstatement + "  left join CIDB_MST_BBOMST bbo on bbo.IS_Id = pt.CTI_PTY_BBOCODE";
-                lcSqlstatement = lcSqlstatement + "  left join CIDB_mst_txnmstr txn_txnmstr on txn_txnmstr.ID =  dp_mst.dpm_dpcode || '' || mcsh_mst.cti_mcw_clientid";
+                lcSqlstatement = lcSqlstatement + "  left join CIDB_mst_txnmstr txn_txnmstr on txn_txnmstr.ID =  dp_mst.dpm_dpcode || '' || " + (tcDigitalprovider == "CDSL" ? "mcsh_mst.cti_mcw_BeneficiaryAccno" : "mcsh_mst.cti_mcw_clientid");
                 lcSqlstatement = lcSqlstatement + "  WHERE txn_txnmstr.BROKERID <> 0";
                 lcSqlstatement = lcSqlstatement + " and exists (select 1 From CIDB_MST_EXCCIRCULAR where exc_SettlementType = 'NO' and ExcClearingBroker = txn_txnmstr.BROKERID and exc_isin = cmp_txn.cti_txn_myalias and exc_trxtypecode in ('BA','SA') and exc_DPCode = dp_mst.dpm_dpcode and exc_BenAccNo = txn_txnmstr.ci_dpd_prefbenaccnoc and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between exc_Validfrom and exc_validto)";
                 lcSqlstatement = lcSqlstatement + " and mcsh_mst.CTI_MCW_CLIENTBO = 'CLIENT'";
@@ -300,7 +301,7 @@ namespace jalletro
                 {
                     string lcScripbarcode = string.Empty;
 
-                    lcScripbarcode = tcFilepath + tdTransactiondate.ToString("yyyyMMdd") + @"\" + System.Convert.ToString(loDatatable.Rows[lnclientcode]["cti_txn_scripcode"]).Trim() + ".dat";
+                    lcScripbarcode = Path.Join(tcFilepath, tdTransactiondate.ToString("yyyyMMdd") + @"\" + System.Convert.ToString(loDatatable.Rows[lnclientcode]["cti_txn_scripcode"]).Trim() + ".dat");
 
                     if (string.IsNullOrEmpty(lcClientcode) || !lcClientcode.Equals(loDatatable.Rows[lnclientcode]["cti_txn_scripcode"]))
                     {
@@ -348,7 +349,7 @@ namespace jalletro
                 {
                     if (Regex.Match(err.StackTrace, @"(at .+) in .+\.cs:line \d+").Index > 0)
                     {
-                        lcErrormessage = Convert.ToString(err.StackTrace.Substring(err.StackTrace.IndexOf("in", 0) + 6));
+                        lcErrormessage = Regex.Match(err.StackTrace, @" in (.+\.cs:line \d+)").Groups[1].Value;
                     }
                 }
 

@@ -305,7 +305,7 @@ namespace jalletro
 #endregion SQL Command
                 #region "Execution of Command"
 
-                OracleCommand loCommand = new OracleCommand(lcSQLCmd, loLdcommon.gcConn);
+                using OracleCommand loCommand = new OracleCommand(lcSQLCmd, loLdcommon.gcConn);
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add("FIRMNUMBER", loLdcommon.gcFirmnumber);
                 loCommand.Parameters.Add("FIRMNUMBER7", loLdcommon.gcFirmnumber);

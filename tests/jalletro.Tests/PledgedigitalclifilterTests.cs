@@ -23,27 +23,31 @@ namespace jalletro.Tests
                   cti_trx_myalias, cti_trx_clienttypeid, cti_trx_clientcode, cti_trx_scripcode, cti_trx_quantity, cti_trx_settlementno, cti_trx_settlementtype,
                   cti_trx_sequenceno, cti_trx_trxtypecode, cti_trx_trxno, cti_trx_txndate, cti_trx_confirmstatus, cti_trx_dptrxno) VALUES
                   ('PDISIN1','T1','PDC1','PDS1',100,'0','N',1,'PRF','PDT1','2024-03-10',1,0,0.5,'PDISIN1','T1','PDC1','PDS1',100,'0','N',1,'PRF','PDT1','2024-03-10',0,'D1'),
-                  ('PDISIN2','T1','PDC2','PDS2',40,'0','N',2,'PRF','PDT2','2024-03-11',1,0,1,'PDISIN2','T1','PDC2','PDS2',40,'0','N',2,'PRF','PDT2','2024-03-11',0,'D2');
+                  ('PDISIN2','T1','PDC2','PDS2',40,'0','N',2,'PRF','PDT2','2024-03-11',1,0,1,'PDISIN2','T1','PDC2','PDS2',40,'0','N',2,'PRF','PDT2','2024-03-11',0,'D2'),
+                  ('PDISIN2','T1','PDC3','PDS2',40,'0','N',3,'PRF','PDT3','2024-03-12',1,0,1,'PDISIN2','T1','PDC3','PDS2',40,'0','N',3,'PRF','PDT3','2024-03-12',0,'D3');
                 INSERT INTO cidb_trx_trxfile (cti_alc_credit, cti_alc_myalias, cti_alc_clienttypeid, cti_alc_clientcode, cti_alc_scripcode, cti_alc_financialyear,
                   cti_alc_settlementno, cti_alc_settlementtype, cti_alc_trxtypecode) VALUES (30,'PDISIN1','T1','PDC1','PDS1',2024,'0','N','ALC');
                 INSERT INTO cidb_trn_ptyinfo (cti_pty_clienttypeid, cti_pty_clientcode, cti_pty_holderclientcode, cti_pty_holderclienttypeid, cti_pty_holderind,
-                  cti_pty_settlementno, cti_pty_workertypecode, ssb_cli_subbrokercode) VALUES ('T1','PDC1','PDC1','T1','H','0','W','PDBR1'), ('T1','PDC2','PDC2','T1','H','0','W','PDBR2');
+                  cti_pty_settlementno, cti_pty_workertypecode, ssb_cli_subbrokercode) VALUES ('T1','PDC1','PDC1','T1','H','0','W','PDBR1'), ('T1','PDC2','PDC2','T1','H','0','W','PDBR2'),
+                  ('T1','PDC3','PDC3','T1','H','0','W','PDBR3');
                 INSERT INTO cidb_trn_clients VALUES ('T1','PDC1','PDB1','PDN1','2020-01-01','1900-01-01','1900-01-01',1,'ACTIVE',0),
-                  ('T1','PDC2','PDB2','PDN2','2020-01-01','1900-01-01','1900-01-01',1,'ACTIVE',0);
-                INSERT INTO cidb_trn_bankinf VALUES ('T1','PDC1','V','0','PDDP1','CDSL','PDBEN1','W'), ('T1','PDC2','V','0','PDDP1','CDSL','PDBEN2','W');
+                  ('T1','PDC2','PDB2','PDN2','2020-01-01','1900-01-01','1900-01-01',1,'ACTIVE',0), ('T1','PDC3','PDB0','PDN0','2020-01-01','1900-01-01','1900-01-01',1,'ACTIVE',0);
+                INSERT INTO cidb_trn_bankinf VALUES ('T1','PDC1','V','0','PDDP1','CDSL','PDBEN1','W'), ('T1','PDC2','V','0','PDDP1','CDSL','PDBEN2','W'), ('T1','PDC3','V','0','PDDP1','CDSL','PDBEN3','W');
                 INSERT INTO cidb_trn_dpmast VALUES ('PDDP1','Pledge DP','CDSL');
-                INSERT INTO cidb_mst_mcshmst VALUES ('PDDP1','CDSL','PDBEN1',2024,'PDBEN1','PDCID1','CLIENT'), ('PDDP1','CDSL','PDBEN2',2024,'PDBEN2','PDCID2','CLIENT');
-                INSERT INTO cidb_mst_txnmstr VALUES ('PDDP1PDBEN1','2020-01-01',0,NULL), ('PDDP1PDBEN2','2020-01-01',0,NULL), ('PDDP1PDCID1','2020-01-01',77,'PDPREF1');
+                INSERT INTO cidb_mst_mcshmst VALUES ('PDDP1','CDSL','PDBEN1',2024,'PDBEN1','PDCID1','CLIENT'), ('PDDP1','CDSL','PDBEN2',2024,'PDBEN2','PDCID2','CLIENT'),
+                  ('PDDP1','CDSL','PDBEN3',2024,'PDBEN3','PDCID3','CLIENT');
+                INSERT INTO cidb_mst_txnmstr VALUES ('PDDP1PDBEN1','2020-01-01',77,'PDPREF1'), ('PDDP1PDBEN2','2020-01-01',0,NULL), ('PDDP1PDBEN3','2020-01-01',0,NULL),
+                  ('PDDP1PDCID1','2021-01-01',77,'PDPREF1');
                 INSERT INTO cidb_trn_digitalsign VALUES ('PDSIG1','CDSL','PDDP1','PDC1','T1','W','PDBEN1',0,'A','V','YES');
                 INSERT INTO cidb_mst_exccircular VALUES ('NO',77,'PDISIN1','BA','PDDP1','PDPREF1','2024-01-01','2024-12-31');");
             Directory.CreateDirectory(mcPath);
             File.WriteAllText(mcPath + "20240315\\PDS1.dat", "pass");
         }
 
-        static DataTable Run(Ldcommon.ldclasslibrary loLdcommon, int tnDaytodaypledge, string tcClientfilter = "")
+        static DataTable Run(Ldcommon.ldclasslibrary loLdcommon, int tnDaytodaypledge, string tcClientfilter = "", string tcDigitalprovider = "CDSL")
         {
             using var loReport = new Sebienreport();
-            return loReport.Sebipledgedigitalclifilter(mdDate, loLdcommon, 0, 0, 0, mdDate, tcClientfilter, "PD", "PDZZ", "", "", "CDSL", mcPath, null, mdDate, 0, 0,
+            return loReport.Sebipledgedigitalclifilter(mdDate, loLdcommon, 0, 0, 0, mdDate, tcClientfilter, "PD", "PDZZ", "", "", tcDigitalprovider, mcPath, null, mdDate, 0, 0,
                 tnDaytodaypledge, mdDate, mdDate, 0, "", mdDate, 0, 1, 0, mdDate, 0);
         }
 
@@ -61,6 +65,7 @@ namespace jalletro.Tests
                 Assert.Equal("PDSIG1", loSigned["signature"]);
                 Assert.Equal("PDCID1", loSigned["CLI_CLIENTID"]);
                 Assert.Equal("PD1", loSigned["T_ID"]);
+                Assert.Equal(new DateOnly(2020, 1, 1), loSigned["cti_dpd_benaccountopendate"]);
                 DataRow loScrip = Scrip(loTable, "PDS1");
                 Assert.Equal(70m, Convert.ToDecimal(loScrip["CLI_QTY"]));
                 Assert.Equal(35m, Convert.ToDecimal(loScrip["StampedbuyRatio"]));
@@ -71,6 +76,9 @@ namespace jalletro.Tests
                 Assert.Equal("NO", loScrip["flagpass"]);
                 Assert.Null(loLdcommon.gcConn);
             }
+            // NSDL keys the depository master on the client id, CDSL on the beneficiary account.
+            DataRow loNsdl = Scrip(Run(Db.Login("PD1"), 0, tcDigitalprovider: "NSDL"), "PDISIN1");
+            Assert.Equal(new DateOnly(2021, 1, 1), loNsdl["cti_dpd_benaccountopendate"]);
         }
 
         [Fact]

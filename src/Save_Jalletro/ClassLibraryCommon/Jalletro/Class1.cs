@@ -1093,7 +1093,7 @@ namespace jalletro
                 }
                 else
                 {
-                    lcExportpath = tcFilepath.Trim();
+                    lcExportpath = Path.TrimEndingDirectorySeparator(tcFilepath.Trim()) + Path.DirectorySeparatorChar;
                 }
 
                 if (!Directory.Exists(lcExportpath))
