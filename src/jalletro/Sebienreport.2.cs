@@ -192,10 +192,10 @@ namespace jalletro
                 lcSelstr += Strings.VB6STARTCHAR144327_INCRUD();
                 lcSelstr += Strings.VB6STARTCHAR144404_INCRUD();
                 lcSelstr += Strings.VB6STARTCHAR144519_INCRUD();
-                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144618_INCRUD() + tdMarketdate.ToString(Strings.VB6STARTCHAR2568_INCRUD()) +
+                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144618_INCRUD() + tdMarketdate.ToString(Strings.VB6STARTCHAR2568_INCRUD(), System.Globalization.CultureInfo.InvariantCulture) +
                     Strings.VB6ENDCHAR2589();
                 lcSelstr = lcSelstr + Strings.VB6STARTCHAR144709_INCRUD() + loLdcommon.gcFirmnumber + Strings.VB6ENDCHAR3();
-                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144806_INCRUD() + tdTransactiondate.ToString(Strings.VB6STARTCHAR2568_INCRUD()) +
+                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144806_INCRUD() + tdTransactiondate.ToString(Strings.VB6STARTCHAR2568_INCRUD(), System.Globalization.CultureInfo.InvariantCulture) +
                     Strings.VB6ENDCHAR2589();
                 lcSelstr = lcSelstr + Strings.VB6STARTCHAR144915_INCRUD() + tnExchangepledge.ToString() +
                     Strings.VB6ENDCHAR1605();

@@ -233,7 +233,7 @@ namespace jalletro
                 loStreamwriter = new StreamWriter(lcFilepath);
                 loStreamwriter.WriteLine("TYPE01");
                 loStreamwriter.WriteLine(lnTpinno.ToString().Trim().PadLeft(7, '0') + "," + Convert.ToString(ldtTransactions.Rows[0]["participant_acc_no"]).Trim() + Convert.ToString(ldtTransactions.Rows[0]["participant_id"]).Trim() + 
-                    tcNoofRecords.ToString().Trim().PadLeft(5, '0') + tdTransactiondate.ToString("dd-MMM-yyyy") + DateTime.Now.ToString("HH:mm:ss") + ",".PadLeft(2, ' '));
+                    tcNoofRecords.ToString().Trim().PadLeft(5, '0') + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + DateTime.Now.ToString("HH:mm:ss") + ",".PadLeft(2, ' '));
 
                 var lnSerino = 1;
                 Double lnTotalholdings = 0;
@@ -251,7 +251,7 @@ namespace jalletro
 
                         loStreamwriter.WriteLine(lnTpinno.ToString().Trim().PadLeft(7, '0') + "," + lnSerino.ToString().Trim().PadLeft(5, '0') + "," + ",".PadLeft(2, ' ')
                         + Convert.ToString(ldtTransactions.Rows[i]["isin_code"]).Trim().PadRight(12, ' ') + lnBalance
-                        + tdTransactiondate.ToString("dd-MMM-yyyy") + ",".PadLeft(1, ' ') + ldExpiryDate.ToString("dd-MMM-yyyy")
+                        + tdTransactiondate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + ",".PadLeft(1, ' ') + ldExpiryDate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture)
                         + Convert.ToString(ldtTransactions.Rows[i]["strecuritylocation"]).Trim() + Convert.ToString(ldtTransactions.Rows[i]["athexchangeid"]).Trim()
                         + ",".PadRight(8, ' ') + ",".PadRight(20, ' ') + Convert.ToString(ldtTransactions.Rows[i]["reference_no"]).Trim().PadRight(20, ' ')
                         + ",1" + ",".PadRight(8, ' '));

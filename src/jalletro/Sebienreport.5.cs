@@ -190,7 +190,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(151718);
                 lcSPName = lcSPName + getlangvalue(151850) + tnIncludemarginaccount.ToString() + getlangvalue(134762);
                 lcSPName = lcSPName + getlangvalue(151996) + loLdcommon.gcFirmnumber + getlangvalue(350);
-                lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(152176) + loLdcommon.gnFinancialyear.ToString() + getlangvalue(1605);
                 if (tnIncludebenmarginaccount != 1)
                 {
@@ -227,7 +227,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(23429);
                 lcSPName = lcSPName + getlangvalue(23534);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(23787);
                 lcSPName = lcSPName + getlangvalue(23816);
                 lcSPName = lcSPName + getlangvalue(23929);
@@ -235,7 +235,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(24079);
                 lcSPName = lcSPName + getlangvalue(24162);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(23787);
                 lcSPName = lcSPName + getlangvalue(24376);
                 lcSPName = lcSPName + getlangvalue(24485);
@@ -243,7 +243,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(23350);
                 lcSPName = lcSPName + getlangvalue(23534);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(154404) + (laCount == false ? 1 : 0).ToString();
                 lcSPName = lcSPName + getlangvalue(23787);
                 lcSPName = lcSPName + getlangvalue(23816);
@@ -252,7 +252,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(24079);
                 lcSPName = lcSPName + getlangvalue(24162);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(154404) + (laCount == false ? 1 : 0).ToString();
                 if (!string.IsNullOrEmpty(tcCommodityfirmnumber))
                 {
@@ -263,7 +263,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(23350);
                     lcSPName = lcSPName + getlangvalue(23534);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                    lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                    lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                     lcSPName = lcSPName + getlangvalue(23787);
                     lcSPName = lcSPName + getlangvalue(23816);
                     lcSPName = lcSPName + getlangvalue(23929);
@@ -271,7 +271,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(24079);
                     lcSPName = lcSPName + getlangvalue(24162);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                    lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                    lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                     lcSPName = lcSPName + getlangvalue(23787);
                     lcSPName = lcSPName + getlangvalue(24376);
                     lcSPName = lcSPName + getlangvalue(24485);
@@ -279,7 +279,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(23350);
                     lcSPName = lcSPName + getlangvalue(23534);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                    lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                    lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                     lcSPName = lcSPName + getlangvalue(23787);
                     lcSPName = lcSPName + getlangvalue(23816);
                     lcSPName = lcSPName + getlangvalue(24598);
@@ -288,7 +288,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(24162);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
                     lcSPName = lcSPName + getlangvalue(154404) + (laCount == false ? 1 : 0).ToString();
-                    lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                    lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
 
                 }
                 lcSPName = lcSPName + getlangvalue(24719);
@@ -298,10 +298,10 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(154692);
                 lcSPName = lcSPName + getlangvalue(154749) + loLdcommon.gcFirmnumber + getlangvalue(350);
                 lcSPName = lcSPName + getlangvalue(154828);
-                lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 string lcvariable = lcSPName;
                 string lcvariable2 = getlangvalue(154990);
-                lcSPName = lcvariable + lcvariable2 + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcvariable + lcvariable2 + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(92183);
                 lcSPName = lcSPName + getlangvalue(155087);
                 if (laCount == false)
@@ -312,10 +312,10 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(155292);
                     lcSPName = lcSPName + getlangvalue(154749) + loLdcommon.gcFirmnumber + getlangvalue(350);
                     lcSPName = lcSPName + getlangvalue(154828);
-                    lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                    lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                     string ubvariable = lcSPName;
                     string ubvariable2 = getlangvalue(154990);
-                    lcSPName = ubvariable + ubvariable2 + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568)) + getlangvalue(2589);
+                    lcSPName = ubvariable + ubvariable2 + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                     lcSPName = lcSPName + getlangvalue(92183);
                     lcSPName = lcSPName + getlangvalue(155087);
                 }
@@ -329,12 +329,12 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(155965);
                 lcSPName = lcSPName + getlangvalue(155988);
                 lcSPName = lcSPName + getlangvalue(156027);
-                lcSPName = lcSPName + getlangvalue(156159) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(156208);
+                lcSPName = lcSPName + getlangvalue(156159) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(156208);
                 lcSPName = lcSPName + getlangvalue(156311);
                 lcSPName = lcSPName + getlangvalue(156394);
                 lcSPName = lcSPName + getlangvalue(156443);
                 lcSPName = lcSPName + getlangvalue(156536);
-                lcSPName = lcSPName + getlangvalue(156581) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(156636);
+                lcSPName = lcSPName + getlangvalue(156581) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(156636);
                 lcSPName = lcSPName + getlangvalue(155965);
                 lcSPName = lcSPName + getlangvalue(156721);
                 lcSPName = lcSPName + getlangvalue(156760);
@@ -366,7 +366,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(159270);
                 lcSPName = lcSPName + getlangvalue(159420);
                 lcSPName = lcSPName + getlangvalue(159572) + loLdcommon.gcFirmnumber + getlangvalue(350);
-                lcSPName = lcSPName + getlangvalue(159661) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(159661) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(159770);
                 lcSPName = lcSPName + getlangvalue(159900);
                 lcSPName = lcSPName + getlangvalue(159997);
@@ -398,8 +398,8 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(161808) + loLdcommon.gcFirmnumber + getlangvalue(350);
                     lcSPName = lcSPName + getlangvalue(161875);
                     lcSPName = lcSPName + getlangvalue(161956);
-                    lcSPName = lcSPName + getlangvalue(162039) + tdBentopoolstartdate.ToString(getlangvalue(2568)) + getlangvalue(162128);
-                    lcSPName = lcSPName + getlangvalue(162163) + tdBentopoolenddate.ToString(getlangvalue(2568)) + getlangvalue(162128);
+                    lcSPName = lcSPName + getlangvalue(162039) + tdBentopoolstartdate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(162128);
+                    lcSPName = lcSPName + getlangvalue(162163) + tdBentopoolenddate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(162128);
                     lcSPName = lcSPName + getlangvalue(162252);
                     lcSPName = lcSPName + getlangvalue(162313);
                     lcSPName = lcSPName + getlangvalue(162376);
@@ -407,7 +407,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(162558);
                     lcSPName = lcSPName + getlangvalue(162651);
                     lcSPName = lcSPName + getlangvalue(162742);
-                    lcSPName = lcSPName + getlangvalue(162827) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(162128);
+                    lcSPName = lcSPName + getlangvalue(162827) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(162128);
                     lcSPName = lcSPName + getlangvalue(162916);
                     lcSPName = lcSPName + getlangvalue(163029);
                     lcSPName = lcSPName + getlangvalue(160112) + lcFirmnumberfilter.Replace(getlangvalue(2665), getlangvalue(160127));
@@ -425,7 +425,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(163394);
                 lcSPName = lcSPName + getlangvalue(163524);
                 lcSPName = lcSPName + getlangvalue(163651) + loLdcommon.gcFirmnumber + getlangvalue(350);
-                lcSPName = lcSPName + getlangvalue(163778) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(81057);
+                lcSPName = lcSPName + getlangvalue(163778) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(81057);
                 lcSPName = lcSPName + getlangvalue(163920);
                 lcSPName = lcSPName + getlangvalue(163971);
                 lcSPName = lcSPName + getlangvalue(164105);
@@ -434,7 +434,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(164563);
                 lcSPName = lcSPName + getlangvalue(164695) + loLdcommon.gcFirmnumber + getlangvalue(164816);
                 lcSPName = lcSPName + getlangvalue(164819);
-                lcSPName = lcSPName + getlangvalue(156159) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(162128);
+                lcSPName = lcSPName + getlangvalue(156159) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(162128);
                 lcSPName = lcSPName + getlangvalue(164944);
                 lcSPName = lcSPName + getlangvalue(165053);
                 lcSPName = lcSPName + getlangvalue(165162);
@@ -454,7 +454,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(166984);
                 lcSPName = lcSPName + getlangvalue(167085);
                 lcSPName = lcSPName + getlangvalue(167251);
-                lcSPName = lcSPName + getlangvalue(167409) + tdMarketdate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(167409) + tdMarketdate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(167522) + loLdcommon.gcFirmnumber + getlangvalue(350);
                 lcSPName = lcSPName + getlangvalue(167623);
                 lcSPName = lcSPName + getlangvalue(167714) + tnDaytodaypledge.ToString() + getlangvalue(1605);
@@ -479,11 +479,11 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(170041);
                 lcSPName = lcSPName + getlangvalue(170132);
                 lcSPName = lcSPName + getlangvalue(170288);
-                lcSPName = lcSPName + getlangvalue(170436) + tdMarketdate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(170436) + tdMarketdate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(170533) + loLdcommon.gcFirmnumber + getlangvalue(164816);
                 lcSPName = lcSPName + getlangvalue(170630) + tnDaytodaypledge.ToString() + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(170665);
-                lcSPName = lcSPName + getlangvalue(170774) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(162128);
+                lcSPName = lcSPName + getlangvalue(170774) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(162128);
                 lcSPName = lcSPName + getlangvalue(170819);
                 lcSPName = lcSPName + getlangvalue(170844);
                 lcSPName = lcSPName + getlangvalue(170943);
@@ -504,7 +504,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(172320);
                 lcSPName = lcSPName + getlangvalue(172460);
                 lcSPName = lcSPName + getlangvalue(172555) + loLdcommon.gcFirmnumber + getlangvalue(350);
-                lcSPName = lcSPName + getlangvalue(172658) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(172658) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(172792);
                 lcSPName = lcSPName + getlangvalue(172831);
                 lcSPName = lcSPName + getlangvalue(172916);
@@ -512,7 +512,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(172320);
                 lcSPName = lcSPName + getlangvalue(173072);
                 lcSPName = lcSPName + getlangvalue(172555) + loLdcommon.gcFirmnumber + getlangvalue(350);
-                lcSPName = lcSPName + getlangvalue(172658) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(172658) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(173216) + (!laCount ? 1 : 0).ToString();
                 lcSPName = lcSPName + getlangvalue(172792);
                 lcSPName = lcSPName + getlangvalue(172831);
@@ -521,7 +521,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(173394);
                 lcSPName = lcSPName + getlangvalue(173544);
                 lcSPName = lcSPName + getlangvalue(173659) + loLdcommon.gcFirmnumber + getlangvalue(350);
-                lcSPName = lcSPName + getlangvalue(173772) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(173772) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(172792);
                 lcSPName = lcSPName + getlangvalue(173916);
                 lcSPName = lcSPName + getlangvalue(174011);
@@ -531,8 +531,8 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(20243);
                 lcSPName = lcSPName + getlangvalue(20316) + loLdcommon.gcFirmnumber + getlangvalue(350);
                 lcSPName = lcSPName + getlangvalue(20407);
-                lcSPName = lcSPName + getlangvalue(174137) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
-                lcSPName = lcSPName + getlangvalue(20670) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(174137) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(20670) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(20779);
                 lcSPName = lcSPName + getlangvalue(152914) + tnIncludecashcollateral.ToString() + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(6979);
@@ -646,7 +646,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(182594);
                 lcSPName = lcSPName + getlangvalue(182784);
                 lcSPName = lcSPName + getlangvalue(182897) + loLdcommon.gcFirmnumber + getlangvalue(350);
-                lcSPName = lcSPName + getlangvalue(183002) + tdTransactiondate.ToString(getlangvalue(2568)) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(183002) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(183134);
                 lcSPName = lcSPName + getlangvalue(183233);
                 lcSPName = lcSPName + getlangvalue(183340);

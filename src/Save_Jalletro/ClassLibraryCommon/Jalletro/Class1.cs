@@ -144,7 +144,7 @@ namespace jalletro
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(261648);
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(261788) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(152079) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(152079) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(152342);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(152530) + tnRecomade.ToString() + Stringtable.Get(31737);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(152722) + tnRecomade.ToString() + Stringtable.Get(31934);
@@ -179,8 +179,8 @@ namespace jalletro
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(262997) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(263092);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263185) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263298) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263185) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263298) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     if (tnExcludesebiexceptional == 1)
                     {
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162916);
@@ -198,7 +198,7 @@ namespace jalletro
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(264254);
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(264414) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(264519) + tdSpandate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(264519) + tdSpandate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     if (tnExcludesebiexceptional == 1)
                     {
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(264638);
@@ -258,14 +258,14 @@ namespace jalletro
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(268927);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269040);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269163);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     }
                     else
                     {
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269373);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269040);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269163);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(269464);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(269547) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
@@ -287,13 +287,13 @@ namespace jalletro
                     }
                     if (tnEntireClientDetails == 1)
                     {
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdHoldingdate.ToString("dd/MMM/yyyy") + Stringtable.Get(270362);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdHoldingdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(270362);
                     }
                     else
                     {
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(270362);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(270362);
                     }
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(270401) + tdFuturedate.ToString("dd/MMM/yyyy") + Stringtable.Get(60289);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(270401) + tdFuturedate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(60289);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(270488) + tnFutureflag.ToString() + Stringtable.Get(270521);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(270584);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(160112) + lcHoconditions.Replace(Stringtable.Get(11587), Stringtable.Get(160127));
@@ -339,20 +339,20 @@ namespace jalletro
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(271791);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(271906);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(269163);
-                            lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                            lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                         }
                         else
                         {
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(272033);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(272126);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(272251);
-                            lcSqlstatement = lcSqlstatement + Stringtable.Get(272360) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                            lcSqlstatement = lcSqlstatement + Stringtable.Get(272360) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                         }
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(161808) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(161875);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(161956);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162039) + tdBentopoolstartdate.ToString("dd/MMM/yyyy") + Stringtable.Get(162128);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162163) + tdBentopoolenddate.ToString("dd/MMM/yyyy") + Stringtable.Get(162128);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162039) + tdBentopoolstartdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(162128);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162163) + tdBentopoolenddate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(162128);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162252);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162313);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162376);
@@ -360,7 +360,7 @@ namespace jalletro
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162558);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162651);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162742);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162827) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(162128);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162827) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(162128);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162916);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(160112) + lcHoconditions.Replace(Stringtable.Get(11587), Stringtable.Get(160127));
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(1605) + lcMarginfilter;
@@ -428,7 +428,7 @@ namespace jalletro
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(277424);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(277519);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(277691);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(167409) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(59711);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(167409) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(59711);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(277849);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(277960);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(278136);
@@ -437,7 +437,7 @@ namespace jalletro
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(278421) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(278508);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(167522) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(278656) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(59711);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(278656) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(59711);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(1605) + lcClientfilter;
                     if (!string.IsNullOrEmpty(tcStartclientname))
                     {
@@ -576,7 +576,7 @@ namespace jalletro
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289200);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289323) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(289426) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(59711);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(289426) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(59711);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289556);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289591);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289646);
@@ -625,7 +625,7 @@ namespace jalletro
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(261648);
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(261788) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(152079) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(152079) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(152342);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(152530) + tnRecomade.ToString() + Stringtable.Get(31737);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(152722) + tnRecomade.ToString() + Stringtable.Get(31934);
@@ -660,8 +660,8 @@ namespace jalletro
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(262997) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(263092);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263185) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263298) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263185) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(263298) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     if (tnExcludesebiexceptional == 1)
                     {
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162916);
@@ -679,7 +679,7 @@ namespace jalletro
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(264254);
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(264414) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(264519) + tdSpandate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(264519) + tdSpandate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     if (tnExcludesebiexceptional == 1)
                     {
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(264638);
@@ -739,14 +739,14 @@ namespace jalletro
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(268927);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269040);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269163);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     }
                     else
                     {
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269373);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269040);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(269163);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(269464);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(269547) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
@@ -764,13 +764,13 @@ namespace jalletro
                     }
                     if (tnEntireClientDetails == 1)
                     {
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdHoldingdate.ToString("dd/MMM/yyyy") + Stringtable.Get(270362);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdHoldingdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(270362);
                     }
                     else
                     {
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(270362);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(270269) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(270362);
                     }
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(270401) + tdFuturedate.ToString("dd/MMM/yyyy") + Stringtable.Get(60289);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(270401) + tdFuturedate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(60289);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(270488) + tnFutureflag.ToString() + Stringtable.Get(270521);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(160112) + lcHoconditions.Replace(Stringtable.Get(11587), Stringtable.Get(160127));
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(1605) + lcMarginfilter;
@@ -812,27 +812,27 @@ namespace jalletro
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(271791);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(271906);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(269163);
-                            lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                            lcSqlstatement = lcSqlstatement + Stringtable.Get(269270) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                         }
                         else
                         {
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(272033);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(272126);
                             lcSqlstatement = lcSqlstatement + Stringtable.Get(272251);
-                            lcSqlstatement = lcSqlstatement + Stringtable.Get(272360) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(2589);
+                            lcSqlstatement = lcSqlstatement + Stringtable.Get(272360) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(2589);
                         }
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(161808) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(161875);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(161956);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162039) + tdBentopoolstartdate.ToString("dd/MMM/yyyy") + Stringtable.Get(162128);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162163) + tdBentopoolenddate.ToString("dd/MMM/yyyy") + Stringtable.Get(162128);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162039) + tdBentopoolstartdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(162128);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162163) + tdBentopoolenddate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(162128);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162252);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162313);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162457);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162558);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162651);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162742);
-                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162827) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(162128);
+                        lcSqlstatement = lcSqlstatement + Stringtable.Get(162827) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(162128);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(162916);
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(160112) + lcHoconditions.Replace(Stringtable.Get(11587), Stringtable.Get(160127));
                         lcSqlstatement = lcSqlstatement + Stringtable.Get(1605) + lcMarginfilter;
@@ -876,7 +876,7 @@ namespace jalletro
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(164563);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(164695) + loLdcommon.gcFirmnumber + Stringtable.Get(164816);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(164819);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(156159) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(162128);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(156159) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(162128);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(164944);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(165053);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(165162);
@@ -914,7 +914,7 @@ namespace jalletro
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(277424);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(294944);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(295122);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(167409) + tdMarketdate.ToString("dd/MMM/yyyy") + Stringtable.Get(59711);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(167409) + tdMarketdate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(59711);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(295286);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(295357);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(295523);
@@ -922,7 +922,7 @@ namespace jalletro
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(278421) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(295683);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(295837) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(295944) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(59711);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(295944) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(59711);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(1605) + lcClientfilter;
                     if (!string.IsNullOrEmpty(tcStartclientname))
                     {
@@ -1061,7 +1061,7 @@ namespace jalletro
                     }
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289200);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289323) + loLdcommon.gcFirmnumber + Stringtable.Get(350);
-                    lcSqlstatement = lcSqlstatement + Stringtable.Get(289426) + tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(59711);
+                    lcSqlstatement = lcSqlstatement + Stringtable.Get(289426) + tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(59711);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289556);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289591);
                     lcSqlstatement = lcSqlstatement + Stringtable.Get(289646);
@@ -1152,7 +1152,7 @@ namespace jalletro
                     }
                     else if (tcOperation.Substring(0, 1) == Stringtable.Get(296329))
                     {
-                        lcExportfilename = lcExportpath + lcFirmcode + Stringtable.Get(296332) + tdTransactiondate.ToString(Stringtable.Get(296361)) + Stringtable.Get(149626);
+                        lcExportfilename = lcExportpath + lcFirmcode + Stringtable.Get(296332) + tdTransactiondate.ToString(Stringtable.Get(296361), System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(149626);
                     }
                     else
                     {
@@ -1209,7 +1209,7 @@ namespace jalletro
                         {
                             if (Convert.ToString(loRow[Stringtable.Get(147983)]).Substring(0, 3) != Stringtable.Get(298180))
                             {
-                                loStreamwriter.WriteLine(tdTransactiondate.ToString("dd/MMM/yyyy") + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298095)]).Trim() + Stringtable.Get(298225) + Convert.ToString(loRow[Stringtable.Get(298114)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(147983)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298135)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298232)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(147803)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298255)]).Trim() + Stringtable.Get(149704));
+                                loStreamwriter.WriteLine(tdTransactiondate.ToString("dd/MMM/yyyy", System.Globalization.CultureInfo.InvariantCulture) + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298095)]).Trim() + Stringtable.Get(298225) + Convert.ToString(loRow[Stringtable.Get(298114)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(147983)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298135)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298232)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(147803)]).Trim() + Stringtable.Get(149704) + Convert.ToString(loRow[Stringtable.Get(298255)]).Trim() + Stringtable.Get(149704));
                                 lnExportedrecords++;
                             }
                         }

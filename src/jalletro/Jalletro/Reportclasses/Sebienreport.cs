@@ -184,13 +184,13 @@ public partial class Sebienreport : BllDisposable
             string lcTransactionDatefilter2 = "";
             if(tdStartdate == tdEnddate)
             {
-                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date in ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') ";
-                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date in ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') ";
+                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date in ('" + tdStartdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "') ";
+                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date in ('" + tdStartdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "') ";
             }
             else 
             {
-                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date >= ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') and " + lcMainalias + ".transaction_date <= ('" + tdEnddate.ToString("dd-MMM-yyyy") + "') ";
-                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date >= ('" + tdStartdate.ToString("dd-MMM-yyyy") + "') and " + lcExtraalias + ".transaction_date <= ('" + tdEnddate.ToString("dd-MMM-yyyy") + "') ";
+                lcTransactionDatefilter1 = " and " + lcMainalias + ".transaction_date >= ('" + tdStartdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "') and " + lcMainalias + ".transaction_date <= ('" + tdEnddate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "') ";
+                lcTransactionDatefilter2 = " and " + lcExtraalias + ".transaction_date >= ('" + tdStartdate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "') and " + lcExtraalias + ".transaction_date <= ('" + tdEnddate.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "') ";
             }
             String lcCustomercode1 = string.Empty;
             String lcCustomerorig1 = string.Empty;
