@@ -881,6 +881,8 @@ namespace jalletro
 
                 }
 
+                loLdcommon.moDataadapter.SelectCommand.Dispose();
+                loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 foreach (KeyValuePair<string, string> loBind in loBinds) loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);

@@ -45,6 +45,7 @@ namespace jalletro.Tests
         [Fact]
         public void Each_angle_lists_the_selected_clients_with_branch_and_signature_file()
         {
+            using var loCulture = Db.Culture(); // dates reach the database in English all the same
             foreach (int lnAngle in new[] { 1, 2, 3 })
             {
                 var loLdcommon = Db.Login("AG");

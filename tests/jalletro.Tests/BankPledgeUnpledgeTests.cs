@@ -37,6 +37,7 @@ namespace jalletro.Tests
         [Fact]
         public void Pledge_and_unpledge_requests_of_the_date_come_back()
         {
+            using var loCulture = Db.Culture(); // dates reach the database in English all the same
             var loLdcommon = Db.Login("BP");
             DataTable loTable = Run(loLdcommon);
             Assert.Equal("OK.", loLdcommon.gcErrormessage);

@@ -47,6 +47,7 @@ namespace jalletro.Tests
         [Fact]
         public void Share_money_and_blocked_fund_balances_per_client_and_operation()
         {
+            using var loCulture = Db.Culture(); // dates reach the database in English all the same
             var loLdcommon = Db.Login("BS1");
             DataTable loTable = Run(loLdcommon);
             Assert.Equal("OK.", loLdcommon.gcErrormessage);

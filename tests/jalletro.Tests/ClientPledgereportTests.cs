@@ -63,6 +63,7 @@ namespace jalletro.Tests
         [Fact]
         public void Pledges_per_client_and_the_export_file()
         {
+            using var loCulture = Db.Culture(); // dates reach the database in English all the same
             var loLdcommon = Db.Login("CP1");
             DataTable loTable = Run(loLdcommon, 2, out string lcExportfile, out string lcBlankexportfile);
             Assert.Equal("OK.", loLdcommon.gcErrormessage);

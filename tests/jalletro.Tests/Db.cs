@@ -17,6 +17,21 @@ namespace jalletro.Tests
             return new ldclasslibrary { gcConn = loConn, gcFirmnumber = tcFirmnumber, gnFinancialyear = 2024, gcFinancialyear = "2024", gcBranchid = "/", gcUserid = "TEST" };
         }
 
+        /// <summary>Runs the test under a host's culture (by default hi-IN, month names in Hindi) until disposed.</summary>
+        public static IDisposable Culture(string tcName = "hi-IN")
+        {
+            var loCulture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(tcName);
+            return new Restore(() => System.Globalization.CultureInfo.CurrentCulture = loCulture);
+        }
+
+        sealed class Restore : IDisposable
+        {
+            private readonly Action moRestore;
+            public Restore(Action toRestore) { moRestore = toRestore; }
+            public void Dispose() => moRestore();
+        }
+
         public static void Exec(string tcSql)
         {
             using var loConn = new NpgsqlConnection("Host=" + (Environment.GetEnvironmentVariable("JALLETRO_DB_HOST") ?? "localhost")

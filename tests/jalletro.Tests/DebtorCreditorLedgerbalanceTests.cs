@@ -38,6 +38,7 @@ namespace jalletro.Tests
         [Fact]
         public void Debtor_and_creditor_balances_per_client_with_margin_and_bill_switches()
         {
+            using var loCulture = Db.Culture("th-TH"); // Buddhist calendar and Thai month names: the dates reach the database as Gregorian English all the same
             var loLdcommon = Db.Login("DC1");
             DataTable loTable = Run(loLdcommon);
             Assert.Equal("OK.", loLdcommon.gcErrormessage);
@@ -89,25 +90,6 @@ namespace jalletro.Tests
             Assert.Equal(500m, Row(loTable, "DCA2")["CREDITORBALANCE"]);
             Assert.Null(Row(loTable, "DCA3"));
             Assert.Equal(60m, Row(loTable, "DCA4")["CREDITORBALANCE"]);
-        }
-
-        [Fact]
-        public void Dates_are_written_in_english_under_any_culture()
-        {
-            var loCulture = System.Globalization.CultureInfo.CurrentCulture;
-            try
-            {
-                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
-                var loLdcommon = Db.Login("DC1");
-                DataRow loRow = Row(Run(loLdcommon), "DCA1");
-                Assert.Equal("OK.", loLdcommon.gcErrormessage);
-                Assert.Equal(700m, loRow["DEBTORBALANCE"]);
-                Assert.Equal(1000m, loRow["PENDINGDEBITBILL"]);
-            }
-            finally
-            {
-                System.Globalization.CultureInfo.CurrentCulture = loCulture;
-            }
         }
 
         [Fact]

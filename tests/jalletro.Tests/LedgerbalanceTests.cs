@@ -36,6 +36,7 @@ namespace jalletro.Tests
         [Fact]
         public void Balances_per_client_and_commodity_with_margin_and_reconciled_switches()
         {
+            using var loCulture = Db.Culture(); // the price date reaches the database in English all the same
             var loLdcommon = Db.Login("LB1");
             DataTable loTable = Run(loLdcommon);
             Assert.Equal("Successful", loLdcommon.gcErrormessage);
@@ -85,23 +86,6 @@ namespace jalletro.Tests
             Assert.Equal(15m, Qty(loTable, "LBA1", "LBGOLD"));
             Assert.Equal(0m, Qty(loTable, "LBA2", "LBGOLD"));
             Assert.Equal(0m, Qty(loTable, "LBA2", "LBCOPR"));
-        }
-
-        [Fact]
-        public void Price_date_is_written_in_english_under_any_culture()
-        {
-            var loCulture = System.Globalization.CultureInfo.CurrentCulture;
-            try
-            {
-                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-                var loLdcommon = Db.Login("LB1");
-                Assert.Equal(15m, Qty(Run(loLdcommon), "LBA1", "LBGOLD"));
-                Assert.Equal("Successful", loLdcommon.gcErrormessage);
-            }
-            finally
-            {
-                System.Globalization.CultureInfo.CurrentCulture = loCulture;
-            }
         }
 
         [Fact]

@@ -56,6 +56,7 @@ namespace jalletro.Tests
         [Fact]
         public void Signed_clients_and_pledged_scrips_in_both_modes()
         {
+            using var loCulture = Db.Culture(); // dates reach the database in English all the same
             foreach (int lnDaytodaypledge in new[] { 0, 1 })
             {
                 var loLdcommon = Db.Login("PD1");
