@@ -28,18 +28,8 @@ namespace jalletro
             string lcEndclientcode = string.IsNullOrEmpty(tcEndclientcode) ? tcEndclientcode : tcEndclientcode.Replace("'", "''");
             Dictionary<string, string> loBinds = new Dictionary<string, string>();
 
-            // Each code of the caller's list (a','b) as a bind variable (:tcName0,:tcName1), kept in loBinds for both queries.
-            string Bindlist(string tcList, string tcName)
-            {
-                string[] laCodes = Regex.Split(tcList, @"'\s*,\s*'");
-                string lcBinds = string.Empty;
-                for (int i = 0; i < laCodes.Length; i++)
-                {
-                    loBinds[tcName + i] = laCodes[i];
-                    lcBinds += (i == 0 ? ":" : ",:") + tcName + i;
-                }
-                return lcBinds;
-            }
+            // The codes of a caller's quoted list (a','b) as bind variables, kept in loBinds for both queries.
+            string Codebinds(string tcList, string tcName, string tcSeparator) => Bindlist(Regex.Split(tcList, @"'\s*,\s*'"), tcName, tcSeparator, loBinds);
 
             try
             {
@@ -210,11 +200,11 @@ namespace jalletro
                 }
 
                 lcmnproduct = "CM";
-                lcmnexchange = tnEntireexchange == 0 ? " AND (" + lcEx + ".SEBIEXCSEG IN (" + Bindlist(tcExchangecode, "exchangecode").Replace(",", ") OR " + lcEx + ".SEBIEXCSEG IN (") + "))" : "";
-                lcpnexchange = tnEntireexchange == 0 ? " AND (" + lcSe + ".SEBIEXCSEG IN (" + Bindlist(tcExchangecode, "exchangecode").Replace(",", ") OR " + lcSe + ".SEBIEXCSEG IN (") + "))" : "";
+                lcmnexchange = tnEntireexchange == 0 ? " AND (" + lcEx + ".SEBIEXCSEG IN (" + Codebinds(tcExchangecode, "exchangecode", ") OR " + lcEx + ".SEBIEXCSEG IN (") + "))" : "";
+                lcpnexchange = tnEntireexchange == 0 ? " AND (" + lcSe + ".SEBIEXCSEG IN (" + Codebinds(tcExchangecode, "exchangecode", ") OR " + lcSe + ".SEBIEXCSEG IN (") + "))" : "";
 
-                lcmnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcEx + ".BOOKTYPE IN (" + Bindlist(tcBooktypecode, "booktypecode").Replace(",", ") OR " + lcEx + ".BOOKTYPE IN (") + "))" : "";
-                lcpnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcSe + ".BOOKTYPE IN (" + Bindlist(tcBooktypecode, "booktypecode").Replace(",", ") OR " + lcSe + ".BOOKTYPE IN (") + "))" : "";
+                lcmnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcEx + ".BOOKTYPE IN (" + Codebinds(tcBooktypecode, "booktypecode", ") OR " + lcEx + ".BOOKTYPE IN (") + "))" : "";
+                lcpnsettlement = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " AND (" + lcSe + ".BOOKTYPE IN (" + Codebinds(tcBooktypecode, "booktypecode", ") OR " + lcSe + ".BOOKTYPE IN (") + "))" : "";
 
                 lsqlcond = "";
                 lcSettcond = "";
@@ -232,8 +222,8 @@ namespace jalletro
                     }
                 }
 
-                lcmnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcEx + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcEx + ".FIRMNO= " + Bindlist(tcFirmfilter, "firmfilter").Replace(",", " OR " + lcEx + ".FIRMNO= ") + ")";
-                lcpnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcSe + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcSe + ".FIRMNO= " + Bindlist(tcFirmfilter, "firmfilter").Replace(",", " OR " + lcSe + ".FIRMNO= ") + ")";
+                lcmnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcEx + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcEx + ".FIRMNO= " + Codebinds(tcFirmfilter, "firmfilter", " OR " + lcEx + ".FIRMNO= ") + ")";
+                lcpnscripwise = tnIgnorefirmnumber == 0 ? " AND " + lcSe + ".FIRMNO= '" + loLdcommon.gcFirmnumber + "'" : " AND (" + lcSe + ".FIRMNO= " + Codebinds(tcFirmfilter, "firmfilter", " OR " + lcSe + ".FIRMNO= ") + ")";
 
                 lcPrescr1 = "";
                 lcPrescr2 = "";
@@ -320,7 +310,7 @@ namespace jalletro
                         {
                             if (tcStartclientcode.Contains(","))
                             {
-                                lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
+                                lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN (" + Codebinds(tcStartclientcode, "clientcode", ",") + ")";
                             }
                             else
                             {
@@ -469,7 +459,7 @@ namespace jalletro
                             {
                                 if (tcStartclientcode.Contains(","))
                                 {
-                                    lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
+                                    lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN (" + Codebinds(tcStartclientcode, "clientcode", ",") + ")";
                                 }
                                 else
                                 {
@@ -718,7 +708,7 @@ namespace jalletro
                                 {
                                     if (tcStartclientcode.Contains(","))
                                     {
-                                        lcStack = lcStack + " AND SCRIP1.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
+                                        lcStack = lcStack + " AND SCRIP1.PARTYCODE IN (" + Codebinds(tcStartclientcode, "clientcode", ",") + ")";
                                     }
                                     else
                                     {
@@ -754,7 +744,7 @@ namespace jalletro
                             {
                                 if (tcStartclientcode.Contains(","))
                                 {
-                                    lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
+                                    lcSqlstatement = lcSqlstatement + " AND CLIENT.CL_CODE IN (" + Codebinds(tcStartclientcode, "clientcode", ",") + ")";
                                 }
                                 else
                                 {
@@ -817,7 +807,7 @@ namespace jalletro
                             {
                                 if (tcStartclientcode.Contains(","))
                                 {
-                                    lcStack = lcStack + " AND SCRIP1.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
+                                    lcStack = lcStack + " AND SCRIP1.PARTYCODE IN (" + Codebinds(tcStartclientcode, "clientcode", ",") + ")";
                                 }
                                 else
                                 {
@@ -851,7 +841,7 @@ namespace jalletro
                         {
                             if (tcStartclientcode.Contains(","))
                             {
-                                lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN (" + Bindlist(tcStartclientcode, "clientcode") + ")";
+                                lcSqlstatement = lcSqlstatement + " AND PARAM.PARTYCODE IN (" + Codebinds(tcStartclientcode, "clientcode", ",") + ")";
                             }
                             else
                             {

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using System.Linq;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using BLL;
 using Ldcommon;
@@ -133,7 +133,8 @@ namespace jalletro
 
                         }  // If main.gnSubho=1 Then
                     }  // If main.gcBranchid<>getlangvalue(277) Then
-                lcprefirmmovement = getlangvalue(149999) + string.Join(getlangvalue(149704), tcOperation.Split(getlangvalue(149704)).Select((lcOperation, lnOperation) => ":operation" + lnOperation)) + getlangvalue(150095);
+                Dictionary<string, string> loBinds = new Dictionary<string, string>();
+                lcprefirmmovement = getlangvalue(149999) + Bindlist(tcOperation.Split(getlangvalue(149704)), "operation", getlangvalue(149704), loBinds) + getlangvalue(150095);
                 loDatatable = new System.Data.DataTable();
                 laapp = new System.Data.DataTable();
                 lcSPName = getlangvalue(735);
@@ -663,11 +664,7 @@ namespace jalletro
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSPName, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
-                string[] laOperations = tcOperation.Split(getlangvalue(149704));
-                for (int lnOperation = 0; lnOperation < laOperations.Length; lnOperation++)
-                {
-                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add("operation" + lnOperation, laOperations[lnOperation]);
-                }
+                foreach (KeyValuePair<string, string> loBind in loBinds) loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);
                 if (!string.IsNullOrEmpty(tcCommodityfirmnumber))
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add("commodityfirmnumber", tcCommodityfirmnumber);

@@ -71,13 +71,14 @@ namespace jalletro
                                 lcDealerteamfilter += "AND (";
                                 for (I = 0; I < loLdcommon.gaSubbranchcode.Length; I++)
                                 {
-                                    if (loLdcommon.gnFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.family='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
-                                    else if (loLdcommon.gnSubFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.subfamily='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
-                                    else if (loLdcommon.gnDealerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.dealer='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
-                                    else if (loLdcommon.gnCurDealerfilter  == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.curdealer='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
-                                    else if (loLdcommon.gnTeamleaderfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.teamleader='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
-                                    else if (loLdcommon.gnIntroducerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.introducer='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
-                                    else { lcDealerteamfilter = lcDealerteamfilter + "t2.relationshipcode='" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'"; }
+                                    string lcCode = "'" + (loLdcommon.gaSubbranchcode[I] ?? string.Empty).Replace("'", "''") + "'";
+                                    if (loLdcommon.gnFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.family=" + lcCode; }
+                                    else if (loLdcommon.gnSubFamilyfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.subfamily=" + lcCode; }
+                                    else if (loLdcommon.gnDealerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.dealer=" + lcCode; }
+                                    else if (loLdcommon.gnCurDealerfilter  == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.curdealer=" + lcCode; }
+                                    else if (loLdcommon.gnTeamleaderfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.teamleader=" + lcCode; }
+                                    else if (loLdcommon.gnIntroducerfilter == 1) { lcDealerteamfilter = lcDealerteamfilter + "t2.introducer=" + lcCode; }
+                                    else { lcDealerteamfilter = lcDealerteamfilter + "t2.relationshipcode=" + lcCode; }
 
                                     if (I + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {

@@ -28,6 +28,15 @@ namespace jalletro
             Thread TMTMprocesscashequivalentclients = null;
             Thread TMTMandTMCPmatchtrade = null;
             Thread TMDMandTMCPmatchdelivery = null;
+            // Waits for every worker started so far, so that no writer is closed while one of them still writes.
+            void Joinstartedworkers()
+            {
+                foreach (Thread loThread in new[] { TMFFcashequivalentclentsthreadvariable, TMFFfotpositionscashequivalentof, TMTMcontrolcashequivalentclients, TMTMprocesscashequivalentclients, TMTMandTMCPmatchtrade, TMDMandTMCPmatchdelivery })
+                {
+                    if (loThread != null && loThread.ThreadState != ThreadState.Unstarted) loThread.Join();
+                }
+            }
+
             tblFilename = null;
             try
             {
@@ -374,10 +383,7 @@ namespace jalletro
                     Thread.Sleep(5000);
                 }
                 // a failed worker ends the polling while the others may still write: wait for every started worker before closing the writers
-                foreach (Thread loThread in new[] { TMFFcashequivalentclentsthreadvariable, TMFFfotpositionscashequivalentof, TMTMcontrolcashequivalentclients, TMTMprocesscashequivalentclients, TMTMandTMCPmatchtrade, TMDMandTMCPmatchdelivery })
-                {
-                    if (loThread != null && loThread.ThreadState != ThreadState.Unstarted) loThread.Join();
-                }
+                Joinstartedworkers();
 
                 cashequivalentclients?.Close();
                 positioncashequivalentclients?.Close();
@@ -440,10 +446,7 @@ namespace jalletro
                 }
 
                 // the workers already started still write: wait for them before closing the writers
-                foreach (Thread loThread in new[] { TMFFcashequivalentclentsthreadvariable, TMFFfotpositionscashequivalentof, TMTMcontrolcashequivalentclients, TMTMprocesscashequivalentclients, TMTMandTMCPmatchtrade, TMDMandTMCPmatchdelivery })
-                {
-                    if (loThread != null && loThread.ThreadState != ThreadState.Unstarted) loThread.Join();
-                }
+                Joinstartedworkers();
 
                 cashequivalentclients?.Close();
                 positioncashequivalentclients?.Close();

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
+using System.Collections.Generic;
 using System.Data;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
@@ -135,28 +135,26 @@ public partial class Sebienreport : BllDisposable
                 lcExtraalias = "client_nonintegrated";
             }
             string lcEntityfilter = "O','C";
-            string[] laExchangecodes = ((tnEntireexchange == 0) ? tcExchangecode.Split("','") : new string[0]);
-            string[] laBooktypecodes = ((tnEntireexchange == 0 && tnEntirebooktype == 0) ? tcBooktypecode.Split("','") : new string[0]);
-            string[] laFirmfilters = (tnIgnorefirmnumber == 0 ? new string[0] : tcFirmfilter.Split("','"));
+            Dictionary<string, string> loBinds = new Dictionary<string, string>();
     
             String lcExchangefilter1 = ((tnEntireexchange == 0) 
                      ?" and (" + lcMainalias + ".exchange_shortname in (" + 
-                     string.Join(") or " + lcMainalias + ".exchange_shortname in (", laExchangecodes.Select((lcCode, lnCode) => ":exchangecode" + lnCode)) 
+                     Bindlist(tcExchangecode.Split("','"), "exchangecode", ") or " + lcMainalias + ".exchange_shortname in (", loBinds) 
                      + ")) "
                      : "");
             String lcExchangefilter2 = ((tnEntireexchange == 0) 
                      ?" and (" + lcExtraalias + ".exchange_shortname in (" + 
-                     string.Join(") or " + lcExtraalias + ".exchange_shortname in (", laExchangecodes.Select((lcCode, lnCode) => ":exchangecode" + lnCode)) 
+                     Bindlist(tcExchangecode.Split("','"), "exchangecode", ") or " + lcExtraalias + ".exchange_shortname in (", loBinds) 
                      + ")) "
                      : "");          
             String lcBooktypefilter1 = (((tnEntireexchange == 0 && tnEntirebooktype == 0)) 
                      ?" and (" + lcMainalias + ".book_shortname in (" + 
-                     string.Join(") or " + lcMainalias + ".book_shortname in (", laBooktypecodes.Select((lcCode, lnCode) => ":booktypecode" + lnCode)) 
+                     Bindlist(tcBooktypecode.Split("','"), "booktypecode", ") or " + lcMainalias + ".book_shortname in (", loBinds) 
                      + ")) "
                      : "");
             String lcBooktypefilter2 = (((tnEntireexchange == 0 && tnEntirebooktype == 0)) 
                      ?" and (" + lcExtraalias + ".book_shortname in (" + 
-                     string.Join(") or " + lcExtraalias + ".book_shortname in (", laBooktypecodes.Select((lcCode, lnCode) => ":booktypecode" + lnCode)) 
+                     Bindlist(tcBooktypecode.Split("','"), "booktypecode", ") or " + lcExtraalias + ".book_shortname in (", loBinds) 
                      + ")) "
                      : "");
             String lcSettlementfilter1 = "";
@@ -176,10 +174,10 @@ public partial class Sebienreport : BllDisposable
             }
             String lcFirmfilter1 = (tnIgnorefirmnumber == 0 
                      ?" and " + lcMainalias + ".firm_number in ('" + loLdcommon.gcFirmnumber + "') "
-                     :" and (" + lcMainalias + ".firm_number in (" + string.Join(") or " + lcMainalias + ".firm_number in (", laFirmfilters.Select((lcFirm, lnFirm) => ":firmfilter" + lnFirm)) + ")) ");
+                     :" and (" + lcMainalias + ".firm_number in (" + Bindlist(tcFirmfilter.Split("','"), "firmfilter", ") or " + lcMainalias + ".firm_number in (", loBinds) + ")) ");
             String lcFirmfilter2 = (tnIgnorefirmnumber == 0 
                      ?" and " + lcExtraalias + ".firm_number in ('" + loLdcommon.gcFirmnumber + "') "
-                     :" and (" + lcExtraalias + ".firm_number in (" + string.Join(") or " + lcExtraalias + ".firm_number in (", laFirmfilters.Select((lcFirm, lnFirm) => ":firmfilter" + lnFirm)) + ")) ");
+                     :" and (" + lcExtraalias + ".firm_number in (" + Bindlist(tcFirmfilter.Split("','"), "firmfilter", ") or " + lcExtraalias + ".firm_number in (", loBinds) + ")) ");
             String lcTransactionDatefilter1 = "";
             string lcTransactionDatefilter2 = "";
             if(tdStartdate == tdEnddate)
@@ -368,9 +366,7 @@ public partial class Sebienreport : BllDisposable
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("startclientcode", tcStartclientcode));
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("endclientcode", tcEndclientcode));
             }
-            for (int i = 0; i < laExchangecodes.Length; i++) loAdapter.SelectCommand.Parameters.Add(new OracleParameter("exchangecode" + i, laExchangecodes[i]));
-            for (int i = 0; i < laBooktypecodes.Length; i++) loAdapter.SelectCommand.Parameters.Add(new OracleParameter("booktypecode" + i, laBooktypecodes[i]));
-            for (int i = 0; i < laFirmfilters.Length; i++) loAdapter.SelectCommand.Parameters.Add(new OracleParameter("firmfilter" + i, laFirmfilters[i]));
+            foreach (KeyValuePair<string, string> loBind in loBinds) loAdapter.SelectCommand.Parameters.Add(new OracleParameter(loBind.Key, loBind.Value));
             loLdcommon.moDataadapter = loAdapter;
             loLdcommon.moDataadapter.Fill(loDatatable);
             DataTable loTemp = new DataTable();
