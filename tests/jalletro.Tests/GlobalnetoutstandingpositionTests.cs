@@ -41,7 +41,7 @@ namespace jalletro.Tests
                 tcClientfilter, 0, 0, mdDate, tcFirmfilter, loLdcommon, "", "", null, 0, tcStartcode, tcEndcode, "", "", tcMainfilter);
         }
 
-        static string Source([CallerFilePath] string tcTestfile = "") => Path.Combine(Path.GetDirectoryName(tcTestfile), "..", "..", "src", "Sebienreport", "Sebienreport.cs");
+        static string Source([CallerFilePath] string tcTestfile = "") => Path.Combine(Path.GetDirectoryName(tcTestfile), "..", "..", "src", "jalletro", "Sebienreport.Globalnetoutstandingposition.cs");
 
         static decimal Sum(DataTable loTable, string tcColumn, Func<DataRow, bool> toWhere = null) =>
             loTable.Rows.Cast<DataRow>().Where(toWhere ?? (r => true)).Sum(r => Convert.ToDecimal(r[tcColumn]));
