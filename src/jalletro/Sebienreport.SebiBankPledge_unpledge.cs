@@ -16,106 +16,106 @@ namespace jalletro
 
                 if (loLdcommon.gcConn.State != ConnectionState.Open)
                 {
-                    loLdcommon.gcErrormessage = Strings.SessionExpired();
+                    loLdcommon.gcErrormessage = StringTable.Get(1);
                     return null;
                 }
 
                 if (System.Environment.Is64BitOperatingSystem && !System.Environment.Is64BitProcess)
                 {
-                    loLdcommon.gcErrormessage = Strings.SoftwareIs32BitFailure();
+                    loLdcommon.gcErrormessage = StringTable.Get(153);
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                     return null;
                 }
 
                 string lccondstr7 = string.Empty;
                 string lccondstr8 = string.Empty;
-                if (loLdcommon.gcBranchid.Substring(0, 1) == Strings.VB6STARTCHAR3())
+                if (loLdcommon.gcBranchid.Substring(0, 1) == StringTable.Get(274))
                 {
-                    if (loLdcommon.gcBranchid != Strings.VB6ENDCHAR_1())
+                    if (loLdcommon.gcBranchid != StringTable.Get(277))
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
                             int chki = 1;
-                            lccondstr7 = Strings.VB6STARTCHAR24_INCRUD();
+                            lccondstr7 = StringTable.Get(288);
                             for (chki = 0; chki <= loLdcommon.gaSubbranchho.Length - 1; chki++)
                             {
-                                lccondstr7 = lccondstr7 + Strings.VB6STARTCHAR138797_INCRUD() + loLdcommon.gaSubbranchho[chki] + Strings.VB6ENDCHAR3();
+                                lccondstr7 = lccondstr7 + StringTable.Get(132584) + loLdcommon.gaSubbranchho[chki] + StringTable.Get(350);
                                 if (chki + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if (loLdcommon.gaSubbranchho[chki + 1].Trim() != string.Empty)
                                     {
-                                        lccondstr7 += Strings.VB6ENDCHAR7();
+                                        lccondstr7 += StringTable.Get(355);
                                     }
                                     else
                                     {
-                                        lccondstr7 += Strings.VB6ENDCHAR11();
+                                        lccondstr7 += StringTable.Get(364);
                                         break;
                                     }
                                 }
-                                else lccondstr7 += Strings.VB6ENDCHAR11();
+                                else lccondstr7 += StringTable.Get(364);
 
                             }
 
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 chki = 0;
-                                lccondstr8 += Strings.VB6STARTCHAR24_INCRUD();
+                                lccondstr8 += StringTable.Get(288);
                                 for (chki = 0; chki <= loLdcommon.gaSubbranchcode.Length - 1; chki++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + Strings.VB6STARTCHAR367_INCRUD() + loLdcommon.gaSubbranchcode[chki] + Strings.VB6ENDCHAR3();
+                                        lccondstr8 = lccondstr8 + StringTable.Get(367) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + Strings.VB6STARTCHAR400_INCRUD() + loLdcommon.gaSubbranchcode[chki] + Strings.VB6ENDCHAR3();
+                                        lccondstr8 = lccondstr8 + StringTable.Get(400) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + Strings.VB6STARTCHAR439_INCRUD() + loLdcommon.gaSubbranchcode[chki] + Strings.VB6ENDCHAR3();
+                                        lccondstr8 = lccondstr8 + StringTable.Get(439) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + Strings.VB6STARTCHAR480_INCRUD() + loLdcommon.gaSubbranchcode[chki] + Strings.VB6ENDCHAR3();
+                                        lccondstr8 = lccondstr8 + StringTable.Get(480) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lccondstr8 = lccondstr8 + Strings.VB6STARTCHAR529_INCRUD() + loLdcommon.gaSubbranchcode[chki] + Strings.VB6ENDCHAR3();
+                                        lccondstr8 = lccondstr8 + StringTable.Get(529) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + Strings.VB6STARTCHAR572_INCRUD() + loLdcommon.gaSubbranchcode[chki] + Strings.VB6ENDCHAR3();
+                                        lccondstr8 = lccondstr8 + StringTable.Get(572) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
 
                                     }
                                     else
                                     {
 
-                                        lccondstr8 = lccondstr8 + Strings.VB6STARTCHAR623_INCRUD() + loLdcommon.gaSubbranchcode[chki] + Strings.VB6ENDCHAR3();
+                                        lccondstr8 = lccondstr8 + StringTable.Get(623) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
                                     }
 
                                     if (chki + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchcode[chki + 1].Trim() != string.Empty)
                                         {
-                                            lccondstr8 += Strings.VB6ENDCHAR7();
+                                            lccondstr8 += StringTable.Get(355);
                                         }
                                         else
                                         {
-                                            lccondstr8 += Strings.VB6ENDCHAR11();
+                                            lccondstr8 += StringTable.Get(364);
                                             break;
                                         }
                                     }
-                                    else lccondstr8 += Strings.VB6ENDCHAR11();
+                                    else lccondstr8 += StringTable.Get(364);
 
                                 }
 
@@ -124,7 +124,7 @@ namespace jalletro
                         }
                         else
                         {
-                            lccondstr7 = Strings.VB6STARTCHAR138830_INCRUD() + loLdcommon.gcBranchcode + Strings.VB6ENDCHAR3();
+                            lccondstr7 = StringTable.Get(132625) + loLdcommon.gcBranchcode + StringTable.Get(350);
                         }
 
                     }
@@ -134,92 +134,92 @@ namespace jalletro
                 tmplddata = new DataTable();
                 lcSelstr = string.Empty;
 
-                lcSelstr += Strings.VB6STARTCHAR138871_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR138918_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139011_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139124_INCRUD();
-                lcSelstr = lcSelstr + Strings.VB6STARTCHAR139187_INCRUD() + loLdcommon.gcFirmnumber + Strings.VB6ENDCHAR3();
-                lcSelstr += Strings.VB6STARTCHAR92183_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139268_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139343_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139460_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139577_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139707_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139839_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR139995_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140110_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140217_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140338_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140451_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140560_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140665_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140772_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140857_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140888_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141074_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141242_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141279_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141320_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR140857_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141379_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141565_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141242_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141743_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141778_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141841_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141916_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142102_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142264_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR141743_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142299_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142396_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142582_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR136404_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR128947_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142760_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142857_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR142972_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR143091_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR143259_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR143437_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR143512_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR143656_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR96620_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR143796_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR143942_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR144082_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR144169_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR144327_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR144404_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR144519_INCRUD();
-                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144618_INCRUD() + tdMarketdate.ToString(Strings.VB6STARTCHAR2568_INCRUD(), System.Globalization.CultureInfo.InvariantCulture) +
-                    Strings.VB6ENDCHAR2589();
-                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144709_INCRUD() + loLdcommon.gcFirmnumber + Strings.VB6ENDCHAR3();
-                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144806_INCRUD() + tdTransactiondate.ToString(Strings.VB6STARTCHAR2568_INCRUD(), System.Globalization.CultureInfo.InvariantCulture) +
-                    Strings.VB6ENDCHAR2589();
-                lcSelstr = lcSelstr + Strings.VB6STARTCHAR144915_INCRUD() + tnExchangepledge.ToString() +
-                    Strings.VB6ENDCHAR1605();
-                lcSelstr = lcSelstr + Strings.VB6ENDCHAR1605() + lccondstr7 + lccondstr8;
-                lcSelstr += Strings.VB6ENDCHAR18395();
-                lcSelstr += Strings.VB6STARTCHAR145000_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145101_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145196_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145297_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145402_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145497_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145594_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145687_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145784_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145879_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR145976_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR146069_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR146164_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR146225_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR146278_INCRUD();
-                lcSelstr += Strings.VB6STARTCHAR146305_INCRUD();
+                lcSelstr += StringTable.Get(138871);
+                lcSelstr += StringTable.Get(138918);
+                lcSelstr += StringTable.Get(139011);
+                lcSelstr += StringTable.Get(139124);
+                lcSelstr = lcSelstr + StringTable.Get(139187) + loLdcommon.gcFirmnumber + StringTable.Get(350);
+                lcSelstr += StringTable.Get(92183);
+                lcSelstr += StringTable.Get(139268);
+                lcSelstr += StringTable.Get(139343);
+                lcSelstr += StringTable.Get(139460);
+                lcSelstr += StringTable.Get(139577);
+                lcSelstr += StringTable.Get(139707);
+                lcSelstr += StringTable.Get(139839);
+                lcSelstr += StringTable.Get(139995);
+                lcSelstr += StringTable.Get(140110);
+                lcSelstr += StringTable.Get(140217);
+                lcSelstr += StringTable.Get(140338);
+                lcSelstr += StringTable.Get(140451);
+                lcSelstr += StringTable.Get(140560);
+                lcSelstr += StringTable.Get(140665);
+                lcSelstr += StringTable.Get(140772);
+                lcSelstr += StringTable.Get(140857);
+                lcSelstr += StringTable.Get(140888);
+                lcSelstr += StringTable.Get(141074);
+                lcSelstr += StringTable.Get(141242);
+                lcSelstr += StringTable.Get(141279);
+                lcSelstr += StringTable.Get(141320);
+                lcSelstr += StringTable.Get(140857);
+                lcSelstr += StringTable.Get(141379);
+                lcSelstr += StringTable.Get(141565);
+                lcSelstr += StringTable.Get(141242);
+                lcSelstr += StringTable.Get(141743);
+                lcSelstr += StringTable.Get(141778);
+                lcSelstr += StringTable.Get(141841);
+                lcSelstr += StringTable.Get(141916);
+                lcSelstr += StringTable.Get(142102);
+                lcSelstr += StringTable.Get(142264);
+                lcSelstr += StringTable.Get(141743);
+                lcSelstr += StringTable.Get(142299);
+                lcSelstr += StringTable.Get(142396);
+                lcSelstr += StringTable.Get(142582);
+                lcSelstr += StringTable.Get(136404);
+                lcSelstr += StringTable.Get(128947);
+                lcSelstr += StringTable.Get(142760);
+                lcSelstr += StringTable.Get(142857);
+                lcSelstr += StringTable.Get(142972);
+                lcSelstr += StringTable.Get(143091);
+                lcSelstr += StringTable.Get(143259);
+                lcSelstr += StringTable.Get(143437);
+                lcSelstr += StringTable.Get(143512);
+                lcSelstr += StringTable.Get(143656);
+                lcSelstr += StringTable.Get(96620);
+                lcSelstr += StringTable.Get(143796);
+                lcSelstr += StringTable.Get(143942);
+                lcSelstr += StringTable.Get(144082);
+                lcSelstr += StringTable.Get(144169);
+                lcSelstr += StringTable.Get(144327);
+                lcSelstr += StringTable.Get(144404);
+                lcSelstr += StringTable.Get(144519);
+                lcSelstr = lcSelstr + StringTable.Get(144618) + tdMarketdate.ToString(StringTable.Get(2568), System.Globalization.CultureInfo.InvariantCulture) +
+                    StringTable.Get(2589);
+                lcSelstr = lcSelstr + StringTable.Get(144709) + loLdcommon.gcFirmnumber + StringTable.Get(350);
+                lcSelstr = lcSelstr + StringTable.Get(144806) + tdTransactiondate.ToString(StringTable.Get(2568), System.Globalization.CultureInfo.InvariantCulture) +
+                    StringTable.Get(2589);
+                lcSelstr = lcSelstr + StringTable.Get(144915) + tnExchangepledge.ToString() +
+                    StringTable.Get(1605);
+                lcSelstr = lcSelstr + StringTable.Get(1605) + lccondstr7 + lccondstr8;
+                lcSelstr += StringTable.Get(18395);
+                lcSelstr += StringTable.Get(145000);
+                lcSelstr += StringTable.Get(145101);
+                lcSelstr += StringTable.Get(145196);
+                lcSelstr += StringTable.Get(145297);
+                lcSelstr += StringTable.Get(145402);
+                lcSelstr += StringTable.Get(145497);
+                lcSelstr += StringTable.Get(145594);
+                lcSelstr += StringTable.Get(145687);
+                lcSelstr += StringTable.Get(145784);
+                lcSelstr += StringTable.Get(145879);
+                lcSelstr += StringTable.Get(145976);
+                lcSelstr += StringTable.Get(146069);
+                lcSelstr += StringTable.Get(146164);
+                lcSelstr += StringTable.Get(146225);
+                lcSelstr += StringTable.Get(146278);
+                lcSelstr += StringTable.Get(146305);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelstr, loLdcommon.gcConn);
                 int intproccount = loLdcommon.moDataadapter.Fill(tmplddata);
-                loLdcommon.gcErrormessage = Strings.EXCEPTIONOCCURRED7();
+                loLdcommon.gcErrormessage = StringTable.Get(78198);
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                 lcSelstr = null;
                 return tmplddata;
@@ -227,21 +227,21 @@ namespace jalletro
             catch (Exception ex)
             {
                 int line = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, Strings.VB6ENDCHAR58546()))
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, StringTable.Get(78205)))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, Strings.VB6ENDCHAR58546()).Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringTable.Get(78205)).Index > 0)
                     {
                         line = System.Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace,
-                        Strings.VB6STARTCHAR11591_INCRUD() + "[0-9]+").Value.Substring(6));
+                        StringTable.Get(78216) + "[0-9]+").Value.Substring(6));
                     }
 
                 }
 
-                loLdcommon.gcErrormessage = Strings.SAVINGSLOG17() + ex.Message + System.Environment.NewLine +
-                    Strings.VB6STARTCHAR122496_INCRUD() + System.Reflection.MethodBase.GetCurrentMethod().Name +
-                    Strings.VB6ENDCHAR79() + line.ToString();
+                loLdcommon.gcErrormessage = StringTable.Get(78229) + ex.Message + System.Environment.NewLine +
+                    StringTable.Get(78276) + System.Reflection.MethodBase.GetCurrentMethod().Name +
+                    StringTable.Get(78295) + line.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
-                loLdcommon.WriteToErrorLog(Strings.VB6ENDCHAR60369(), ex.StackTrace, loLdcommon.gcErrormessage,
+                loLdcommon.WriteToErrorLog(StringTable.Get(60369), ex.StackTrace, loLdcommon.gcErrormessage,
                   loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcSelstr);
 
                 return null;
