@@ -27,95 +27,93 @@ namespace jalletro
                     return null;
                 }
 
-                string lccondstr7 = string.Empty;
-                string lccondstr8 = string.Empty;
+                string lcBranchfilter = string.Empty;
+                string lcDealerteamfilter = string.Empty;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == StringTable.Get(274))
                 {
                     if (loLdcommon.gcBranchid != StringTable.Get(277))
                     {
                         if (loLdcommon.gnSubho == 1)
                         {
-                            int chki = 1;
-                            lccondstr7 = StringTable.Get(288);
-                            for (chki = 0; chki <= loLdcommon.gaSubbranchho.Length - 1; chki++)
+                            lcBranchfilter = StringTable.Get(288);
+                            for (int lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchho.Length - 1; lnIndex++)
                             {
-                                lccondstr7 = lccondstr7 + StringTable.Get(132584) + loLdcommon.gaSubbranchho[chki] + StringTable.Get(350);
-                                if (chki + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                lcBranchfilter = lcBranchfilter + StringTable.Get(132584) + loLdcommon.gaSubbranchho[lnIndex] + StringTable.Get(350);
+                                if (lnIndex + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
-                                    if (loLdcommon.gaSubbranchho[chki + 1].Trim() != string.Empty)
+                                    if (loLdcommon.gaSubbranchho[lnIndex + 1].Trim() != string.Empty)
                                     {
-                                        lccondstr7 += StringTable.Get(355);
+                                        lcBranchfilter += StringTable.Get(355);
                                     }
                                     else
                                     {
-                                        lccondstr7 += StringTable.Get(364);
+                                        lcBranchfilter += StringTable.Get(364);
                                         break;
                                     }
                                 }
-                                else lccondstr7 += StringTable.Get(364);
+                                else lcBranchfilter += StringTable.Get(364);
 
                             }
 
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
-                                chki = 0;
-                                lccondstr8 += StringTable.Get(288);
-                                for (chki = 0; chki <= loLdcommon.gaSubbranchcode.Length - 1; chki++)
+                                lcDealerteamfilter += StringTable.Get(288);
+                                for (int lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + StringTable.Get(367) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
+                                        lcDealerteamfilter = lcDealerteamfilter + StringTable.Get(367) + loLdcommon.gaSubbranchcode[lnIndex] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + StringTable.Get(400) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
+                                        lcDealerteamfilter = lcDealerteamfilter + StringTable.Get(400) + loLdcommon.gaSubbranchcode[lnIndex] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + StringTable.Get(439) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
+                                        lcDealerteamfilter = lcDealerteamfilter + StringTable.Get(439) + loLdcommon.gaSubbranchcode[lnIndex] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + StringTable.Get(480) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
+                                        lcDealerteamfilter = lcDealerteamfilter + StringTable.Get(480) + loLdcommon.gaSubbranchcode[lnIndex] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lccondstr8 = lccondstr8 + StringTable.Get(529) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
+                                        lcDealerteamfilter = lcDealerteamfilter + StringTable.Get(529) + loLdcommon.gaSubbranchcode[lnIndex] + StringTable.Get(350);
 
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
 
-                                        lccondstr8 = lccondstr8 + StringTable.Get(572) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
+                                        lcDealerteamfilter = lcDealerteamfilter + StringTable.Get(572) + loLdcommon.gaSubbranchcode[lnIndex] + StringTable.Get(350);
 
                                     }
                                     else
                                     {
 
-                                        lccondstr8 = lccondstr8 + StringTable.Get(623) + loLdcommon.gaSubbranchcode[chki] + StringTable.Get(350);
+                                        lcDealerteamfilter = lcDealerteamfilter + StringTable.Get(623) + loLdcommon.gaSubbranchcode[lnIndex] + StringTable.Get(350);
                                     }
 
-                                    if (chki + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    if (lnIndex + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[chki + 1].Trim() != string.Empty)
+                                        if (loLdcommon.gaSubbranchcode[lnIndex + 1].Trim() != string.Empty)
                                         {
-                                            lccondstr8 += StringTable.Get(355);
+                                            lcDealerteamfilter += StringTable.Get(355);
                                         }
                                         else
                                         {
-                                            lccondstr8 += StringTable.Get(364);
+                                            lcDealerteamfilter += StringTable.Get(364);
                                             break;
                                         }
                                     }
-                                    else lccondstr8 += StringTable.Get(364);
+                                    else lcDealerteamfilter += StringTable.Get(364);
 
                                 }
 
@@ -124,15 +122,13 @@ namespace jalletro
                         }
                         else
                         {
-                            lccondstr7 = StringTable.Get(132625) + loLdcommon.gcBranchcode + StringTable.Get(350);
+                            lcBranchfilter = StringTable.Get(132625) + loLdcommon.gcBranchcode + StringTable.Get(350);
                         }
 
                     }
 
                 }
-                DataTable tmplddata;
-                tmplddata = new DataTable();
-                lcSelstr = string.Empty;
+                DataTable loDatatable = new DataTable();
 
                 lcSelstr += StringTable.Get(138871);
                 lcSelstr += StringTable.Get(138918);
@@ -199,7 +195,7 @@ namespace jalletro
                     StringTable.Get(2589);
                 lcSelstr = lcSelstr + StringTable.Get(144915) + tnExchangepledge.ToString() +
                     StringTable.Get(1605);
-                lcSelstr = lcSelstr + StringTable.Get(1605) + lccondstr7 + lccondstr8;
+                lcSelstr = lcSelstr + StringTable.Get(1605) + lcBranchfilter + lcDealerteamfilter;
                 lcSelstr += StringTable.Get(18395);
                 lcSelstr += StringTable.Get(145000);
                 lcSelstr += StringTable.Get(145101);
@@ -218,11 +214,11 @@ namespace jalletro
                 lcSelstr += StringTable.Get(146278);
                 lcSelstr += StringTable.Get(146305);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSelstr, loLdcommon.gcConn);
-                int intproccount = loLdcommon.moDataadapter.Fill(tmplddata);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 loLdcommon.gcErrormessage = StringTable.Get(78198);
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                 lcSelstr = null;
-                return tmplddata;
+                return loDatatable;
             }
             catch (Exception ex)
             {
