@@ -17,8 +17,8 @@ namespace jalletro
             string lcprefirmmovement;
             string lcfirmmovementfilter;
             System.Data.DataTable loDatatable;
-            System.Data.DataTable laapp;
-            bool laCount;
+            System.Data.DataTable loUcc;
+            bool lbUccactivation;
             try
             {
                 if (loLdcommon.gcConn.State != ConnectionState.Open) //'Return immediately if the connection is closed
@@ -136,13 +136,13 @@ namespace jalletro
                 Dictionary<string, string> loBinds = new Dictionary<string, string>();
                 lcprefirmmovement = getlangvalue(149999) + Bindlist(tcOperation.Split(getlangvalue(149704)), "operation", getlangvalue(149704), loBinds) + getlangvalue(150095);
                 loDatatable = new System.Data.DataTable();
-                laapp = new System.Data.DataTable();
+                loUcc = new System.Data.DataTable();
                 lcSPName = getlangvalue(735);
                 lcSPName = lcSPName + getlangvalue(792);
                 lcSPName = lcSPName + getlangvalue(807);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSPName, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(laapp);
-                laCount = (laapp.Rows.Count == 0);
+                loLdcommon.moDataadapter.Fill(loUcc);
+                lbUccactivation = (loUcc.Rows.Count == 0);
                 lcSPName = string.Empty;
                 lcSPName = lcSPName + getlangvalue(44354);
                 lcSPName = lcSPName + getlangvalue(18555);
@@ -245,7 +245,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(23534);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(23647) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
-                lcSPName = lcSPName + getlangvalue(154404) + (laCount == false ? 1 : 0).ToString();
+                lcSPName = lcSPName + getlangvalue(154404) + (lbUccactivation == false ? 1 : 0).ToString();
                 lcSPName = lcSPName + getlangvalue(23787);
                 lcSPName = lcSPName + getlangvalue(23816);
                 lcSPName = lcSPName + getlangvalue(24598);
@@ -254,7 +254,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(24162);
                 lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
                 lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
-                lcSPName = lcSPName + getlangvalue(154404) + (laCount == false ? 1 : 0).ToString();
+                lcSPName = lcSPName + getlangvalue(154404) + (lbUccactivation == false ? 1 : 0).ToString();
                 if (!string.IsNullOrEmpty(tcCommodityfirmnumber))
                 {
                     lcSPName = lcSPName + getlangvalue(23787);
@@ -288,7 +288,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(24079);
                     lcSPName = lcSPName + getlangvalue(24162);
                     lcSPName = lcSPName + getlangvalue(154361) + tnIncludeInstclient.ToString() + getlangvalue(1605);
-                    lcSPName = lcSPName + getlangvalue(154404) + (laCount == false ? 1 : 0).ToString();
+                    lcSPName = lcSPName + getlangvalue(154404) + (lbUccactivation == false ? 1 : 0).ToString();
                     lcSPName = lcSPName + getlangvalue(24279) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
 
                 }
@@ -300,12 +300,10 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(154749) + loLdcommon.gcFirmnumber + getlangvalue(350);
                 lcSPName = lcSPName + getlangvalue(154828);
                 lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
-                string lcvariable = lcSPName;
-                string lcvariable2 = getlangvalue(154990);
-                lcSPName = lcvariable + lcvariable2 + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
+                lcSPName = lcSPName + getlangvalue(154990) + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                 lcSPName = lcSPName + getlangvalue(92183);
                 lcSPName = lcSPName + getlangvalue(155087);
-                if (laCount == false)
+                if (lbUccactivation == false)
                 {
                     lcSPName = lcSPName + getlangvalue(155156);
                     lcSPName = lcSPName + getlangvalue(155197);
@@ -314,9 +312,7 @@ namespace jalletro
                     lcSPName = lcSPName + getlangvalue(154749) + loLdcommon.gcFirmnumber + getlangvalue(350);
                     lcSPName = lcSPName + getlangvalue(154828);
                     lcSPName = lcSPName + getlangvalue(152079) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
-                    string ubvariable = lcSPName;
-                    string ubvariable2 = getlangvalue(154990);
-                    lcSPName = ubvariable + ubvariable2 + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
+                    lcSPName = lcSPName + getlangvalue(154990) + tdTransactiondate.AddDays(-366).ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
                     lcSPName = lcSPName + getlangvalue(92183);
                     lcSPName = lcSPName + getlangvalue(155087);
                 }
@@ -514,7 +510,7 @@ namespace jalletro
                 lcSPName = lcSPName + getlangvalue(173072);
                 lcSPName = lcSPName + getlangvalue(172555) + loLdcommon.gcFirmnumber + getlangvalue(350);
                 lcSPName = lcSPName + getlangvalue(172658) + tdTransactiondate.ToString(getlangvalue(2568), System.Globalization.CultureInfo.InvariantCulture) + getlangvalue(2589);
-                lcSPName = lcSPName + getlangvalue(173216) + (!laCount ? 1 : 0).ToString();
+                lcSPName = lcSPName + getlangvalue(173216) + (!lbUccactivation ? 1 : 0).ToString();
                 lcSPName = lcSPName + getlangvalue(172792);
                 lcSPName = lcSPName + getlangvalue(172831);
                 lcSPName = lcSPName + getlangvalue(172916);
@@ -676,32 +672,32 @@ namespace jalletro
                     loLdcommon.gcConn.Close();
                 }
                 lcSPName = null;
-                laapp?.Dispose();
-                laapp = null;
+                loUcc?.Dispose();
+                loUcc = null;
                 return loDatatable;
 
 
             }
-            catch (Exception Loex)
+            catch (Exception loEx)
             {
-                int LnlineNo = 0;
-                if (Regex.IsMatch(Loex.StackTrace, getlangvalue(78205)))
+                int lnLinenumber = 0;
+                if (Regex.IsMatch(loEx.StackTrace, getlangvalue(78205)))
                 {
-                    if (Regex.Match(Loex.StackTrace, getlangvalue(78205)).Index > 0)
+                    if (Regex.Match(loEx.StackTrace, getlangvalue(78205)).Index > 0)
                     {
-                        LnlineNo = Convert.ToInt32(Regex.Match(Loex.StackTrace, getlangvalue(78216) + @"\d+").Value.Substring(6));
+                        lnLinenumber = Convert.ToInt32(Regex.Match(loEx.StackTrace, getlangvalue(78216) + @"\d+").Value.Substring(6));
 
                     }
                 }
                 //Show Error Message
-                loLdcommon.gcErrormessage = getlangvalue(78229) + Loex.Message + Environment.NewLine + getlangvalue(78276) + System.Reflection.MethodBase.GetCurrentMethod().Name + getlangvalue(78295) + LnlineNo.ToString();
+                loLdcommon.gcErrormessage = getlangvalue(78229) + loEx.Message + Environment.NewLine + getlangvalue(78276) + System.Reflection.MethodBase.GetCurrentMethod().Name + getlangvalue(78295) + lnLinenumber.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open) //'Return immediately if the connection is closed
                 {
                     loLdcommon.gcConn.Close();
                 }
 
                 loLdcommon.WriteToErrorLog(getlangvalue(183974), //file name 
-        Loex.StackTrace, //error
+        loEx.StackTrace, //error
         loLdcommon.gcErrormessage, //Error Message
         loLdcommon.gcFirmnumber, //Firmnumber
         loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, //Userid & LoginIP
