@@ -40,8 +40,8 @@ public partial class Sebienreport : BllDisposable
                 }
             }
 
-            string lcBanholidden = "";
-            string lcBhanholidden = "";
+            string lcBranchfilter1 = "";
+            string lcBranchfilter2 = "";
             if (loLdcommon.gcBranchid.Substring(0,1) == "H")
             {
                 if (loLdcommon.gcBranchid != "HO")
@@ -50,38 +50,38 @@ public partial class Sebienreport : BllDisposable
                     {
                         if(loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                         {
-                            lcBanholidden = " and (";
-                            lcBhanholidden = " and (";
+                            lcBranchfilter1 = " and (";
+                            lcBranchfilter2 = " and (";
                             for(int i=0;i<=loLdcommon.gaSubbranchho.Length-1;i++)
                             {
                                 if(tnAngleselection == 1)
                                 {
-                                    lcBanholidden = lcBanholidden + " client_master.custom_subbroker in ('" + loLdcommon.gaSubbranchho[i] + "')\n";
+                                    lcBranchfilter1 = lcBranchfilter1 + " client_master.custom_subbroker in ('" + loLdcommon.gaSubbranchho[i] + "')\n";
                                 }
                                 else if(tnAngleselection == 2 || tnAngleselection == 3)
                                 {
-                                    lcBanholidden = lcBanholidden + " customer_selection.custom_subbroker in ('" + loLdcommon.gaSubbranchho[i] + "')\n";
+                                    lcBranchfilter1 = lcBranchfilter1 + " customer_selection.custom_subbroker in ('" + loLdcommon.gaSubbranchho[i] + "')\n";
                                 }
-                                lcBhanholidden = lcBhanholidden + " client_nonintegrated.custom_subbroker in ('" + loLdcommon.gaSubbranchho[i] + "')\n";
+                                lcBranchfilter2 = lcBranchfilter2 + " client_nonintegrated.custom_subbroker in ('" + loLdcommon.gaSubbranchho[i] + "')\n";
                                 
                                 if(i+1 <= loLdcommon.gaSubbranchho.Length-1)
                                 {
                                     if(loLdcommon.gaSubbranchho[i+1].Trim() != string.Empty)
                                     {
-                                        lcBanholidden = lcBanholidden + " or ";
-                                        lcBhanholidden = lcBhanholidden + " or ";
+                                        lcBranchfilter1 = lcBranchfilter1 + " or ";
+                                        lcBranchfilter2 = lcBranchfilter2 + " or ";
                                     }   
                                     else 
                                     {
-                                        lcBanholidden = lcBanholidden + ") ";
-                                        lcBhanholidden = lcBhanholidden + ") ";
+                                        lcBranchfilter1 = lcBranchfilter1 + ") ";
+                                        lcBranchfilter2 = lcBranchfilter2 + ") ";
                                         break;
                                     }                                  
                                 }
                                 else
                                 {
-                                    lcBanholidden = lcBanholidden + ") ";
-                                    lcBhanholidden = lcBhanholidden + ") ";
+                                    lcBranchfilter1 = lcBranchfilter1 + ") ";
+                                    lcBranchfilter2 = lcBranchfilter2 + ") ";
                                 }
                             }
                         }
@@ -89,32 +89,32 @@ public partial class Sebienreport : BllDisposable
                         {
                             if(tnAngleselection == 1)
                             {
-                                lcBanholidden = " and client_master.customer_code in (select customer_code from client_master where ";
-                                lcBanholidden = lcBanholidden + "custom_subbroker in ('" + loLdcommon.gcFirmnumber + "') and user_id in ('" + loLdcommon.gcUserid + "')\n";
-                                lcBanholidden = lcBanholidden + ") ";
+                                lcBranchfilter1 = " and client_master.customer_code in (select customer_code from client_master where ";
+                                lcBranchfilter1 = lcBranchfilter1 + "custom_subbroker in ('" + loLdcommon.gcFirmnumber + "') and user_id in ('" + loLdcommon.gcUserid + "')\n";
+                                lcBranchfilter1 = lcBranchfilter1 + ") ";
                             }
                             else if(tnAngleselection == 2 || tnAngleselection == 3)
                             {
-                                lcBanholidden = " and customer_selection.customer_code in (select customer_code from client_master where ";
-                                lcBanholidden = lcBanholidden + "custom_subbroker in ('" + loLdcommon.gcFirmnumber + "') and user_id in ('" + loLdcommon.gcUserid + "')\n";
-                                lcBanholidden = lcBanholidden + ") ";
+                                lcBranchfilter1 = " and customer_selection.customer_code in (select customer_code from client_master where ";
+                                lcBranchfilter1 = lcBranchfilter1 + "custom_subbroker in ('" + loLdcommon.gcFirmnumber + "') and user_id in ('" + loLdcommon.gcUserid + "')\n";
+                                lcBranchfilter1 = lcBranchfilter1 + ") ";
                             }
-                            lcBhanholidden = " and client_nonintegrated.client_code in (select customer_code from client_master where ";
-                            lcBhanholidden = lcBhanholidden + "custom_subbroker in ('" + loLdcommon.gcFirmnumber + "') and user_id in ('" + loLdcommon.gcUserid + "')\n";
-                            lcBhanholidden = lcBhanholidden + ") ";
+                            lcBranchfilter2 = " and client_nonintegrated.client_code in (select customer_code from client_master where ";
+                            lcBranchfilter2 = lcBranchfilter2 + "custom_subbroker in ('" + loLdcommon.gcFirmnumber + "') and user_id in ('" + loLdcommon.gcUserid + "')\n";
+                            lcBranchfilter2 = lcBranchfilter2 + ") ";
                         }
                     }
                     else 
                     {
                         if(tnAngleselection == 1)
                         {
-                            lcBanholidden = " and client_master.custom_subbroker in ('" + loLdcommon.gcBranchcode + "')\n";
+                            lcBranchfilter1 = " and client_master.custom_subbroker in ('" + loLdcommon.gcBranchcode + "')\n";
                         }
                         else if(tnAngleselection == 2 || tnAngleselection == 3)
                         {
-                            lcBanholidden = " and customer_selection.custom_subbroker in ('" + loLdcommon.gcBranchcode + "')\n";
+                            lcBranchfilter1 = " and customer_selection.custom_subbroker in ('" + loLdcommon.gcBranchcode + "')\n";
                         }
-                        lcBhanholidden = " and client_nonintegrated.custom_subbroker in ('" + loLdcommon.gcBranchcode + "')\n";
+                        lcBranchfilter2 = " and client_nonintegrated.custom_subbroker in ('" + loLdcommon.gcBranchcode + "')\n";
                     }                    
                 }
             }
@@ -225,7 +225,7 @@ public partial class Sebienreport : BllDisposable
                         lcExtraselected = lcExtraselected + "client_master.email_id email_id from client_nonintegrated ";
                         lcExtraselected = lcExtraselected + "inner join client_master on(client_master.customer_code = client_nonintegrated.client_code) ";
                         lcExtraselected = lcExtraselected + "where client_nonintegrated.net_quantity > 0 " + lcExchangefilter2;
-                        lcExtraselected = lcExtraselected + lcBooktypefilter2 + lcSettlementfilter2 + lcFirmfilter2 + lcBhanholidden + lcExcludefilter2;
+                        lcExtraselected = lcExtraselected + lcBooktypefilter2 + lcSettlementfilter2 + lcFirmfilter2 + lcBranchfilter2 + lcExcludefilter2;
                         lcExtraselected = lcExtraselected + tcMainstring + tcSubstring + lcTransactionDatefilter2 + lcCustomername1 + lcCustomername2 + " ";
                         lcExtraselected = lcExtraselected + "and client_nonintegrated.firm_number = client_master.firm_number ";
                         lcExtraselected = lcExtraselected + " " + loLdcommon.Loginoperatorfilter("client_master","custom_subbroker",1,true);
@@ -254,7 +254,7 @@ public partial class Sebienreport : BllDisposable
                     lcCommandline = lcCommandline + "and client_master.incomeholder in ('" + lcEntityfilter + "')\n";
                     lcCommandline = lcCommandline + "and client_master.custom_subbroker = customer_selection.custom_subbroker) where customer_selection.net_quantity > 0 ";
                     lcCommandline = lcCommandline + lcExcludefilter1 + lcExchangefilter1;
-                    lcCommandline = lcCommandline + lcBooktypefilter1 + lcSettlementfilter1 + lcFirmfilter1 + lcBanholidden;
+                    lcCommandline = lcCommandline + lcBooktypefilter1 + lcSettlementfilter1 + lcFirmfilter1 + lcBranchfilter1;
                     lcCommandline = lcCommandline + tcMainstring + tcSubstring + lcTransactionDatefilter1 + lcCustomercode1 + lcCustomercode2 + " ";
                     lcCommandline = lcCommandline + "and client_master.firm_number = customer_selection.firm_number ";
                     if(!string.IsNullOrEmpty(tcStartclientname))
@@ -293,7 +293,7 @@ public partial class Sebienreport : BllDisposable
                         lcExtraselected = lcExtraselected + "client_master.email_id email_id from client_nonintegrated ";
                         lcExtraselected = lcExtraselected + "inner join client_master on(client_master.customer_code = client_nonintegrated.client_code) ";
                         lcExtraselected = lcExtraselected + "where client_nonintegrated.net_quantity <> 0 " + lcExchangefilter2;
-                        lcExtraselected = lcExtraselected + lcBooktypefilter2 + lcSettlementfilter2 + lcFirmfilter2 + lcBhanholidden + lcExcludefilter2;
+                        lcExtraselected = lcExtraselected + lcBooktypefilter2 + lcSettlementfilter2 + lcFirmfilter2 + lcBranchfilter2 + lcExcludefilter2;
                         lcExtraselected = lcExtraselected + tcMainstring + tcSubstring + lcTransactionDatefilter2 + lcCustomername1 + lcCustomername2 + " ";
                         lcExtraselected = lcExtraselected + "and client_nonintegrated.firm_number = client_master.firm_number ";
                         lcExtraselected = lcExtraselected + " " + loLdcommon.Loginoperatorfilter("client_master","custom_subbroker",1,true);
@@ -321,7 +321,7 @@ public partial class Sebienreport : BllDisposable
                     lcCommandline = lcCommandline + "inner join client_master on(customer_selection.customer_code = client_master.customer_code) where customer_selection.net_quantity > 0 ";
                     lcCommandline = lcCommandline + " " + loLdcommon.Loginoperatorfilter("client_master","custom_subbroker",1,true);
                     lcCommandline = lcCommandline + " and " + lcFlagcolumn + lcFlagfilter;
-                    lcCommandline = lcCommandline + lcExchangefilter1 + lcBooktypefilter1 + lcSettlementfilter1 + lcFirmfilter1 + lcBanholidden;
+                    lcCommandline = lcCommandline + lcExchangefilter1 + lcBooktypefilter1 + lcSettlementfilter1 + lcFirmfilter1 + lcBranchfilter1;
                     lcCommandline = lcCommandline + tcMainstring + tcSubstring + lcTransactionDatefilter1 + lcCustomerorig1 + lcCustomerorig2 + " ";
                     if(!string.IsNullOrEmpty(tcStartclientname) && !string.IsNullOrEmpty(tcEndclientname))
                     {
@@ -369,7 +369,6 @@ public partial class Sebienreport : BllDisposable
             foreach (KeyValuePair<string, string> loBind in loBinds) loAdapter.SelectCommand.Parameters.Add(new OracleParameter(loBind.Key, loBind.Value));
             loLdcommon.moDataadapter = loAdapter;
             loLdcommon.moDataadapter.Fill(loDatatable);
-            DataTable loTemp = new DataTable();
 
             if(loDatatable.Rows.Count == 0)
             {
@@ -377,8 +376,6 @@ public partial class Sebienreport : BllDisposable
                 if (loLdcommon.gcConn.State == ConnectionState.Open){loLdcommon.gcConn.Close();}
                 loDatatable.Dispose();
                 loDatatable = null;
-                loTemp.Dispose();
-                loTemp = null;
                 return null;
             }
             
@@ -398,7 +395,7 @@ public partial class Sebienreport : BllDisposable
             loLdcommon.moDataadapter.SelectCommand.Dispose();
             loLdcommon.moDataadapter.Dispose();
             loLdcommon.moDataadapter = new OracleDataAdapter(lcCommandline,loLdcommon.gcConn);
-            int lnI = loLdcommon.moDataadapter.Fill(finaldatatable);
+            loLdcommon.moDataadapter.Fill(finaldatatable);
             for (var i = 0; i <= loDatatable.Rows.Count-1; i++)
             {
                 string filepath = string.Empty;
@@ -441,8 +438,6 @@ public partial class Sebienreport : BllDisposable
                 finaldatatable.Rows.Add(loNewrow);
             }
             lcCommandline = null;
-            loTemp?.Dispose();
-            loTemp = null;
             loDatatable?.Dispose(); 
             loDatatable = null;
             if (loLdcommon.gcConn.State == ConnectionState.Open){loLdcommon.gcConn.Close();}
@@ -450,17 +445,17 @@ public partial class Sebienreport : BllDisposable
         }
         catch (Exception loError)
         {
-            string stackTrace = string.Empty;
+            string lcLinenumber = string.Empty;
             if(Regex.IsMatch(loError.StackTrace,"line \\d+" ))
             {
                 if(Regex.Match(loError.StackTrace,"line \\d+").Index > 0)
                 {
-                    stackTrace = Convert.ToString(Regex.Match(loError.StackTrace,"line \\d+").Value.Substring(5));
+                    lcLinenumber = Regex.Match(loError.StackTrace,"line \\d+").Value.Substring(5);
                 }
             }
             loLdcommon.gcErrormessage = "Error : " + loError.Message + System.Environment.NewLine+
                                         "Program : " + MethodBase.GetCurrentMethod().Name +System.Environment.NewLine+
-                                        "Line no : " +stackTrace;                        
+                                        "Line no : " +lcLinenumber;                        
             loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name , loError.StackTrace , 
                                        loLdcommon.gcErrormessage,"","",lcCommandline );
             if (loLdcommon.gcConn.State == ConnectionState.Open){loLdcommon.gcConn.Close();}
