@@ -39,8 +39,6 @@ namespace jalletro
                 }
 
 #endregion process architecture
-                DateTime ldTransactiondate = tdTransactiondate;
-                Int32 lnTransactiondate = Convert.ToInt32(ldTransactiondate.ToString("yyyyMMdd"));
 
 
 
@@ -333,7 +331,7 @@ namespace jalletro
                 loCommand.Parameters.Add("CBROKERACCCODE", "03000097");
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                Int32 lnRecordsretrieve = loLdcommon.moDataadapter.Fill(loTable);
+                loLdcommon.moDataadapter.Fill(loTable);
 
                 lcSQLCmd = null;
 
@@ -346,16 +344,16 @@ namespace jalletro
             }
             catch (Exception ex)
             {
-                string lcStrackTrace = string.Empty;
+                string lcStacktrace = string.Empty;
 
                 if (Regex.IsMatch(ex.StackTrace, "now get"))
                 {
                     if (Regex.Match(ex.StackTrace, "now get").Index > 0)
                     {
-                        lcStrackTrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Method", 0) + 6));
+                        lcStacktrace = ex.StackTrace.Substring(ex.StackTrace.IndexOf("Method", 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error occured:" + ex.Message + System.Environment.NewLine + "Method:" + MethodBase.GetCurrentMethod().Name + " StackTrace:" + lcStrackTrace;
+                loLdcommon.gcErrormessage = "Error occured:" + ex.Message + System.Environment.NewLine + "Method:" + MethodBase.GetCurrentMethod().Name + " StackTrace:" + lcStacktrace;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage
                    , loLdcommon.gcFirmnumber, "000001", lcSQLCmd);
 

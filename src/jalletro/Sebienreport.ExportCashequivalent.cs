@@ -22,7 +22,7 @@ namespace jalletro
             StreamWriter matchdelivery = null;
             DataTable tblTradedeal = null;
             DataTable tblSummary = null;
-            Thread TMFFcashequivalentclentsthreadvariable = null;
+            Thread TMFFcashequivalentclients = null;
             Thread TMFFfotpositionscashequivalentof = null;
             Thread TMTMcontrolcashequivalentclients = null;
             Thread TMTMprocesscashequivalentclients = null;
@@ -31,7 +31,7 @@ namespace jalletro
             // Waits for every worker started so far, so that no writer is closed while one of them still writes.
             void Joinstartedworkers()
             {
-                foreach (Thread loThread in new[] { TMFFcashequivalentclentsthreadvariable, TMFFfotpositionscashequivalentof, TMTMcontrolcashequivalentclients, TMTMprocesscashequivalentclients, TMTMandTMCPmatchtrade, TMDMandTMCPmatchdelivery })
+                foreach (Thread loThread in new[] { TMFFcashequivalentclients, TMFFfotpositionscashequivalentof, TMTMcontrolcashequivalentclients, TMTMprocesscashequivalentclients, TMTMandTMCPmatchtrade, TMDMandTMCPmatchdelivery })
                 {
                     if (loThread != null && loThread.ThreadState != ThreadState.Unstarted) loThread.Join();
                 }
@@ -71,7 +71,7 @@ namespace jalletro
                 }
 
                 tblTradedeal = new DataTable();
-                XmlReadMode mode = tblTradedeal.ReadXml(tcXmlfilename);
+                tblTradedeal.ReadXml(tcXmlfilename);
 
                 if(!File.Exists(tcXmlsummaryfilename))
                 {
@@ -82,7 +82,7 @@ namespace jalletro
                 }
 
                 tblSummary = new DataTable();
-                XmlReadMode Block = tblSummary.ReadXml(tcXmlsummaryfilename);
+                tblSummary.ReadXml(tcXmlsummaryfilename);
 
                 if (tcFilepath.Trim() == "")
                 {
@@ -96,7 +96,7 @@ namespace jalletro
                 tblFilename = new DataTable();
                 string lcSqlstring = "SELECT SEBI_FILEHEADER,INTL_FILEIDENTIFICATION FROM TABLE(FN_TRADEREPORTINGHEADER)";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
-                int lnResult = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
                 loLdcommon.moDataadapter.SelectCommand.Dispose();
                 loLdcommon.moDataadapter.Dispose();
                 tblFilename.Columns.Add("FILE_NAME", typeof(string));
@@ -134,7 +134,7 @@ namespace jalletro
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("EXCHANGEOPERATION", tcExchangeOperation));
                 }
-                int lnTypes = loLdcommon.moDataadapter.Fill(tblDataformat);
+                loLdcommon.moDataadapter.Fill(tblDataformat);
 
                 if (tblDataformat.Rows.Count == 0)
                 {
@@ -174,9 +174,9 @@ namespace jalletro
                              "|PRICE|PREMIUM_VALUE|ORDER_PREMIUM_VALUE|PRINCIPAL_CLIENT_CODE|CLIENT_CODE|PORTFOLIO|ACCOUNTPINNO|ACCOUNTINTERMEDIARYID|ACCOUNTINTERMEDIARYCPID|REFERENCETIME|EXCHANGEORDERID|EXEUCTIONBROKERTRADERID|BROKERORDERTIME|RESERVED_FILLER_1|RESERVED_FILLER_2|RESERVED_FILLER_3|RESERVED_FILLER_4|RESERVED_FILLER_5|RESERVED_FILLER_6|RESERVED_FILLER_7|RESERVED_FILLER_8|RESERVED_FILLER_9|RESERVED_FILLER_10");
                             }
 
-                            TMFFcashequivalentclentsthreadvariable = new Thread(delegate () { tmffclients(cashequivalentclients); }) { Name = "TMFFSTTCLIENTDEB" };
+                            TMFFcashequivalentclients = new Thread(delegate () { tmffclients(cashequivalentclients); }) { Name = "TMFFSTTCLIENTDEB" };
 
-                            TMFFcashequivalentclentsthreadvariable.Start();
+                            TMFFcashequivalentclients.Start();
                             break;
                         case "TMFFSTTFFPOSITIONDEB":
                             string lcPositionfilename = string.Empty;
@@ -334,9 +334,9 @@ namespace jalletro
                 }
                 while (true)
                 {
-                    if (TMFFcashequivalentclentsthreadvariable == null
-                        || (TMFFcashequivalentclentsthreadvariable != null && TMFFcashequivalentclentsthreadvariable.ThreadState == ThreadState.Stopped)
-                        || (TMFFcashequivalentclentsthreadvariable != null && TMFFcashequivalentclentsthreadvariable.ThreadState == ThreadState.Unstarted))
+                    if (TMFFcashequivalentclients == null
+                        || (TMFFcashequivalentclients != null && TMFFcashequivalentclients.ThreadState == ThreadState.Stopped)
+                        || (TMFFcashequivalentclients != null && TMFFcashequivalentclients.ThreadState == ThreadState.Unstarted))
                     {
                         if (TMFFfotpositionscashequivalentof == null
                             || (TMFFfotpositionscashequivalentof?.ThreadState == ThreadState.Stopped)

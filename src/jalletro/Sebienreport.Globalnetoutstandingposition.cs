@@ -18,7 +18,7 @@ namespace jalletro
             DataSet loDataset = new DataSet();
 
             string lcChf, lcCtrstackjoin, lcEx, lcSe, lcmnproduct, lcmnexchange, lcpnexchange, lcmnsettlement, lcpnsettlement, lsqlcond, lcSettcond, lcmnscripwise, lcpnscripwise, lcPrescr1, lcPrescr2, lcEbicode1, lcEbicode2, lcEbicode3, lcEbicode4, lcEbicode5, lcEbicode6, lcInscr1, lcInscr2, lcStack;
-            string lcBranchcodes, lcHoquery, lcClientfiltercode, lcClientfiltername, lcClientfitlerparty;
+            string lcBranchcodes, lcHoquery, lcClientfiltercode, lcClientfiltername, lcClientfilterparty;
             DataTable loTable, loTable2;
 
             string lcStatuscondition = " AND DECODE(CLIENTROWSTATUS,'','A','N','A','A') = 'A' AND DECODE(NVL(STATUS,'~client~'),'','~client~','RM','~client~','I','~billed~','D','~inactive~','C','~closed~','~client~') = '~client~'";
@@ -186,17 +186,17 @@ namespace jalletro
 
                 lcClientfiltercode = string.Empty;
                 lcClientfiltername = string.Empty;
-                lcClientfitlerparty = string.Empty;
+                lcClientfilterparty = string.Empty;
 
                 if(!string.IsNullOrEmpty(tcClientfilter))
                 {
                     lcClientfiltercode = loLdcommon.Inputstringsplitter(tcClientfilter, 1);
                     lcClientfiltername = loLdcommon.Inputstringsplitter(tcClientfilter, 2);
-                    lcClientfitlerparty = loLdcommon.Inputstringsplitter(tcClientfilter, 8);
+                    lcClientfilterparty = loLdcommon.Inputstringsplitter(tcClientfilter, 8);
                     // Ldcommon's client filters name the selection tables' client columns; here they are the trades' party codes.
                     lcClientfiltercode = lcClientfiltercode.Replace("client_master.customer_code", lcEx + ".PARTYCODE");
                     lcClientfiltername = lcClientfiltername.Replace("customer_selection.customer_code", lcEx + ".PARTYCODE");
-                    lcClientfitlerparty = lcClientfitlerparty.Replace("client_nonintegrated.client_code", lcSe + ".PARTYCODE");
+                    lcClientfilterparty = lcClientfilterparty.Replace("client_nonintegrated.client_code", lcSe + ".PARTYCODE");
                 }
 
                 lcmnproduct = "CM";
@@ -271,7 +271,7 @@ namespace jalletro
                             lcStack += " AND SCRIP1.BOOKTYPE IN ('N','W','S','C','F','Z') AND SCRIP1.BFPOSITION IS NOT NULL";
                             lcStack = lcStack + " AND 2 > 1 " + lcpnexchange;
                             lcStack = lcStack + lcpnsettlement + lcSettcond + lcpnscripwise + lcHoquery + lcInscr2;
-                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfitlerparty;
+                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfilterparty;
                             lcStack += lcStatuscondition;
                             lcStack = lcStack + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
                             lcStack += @"
@@ -421,7 +421,7 @@ namespace jalletro
                             lcStack += " AND SCRIP1.BOOKTYPE IN ('N','W','S','C','F','Z') AND SCRIP1.BFPOSITION IS NOT NULL";
                             lcStack = lcStack + " AND SCRIP1.PRODUCTCODE <> 'E' " + lcpnexchange;
                             lcStack = lcStack + lcpnsettlement + lcSettcond + lcpnscripwise + lcHoquery + lcInscr2;
-                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfitlerparty;
+                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfilterparty;
                             lcStack += lcStatuscondition;
                             lcStack = lcStack + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
                             lcStack += @"
@@ -628,7 +628,7 @@ namespace jalletro
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 foreach (KeyValuePair<string, string> loBind in loBinds) loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);
                 loTable = new DataTable();
-                int i2 = loLdcommon.moDataadapter.Fill(loTable);
+                loLdcommon.moDataadapter.Fill(loTable);
                 loTable.TableName = "SEBIoutstandingposition";
 
                 if (tnAngleselection == 3)
@@ -691,7 +691,7 @@ namespace jalletro
                                         AND SCRIP1.BFPOSITION IS NOT NULL";
                             lcStack = lcStack + " AND 2 > 1 " + lcpnexchange;
                             lcStack = lcStack + lcpnsettlement + lcSettcond + lcpnscripwise + lcHoquery + lcInscr2;
-                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfitlerparty + " ";
+                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfilterparty + " ";
                             lcStack += lcStatuscondition;
                             lcStack = lcStack + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
                             if (!string.IsNullOrEmpty(tcStartclientname))
@@ -792,7 +792,7 @@ namespace jalletro
                                         AND SCRIP1.PRODUCTCODE <> 'E' AND SCRIP1.BFPOSITION IS NOT NULL";
                             lcStack = lcStack + " AND SCRIP1.PRODUCTCODE <> 'E' " + lcpnexchange;
                             lcStack = lcStack + lcpnsettlement + lcSettcond + lcpnscripwise + lcHoquery + lcInscr2;
-                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfitlerparty + " ";
+                            lcStack = lcStack + tcMainstring + tcSubstring + lcPrescr2 + lcClientfilterparty + " ";
                             lcStack += lcStatuscondition;
                             lcStack = lcStack + " " + loLdcommon.Loginoperatorfilter("CLIENT", "PARAM", 1, true);
                             if (!string.IsNullOrEmpty(tcStartclientname))
@@ -876,7 +876,7 @@ namespace jalletro
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 foreach (KeyValuePair<string, string> loBind in loBinds) loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);
-                int i4 = loLdcommon.moDataadapter.Fill(loTable2);
+                loLdcommon.moDataadapter.Fill(loTable2);
                 loTable2.TableName = "SEBIoutstandingpositionsummary";
 
                 loDataset.Tables.Add(loTable);
