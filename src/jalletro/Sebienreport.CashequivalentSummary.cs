@@ -678,7 +678,7 @@ namespace jalletro
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
              
                 DataTable loDataTableResult = new DataTable();
-                int niCount = loLdcommon.moDataadapter.Fill(loDataTableResult);
+                loLdcommon.moDataadapter.Fill(loDataTableResult);
 
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {

@@ -277,7 +277,7 @@ namespace jalletro
                 loLdcommon.moDataadapter.SelectCommand.Dispose();
                 loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                int lnData = loLdcommon.moDataadapter.Fill(loDt);
+                loLdcommon.moDataadapter.Fill(loDt);
                 loLdcommon.gcErrormessage = "Successfully proccessed.";
 
                 if(loLdcommon.gcConn.State == ConnectionState.Open)

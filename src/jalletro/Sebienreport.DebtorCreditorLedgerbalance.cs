@@ -187,7 +187,7 @@ namespace jalletro
                 lcSql += StringTable.Get(138636);
                 lcSql += StringTable.Get(138671);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                int lnSuccess = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 loLdcommon.gcErrormessage = StringTable.Get(78198);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {

@@ -56,7 +56,7 @@ namespace jalletro
                 #endregion
 
                 tblXml = new DataTable();
-                XmlReadMode xml = tblXml.ReadXml(tcXmlfilename);
+                tblXml.ReadXml(tcXmlfilename);
 
                 #region 	*** Check Output file path 
                 if (tcFilepath.Trim() == "")

@@ -168,7 +168,7 @@ namespace jalletro
 
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                int lnRowsAffected = loLdcommon.moDataadapter.Fill(loTable);
+                loLdcommon.moDataadapter.Fill(loTable);
 
                 loLdcommon.gcErrormessage = "Successful";
 

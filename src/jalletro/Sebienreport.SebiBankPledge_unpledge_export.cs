@@ -39,7 +39,7 @@ namespace jalletro
                         return null;
                     }
                 }
-                if (File.Exists((string)tcFilename) == false)
+                if (File.Exists(tcFilename) == false)
                 {
                     loLdcommon.gcErrormessage = "fileNamenotfound|" + tcFilename.Trim() + "|";
                     if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
@@ -83,7 +83,7 @@ namespace jalletro
                     }
                 }
                 var ladtinputfile = new DataTable();
-                var lnResult = ladtinputfile.ReadXml(tcFilename);
+                ladtinputfile.ReadXml(tcFilename);
                 if (ladtinputfile.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "fileNamenotfound|" + tcFilename.Trim() + "|"   + "  Nodataexists";
@@ -192,7 +192,7 @@ namespace jalletro
                 var lcParmsliptype = oCmd.Parameters.Add("sliptype", (object)ladtSlipbook.Rows[0]["LSLIPTYPE"]);
                 var lcParmserialno = oCmd.Parameters.Add("serialno", (object)ladtSlipbook.Rows[0]["LSERIALNO"]);
                 var lcParmbookno = oCmd.Parameters.Add("bookno", (object)ladtSlipbook.Rows[0]["LBOOKNO"]);
-                var lnupdateslipbook = oCmd.ExecuteNonQuery();
+                oCmd.ExecuteNonQuery();
                 transaction.Commit();
                 long lnSeqno = 1;
                 var lcFilename = String.Empty;
@@ -323,7 +323,7 @@ namespace jalletro
                 var lcParmsliptype1 = oCmd.Parameters.Add("sliptype", (object)ladtSlipbook.Rows[0]["LSLIPTYPE"]);
                 var lcParmserialno1 = oCmd.Parameters.Add("serialno", (object)ladtSlipbook.Rows[0]["LSERIALNO"]);
                 var lcParmbookno1 = oCmd.Parameters.Add("bookno", (object)ladtSlipbook.Rows[0]["LBOOKNO"]);
-                lnupdateslipbook = oCmd.ExecuteNonQuery();
+                oCmd.ExecuteNonQuery();
                 transaction.Commit();
                 lnSeqno = 1;
                 lcFilename = String.Empty;
@@ -363,7 +363,7 @@ namespace jalletro
                             lcSqlstring = "SELECT A.SVPCL_DPID FROM XBS A WHERE ROWNUM = 1";
                             loLdcommon.moDataadapter?.Dispose();
                             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
-                            int lnFilleddata = loLdcommon.moDataadapter.Fill(ladt);
+                            loLdcommon.moDataadapter.Fill(ladt);
                             sw.WriteLine(lnEntryno.ToString().PadLeft(2, '0') + "," + Convert.ToString(ladt.Rows[0]["SVPCL_DPID"]) + "," + Convert.ToString(ladtinputfile.Rows[row]["TRANSEQNO"]).Trim().PadRight(12, ' ') + "," + Convert.ToString(ladtinputfile.Rows[row]["P3DPID"]).Trim() + Convert.ToString(ladtinputfile.Rows[row]["P3CLIENTID"]).Trim() + "," + Convert.ToString(ladtinputfile.Rows[row]["TRANTYPE"]).Trim() + Convert.ToString(ladtinputfile.Rows[row]["P3ENTERBY"]).Trim() + "," + lcChar + "," + lnFromslipno.ToString().Trim() + ",NSE," + Convert.ToString(ladtinputfile.Rows[row]["P3REMARKS"]).Trim() + "," + tdTransactiondate.ToString("yyyyMMdd") + "," + ltDate2.ToString("yyyyMMdd"));
                             lnEntryno = lnEntryno + 1;
                             ladt.Dispose();
@@ -404,8 +404,7 @@ namespace jalletro
                     oCmd.Dispose();
                     oCmd = null;
                 }
-                var dt = ladtinputfile;
-                return dt;
+                return ladtinputfile;
             }
             catch (Exception ex)
             {

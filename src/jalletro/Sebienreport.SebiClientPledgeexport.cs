@@ -54,7 +54,7 @@ namespace jalletro
                 {
                     try
                     {
-                        DirectoryInfo loDirinfo = Directory.CreateDirectory(lcDir);
+                        Directory.CreateDirectory(lcDir);
                     }
                     catch (Exception e)
                     {
@@ -211,7 +211,7 @@ namespace jalletro
                 OracleParameter loParapcdt8 = loUpdcommand1.Parameters.Add("STEPCODE", ldtTpin.Rows[0]["steptypecode"]);
                 OracleParameter loParapcdt9 = loUpdcommand1.Parameters.Add("FINYEAR", ldtTpin.Rows[0]["seg_fin_year"]);
 
-                var lnResult = loUpdcommand1.ExecuteNonQuery();
+                loUpdcommand1.ExecuteNonQuery();
 
                 loTrans.Commit();
 

@@ -225,7 +225,7 @@ namespace jalletro
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
                 loDatatable = new DataTable();
-                int rows1 = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loDatatable.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "No Records.";
@@ -294,7 +294,7 @@ namespace jalletro
 
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
-                int rows2 = loLdcommon.moDataadapter.Fill(loDatatable2);
+                loLdcommon.moDataadapter.Fill(loDatatable2);
 
                 lcClientcode = string.Empty;
                 for (int lnclientcode = 0; lnclientcode <= loDatatable.Rows.Count - 1; lnclientcode++)
