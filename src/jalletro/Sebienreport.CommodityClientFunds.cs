@@ -295,17 +295,17 @@ namespace jalletro
             }
             catch(Exception err)
             {
-                int lnError = 0;
+                int lnLinenumber = 0;
 
                 if(Regex.IsMatch(err.StackTrace, ":line [0-9]+"))
                 {
                     if(Regex.Match(err.StackTrace, ":line [0-9]+").Index > 0)
                     {
-                        lnError = Convert.ToInt32(Regex.Match(err.StackTrace, ":line [0-9]+").Value.Substring(6));
+                        lnLinenumber = Convert.ToInt32(Regex.Match(err.StackTrace, ":line [0-9]+").Value.Substring(6));
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error found  : " + err.Message + System.Environment.NewLine + "Source  : " + MethodBase.GetCurrentMethod().Name + " Line No:" + lnError.ToString();
+                loLdcommon.gcErrormessage = "Error found  : " + err.Message + System.Environment.NewLine + "Source  : " + MethodBase.GetCurrentMethod().Name + " Line No:" + lnLinenumber.ToString();
 
                 if(loLdcommon.gcConn.State == ConnectionState.Open)
                 {

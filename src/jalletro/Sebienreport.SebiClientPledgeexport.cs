@@ -274,7 +274,7 @@ namespace jalletro
                 if (loStreamwriter != null)
                     loStreamwriter.Close();
 
-                var tcInstuid = loLdcommon.setUserImportFilesstat(DateTime.Now, "CLP", lcFilepath, ",", ",", 0, tcNoofRecords, tcCount, new FileInfo(lcFilepath).Length, File.GetLastWriteTime(lcFilepath), 0, 0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "CLP", lcFilepath, ",", ",", 0, tcNoofRecords, tcCount, new FileInfo(lcFilepath).Length, File.GetLastWriteTime(lcFilepath), 0, 0);
 
                 loLdcommon.gcErrormessage = "";
 
